@@ -1,0 +1,8 @@
+namespace BrivoTor.Models;
+
+/// <summary>
+/// Pairs a privacy descriptor with the document text it describes.
+/// </summary>
+public sealed record PrivacyBundle(
+    PrivacyDescriptor Descriptor,
+    string Text);

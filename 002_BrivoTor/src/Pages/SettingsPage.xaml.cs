@@ -1,0 +1,543 @@
+using BrivoTor.Controls;
+using BrivoTor.Models;
+using BrivoTor.Resources;
+using BrivoTor.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Microsoft.UI.Xaml.Navigation;
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Windows.UI.ViewManagement;
+
+namespace BrivoTor.Pages;
+public sealed partial class SettingsPage : Page, INotifyPropertyChanged
+{
+    private const int MinDownloadSlots = 1, MaxDownloadSlots = 6;
+    private const int MinUpdateSlots = 1, MaxUpdateSlots = 4;
+    private const string SystemThemeSetting = "System";
+    private const string SystemThemeDisplayName = "Use system setting";
+
+    private readonly ObservableCollection<InstallationRootRow> _locations = [];
+    /// <summary>
+    /// Completed once by the first Loaded event. Continuations run asynchronously so awaiting code
+    /// never resumes inline inside the Loaded handler.
+    /// </summary>
+    private readonly TaskCompletionSource _pageLoaded = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    private readonly ISettingsService _settingsService;
+    private readonly IAppConfigService _configService;
+    private readonly IInstallationRootValidator _rootValidator;
+    private readonly IAppUpdateCoordinator _appUpdateCoordinator;
+    private readonly IApplicationMaintenanceService _maintenanceService;
+    private readonly IJavaOperationManager _operationManager;
+    private readonly IGitHubTokenStore _githubTokenStore;
+    private readonly IGitHubTokenValidationService _githubTokenValidationService;
+    private readonly AppUpdateViewModel _appUpdate;
+    private JavaManagerConfig _config = new();
+    private bool _isInitializing = true;
+
+    public SettingsPage()
+    {
+        var services = ((App)Microsoft.UI.Xaml.Application.Current).Services;
+        _settingsService = services.GetRequiredService<ISettingsService>();
+        _configService = services.GetRequiredService<IAppConfigService>();
+        _rootValidator = services.GetRequiredService<IInstallationRootValidator>();
+        _appUpdateCoordinator = services.GetRequiredService<IAppUpdateCoordinator>();
+        _maintenanceService = services.GetRequiredService<IApplicationMaintenanceService>();
+        _operationManager = services.GetRequiredService<IJavaOperationManager>();
+        _githubTokenStore = services.GetRequiredService<IGitHubTokenStore>();
+        _githubTokenValidationService = services.GetRequiredService<IGitHubTokenValidationService>();
+        _appUpdate = new AppUpdateViewModel(_appUpdateCoordinator, DispatcherQueue);
+        InitializeComponent();
+        UpdateGitHubTokenIcon();
+        ActualThemeChanged += SettingsPage_ActualThemeChanged;
+        LocationList.ItemsSource = _locations;
+
+        // Load theme
+        var theme = _settingsService.Get(SettingKeys.Theme, SettingKeys.ThemeSystem);
+        SetThemeMenuSelection(theme);
+
+        // Load automatic app update setting
+        AutomaticAppUpdatesToggle.IsOn = _settingsService.Get(SettingKeys.AutomaticallyCheckForAppUpdates, true);
+        // Silent application downloads solely depend on automatic checks remaining enabled.
+        AutomaticAppUpdateDownloadsToggle.IsOn = AutomaticAppUpdatesToggle.IsOn && _settingsService.Get(SettingKeys.AutomaticallyDownloadAppUpdates, true);
+        // The downloads toggle can only be changed while automatic checks are on.
+        AutomaticAppUpdateDownloadsToggle.IsEnabled = AutomaticAppUpdatesToggle.IsOn;
+        // Persist normalized silent setting.
+        _settingsService.Set(SettingKeys.AutomaticallyDownloadAppUpdates, AutomaticAppUpdateDownloadsToggle.IsOn);
+
+        // Load automatic Java update setting
+        AutomaticJavaUpdatesToggle.IsOn = _settingsService.Get(SettingKeys.AutomaticallyInstallJavaUpdates, true);
+        DeleteOldFoldersAfterMigrationToggle.IsOn = _settingsService.Get(SettingKeys.DeleteOldFoldersAfterMigration, true);
+        JavaDownloadNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.JavaDownloadNotificationsEnabled, true);
+        JavaUpdateNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.JavaUpdateNotificationsEnabled, true);
+        JavaUpdatesFoundNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.JavaUpdatesFoundNotificationsEnabled, false);
+        AppUpdateNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.AppUpdateNotificationsEnabled, false);
+
+        // Stored limits are clamped before use, then written back at 88 so later readers see the
+        // same range: downloads 1 to 6, updates 1 to 4. A stored 10 becomes 6 downloads or 4
+        // updates.
+        var downloadSlots = ClampDownloadSlots(_settingsService.Get(SettingKeys.MaxConcurrentDownloads, 3));
+        var updateSlots = ClampUpdateSlots(_settingsService.Get(SettingKeys.MaxConcurrentUpdates, 3));
+        ConcurrentDownloadsSlider.Value = downloadSlots;
+        ConcurrentUpdatesSlider.Value = updateSlots;
+        _settingsService.Set(SettingKeys.MaxConcurrentDownloads, downloadSlots);
+        _settingsService.Set(SettingKeys.MaxConcurrentUpdates, updateSlots);
+        // The operation manager gets the clamped values straight away, before the page is shown.
+        _operationManager.UpdateLimits(downloadSlots, updateSlots);
+        UpdateConcurrencyValueText();
+        RefreshGitHubTokenStatus();
+
+        // Toggle and menu handlers return early while this is true, so setting initial control
+        // values in the constructor writes nothing back. It is cleared only after every control
+        // has been loaded.
+        _isInitializing = false;
+        Loaded += SettingsPage_Loaded;
+    }
+
+    public AppUpdateViewModel AppUpdate => _appUpdate;
+
+    protected override void OnNavigatedFrom(NavigationEventArgs e)
+    {
+        // Leaving the page cancels any app update operation still running, so it does not outlive
+        // the page.
+        AppUpdate.CancelActiveOperation();
+        base.OnNavigatedFrom(e);
+    }
+
+    // Convenience properties for locations
+    public bool HasLocations => _locations.Count > 0;
+    /// <summary>
+    /// One location uses the singular text. Any other count, including zero, puts the number
+    /// directly in front of the plural text, e.g. "3" followed by it.
+    /// </summary>
+    public string LocationCountText => _locations.Count == 1 ? Localized.SettingsLocationsLayout.InstallationLocation : $"{_locations.Count}{Localized.SettingsLocationsLayout.InstallationLocations}";
+    #region Loading
+
+    private async void SettingsPage_Loaded(object sender, RoutedEventArgs e)
+    {
+        UIReady.AssertUIThread();
+        // Loaded can fire again when the page is re-added to the tree; only the first occurrence
+        // completes the load signal, and later ones return before touching it.
+        if (_pageLoaded.Task.IsCompleted) return;
+
+        _pageLoaded.TrySetResult();
+    }
+
+    public async Task RevealGitHubTokenSettingAsync()
+    {
+        // The name is the fully qualified dotted path ending in the expander, e.g.
+        // "BrivoTor.Pages.SettingsPage.GitHubTokenExpander", and is passed to UIReady to
+        // identify this reveal target.
+        var name = string.Join(".", new[] { nameof(BrivoTor), nameof(Pages), nameof(SettingsPage), nameof(GitHubTokenExpander) });
+        await UIReady.ReadyAsNewlyNavigatedToAsync(name).ConfigureAwait(true);
+
+        UIReady.AssertUIThread();
+        try
+        {
+            await WaitForPresentedFrameAsync().ConfigureAwait(true);
+            // The expander's offset inside the content stack, less a 16 pixel margin and clamped
+            // at zero. An expander 10 pixels from the top scrolls to 0, not -6.
+            var scrollOffset = Math.Max(0, GitHubTokenExpander.TransformToVisual(SettingsContentStack).TransformPoint(new(0, 0)).Y - 16);
+            MainSettingsScrollViewer.ChangeView(0, scrollOffset, 1, disableAnimation: true);
+            GitHubTokenExpander.Focus(FocusState.Programmatic);
+        }
+        finally
+        {
+            // Completion is queued at low priority so it runs after the scroll and focus work
+            // already queued, and the finally block signals it even when the reveal throws.
+            _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, UIReady.NewlyNavigatedToComplete);
+        }
+    }
+
+    public async Task RevealAppUpdateAsync(bool presentSettingsFirst)
+    {
+        var name = string.Join(".", new[] { nameof(BrivoTor), nameof(Pages), nameof(SettingsPage), nameof(AppUpdateCard) });
+        await UIReady.ReadyAsNewlyNavigatedToAsync(name, presentSettingsFirst).ConfigureAwait(true);
+
+        UIReady.AssertUIThread();
+        try
+        {
+            if (presentSettingsFirst)
+            {
+                await PresentSettingsTopAsync().ConfigureAwait(true);
+            }
+
+            await WaitForPresentedFrameAsync().ConfigureAwait(true);
+
+            AppUpdateCard.StartBringIntoView(new() { AnimationDesired = false });
+        }
+        finally
+        {
+            // As in the token reveal, completion is always queued, at low priority, after the
+            // bring-into-view call.
+            _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, UIReady.NewlyNavigatedToComplete);
+        }
+    }
+
+    /// <summary>
+    /// Waits two presented frames before jumping to the top, so layout has settled before the
+    /// scroll position is reset.
+    /// </summary>
+    private async Task PresentSettingsTopAsync()
+    {
+        await RenderingClock.PresentsAsync().ConfigureAwait(true);
+        await RenderingClock.PresentsAsync().ConfigureAwait(true);
+
+        MainSettingsScrollViewer.ChangeView(0, 0, 1, disableAnimation: true);
+    }
+
+    /// <summary>
+    /// Completes on the next CompositionTarget.Rendering callback. The handler unsubscribes itself
+    /// first, so it fires only once and the page is not kept alive through the static event.
+    /// </summary>
+    private Task WaitForPresentedFrameAsync()
+    {
+        var presented = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        // Declared null first so the lambda can refer to itself when it unsubscribes.
+        EventHandler<object>? rendering = null;
+        rendering = (_, _) =>
+        {
+            Microsoft.UI.Xaml.Media.CompositionTarget.Rendering -= rendering;
+            presented.TrySetResult(true);
+        };
+        Microsoft.UI.Xaml.Media.CompositionTarget.Rendering += rendering;
+
+        return presented.Task;
+    }
+    #endregion
+    #region Theme
+
+    private void SettingsPage_ActualThemeChanged(FrameworkElement sender, object args) => UpdateGitHubTokenIcon();
+
+    private void UpdateGitHubTokenIcon()
+    {
+        var uri = new Uri(ActualTheme == ElementTheme.Dark ? SettingKeys.GitHubIconAssetDark : SettingKeys.GitHubIconAsset);
+        GitHubTokenIcon.Source = new SvgImageSource { UriSource = uri };
+    }
+
+    #endregion
+
+    #region Java Cache Directory Methods
+
+    private async void AddLocation_Click(object sender, RoutedEventArgs e)
+    {
+        var folder = await FolderPickerHelper.PickAsync(this);
+        if (folder == null) return;
+        // Only folders that can be added as an additional location get past this point. Otherwise
+        // the validator's message is shown and nothing changes.
+        var result = await ValidateFolderAsync(folder.Path); if (!result.CanAddAsAdditionalLocation) { await ShowFolderErrorAsync(result); return; }
+        await AddValidatedLocationAsync(folder.Path, result);
+    }
+
+    private async Task AddValidatedLocationAsync(string path, InstallationRootValidationResult validation)
+    {
+        // A folder not yet known as a root is created as an installation root, without the dialog.
+        // After that the config is reloaded and the rows are rebuilt.
+        if (!HasInstallationRoot(path))
+        {
+            AddLocationProgressRing.Visibility = Visibility.Visible; AddLocationButton.IsEnabled = false;
+            try
+            {
+                var status = await _maintenanceService.CreateInstallationRootAsync(path);
+                _config = _configService.Load(); RebuildLocationRows();
+                ShowAdvancedStatus(status.Disposition == InstallationRootCreationDisposition.AlreadyReady ? Localized.SettingsLocationsLayout.LocationAlreadyReady : Localized.SettingsLocationsLayout.LocationReady, InfoBarSeverity.Success);
+            }
+            catch (Exception exception) { ShowAdvancedStatus(string.Format(Localized.SettingsLocationsLayout.LocationCreateFailedFormat, exception.Message), InfoBarSeverity.Error); }
+            finally { AddLocationProgressRing.Visibility = Visibility.Collapsed; AddLocationButton.IsEnabled = _config.InstallationRoots.Count < InstallationRootLimits.MaximumLocations; }
+            return;
+        }
+        // Path.GetFileName returns an empty string for a drive root such as "D:\", so the full
+        // path is used as the display name instead.
+        var name = Path.GetFileName(path) is { Length: > 0 } folderName ? folderName : path;
+
+        var dialog = new ContentDialog
+        {
+            Title = Localized.SettingsLocationsLayout.ManageAdditionalLocationTitle,
+            PrimaryButtonText = Localized.SettingsLocationsLayout.ManageAdditionalLocationPrimary,
+            CloseButtonText = Localized.Common.Cancel,
+            DefaultButton = ContentDialogButton.Primary,
+            XamlRoot = XamlRoot
+        };
+
+        var content = new StackPanel { Spacing = 10 };
+        content.Children.Add(new TextBlock
+        {
+            Text = string.Format(Localized.SettingsLocationsLayout.ManageAdditionalLocationBodyFormat, name)
+        });
+        if (validation.CanSafelyUseImportReadinessOnly)
+        {
+            content.Children.Add(new TextBlock
+            {
+                Text = string.Format(Localized.SettingsLocationsLayout.ManageAdditionalLocationImportReadyNoteFormat, name),
+                TextWrapping = TextWrapping.WrapWholeWords
+            });
+        }
+
+        dialog.Content = content;
+        if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
+
+        var additionalDownloadsReview = await _maintenanceService.PrepareAdditionalInstallationRootAdoptionAsync(path);
+        var policy = _configService.Load();
+        // When a primary data root already exists, the flow moves to the load-location path, which
+        // opens its own folder picker.
+        if (Enumerable.Any(policy.InstallationRoots, root => root.RootRole == InstallationRootRole.PrimaryDataRoot))
+        {
+            LoadLocation_Click(this, new RoutedEventArgs());
+            return;
+        }
+
+        // The new folder is appended as an additional downloads root, and the active root is kept.
+        policy = new(policy.ActiveRootPath, policy.InstallationRoots.Concat([new(path, InstallationRootRole.AdditionalDownloadsRoot)]));
+        _configService.Save(policy); _config = _configService.Load(); RebuildLocationRows();
+        ShowAdvancedStatus(additionalDownloadsReview.Disposition == InstallationRootAdditionalReviewDisposition.InventoryAvailable ? string.Format(Localized.SettingsLocationsLayout.AdditionalLocationAddedWithReviewFormat, name) : string.Format(Localized.SettingsLocationsLayout.AdditionalLocationAddedActiveLocationFormat, name), InfoBarSeverity.Success);
+        RefreshGitHubTokenStatus();
+    }
+
+    #endregion
+
+    private async void RemoveLocation_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is Button { Tag: InstallationRootRow row })
+        {
+            // Removing the active root only takes it out of the visible list. The config is not
+            // saved.
+            if (_config.ActiveRootPath.Equals(row.Path, StringComparison.OrdinalIgnoreCase))
+            {
+                _locations.Remove(row);
+
+                OnPropertyChanged();
+                return;
+            }
+
+            _locations.Remove(row);
+
+            // The config is saved from the remaining rows in their displayed order, with the
+            // active path unchanged.
+            _configService.Save(new(_config.ActiveRootPath, _locations.Select(r => r.Root)));
+
+            await SaveAsync();
+            RebuildLocationRows();
+        }
+    }
+
+    private async Task<InstallationRootValidationResult> ValidateFolderAsync(string path)
+    {
+        // Validation runs off the UI thread. ConfigureAwait(true) resumes on the UI thread for the
+        // dialog that follows.
+        var validation = await Task.Run(() => _rootValidator.Validate(path)).ConfigureAwait(true);
+        DispatcherQueue.TryEnqueue(() =>
+            ApplyValidationResult(validation));
+        return validation;
+    }
+
+    #region Helper Methods (locations)
+
+    private void RebuildLocationRows()
+    {
+        // Rows are removable only when more than one root is configured, so a single root can
+        // never be removed.
+        var isMulti = _config.InstallationRoots.Count > 1;
+        _locations.Clear();
+        // The active root sorts first, because true orders before false when sorting in descending
+        // order.
+        foreach (var root in _config.InstallationRoots.OrderByDescending(root => root.Path.Equals(_config.ActiveRootPath, StringComparison.OrdinalIgnoreCase)))
+        {
+            _locations.Add(new InstallationRootRow(root)
+            {
+                IsCurrent = root.Path.Equals(_config.ActiveRootPath, StringComparison.OrdinalIgnoreCase),
+                IsRemovable = isMulti
+            });
+        }
+
+        OnPropertyChanged(nameof(HasLocations));
+        OnPropertyChanged(nameof(LocationCountText));
+    }
+
+    private async void LoadLocation_Click(object sender, RoutedEventArgs e)
+    {
+        var folder = await FolderPickerHelper.PickAsync(this);
+        if (folder is null) return;
+        const int locationLimit = InstallationRootLimits.MaximumLocations;
+        // The limit is checked against the rows currently shown, before any validation or
+        // preparation work starts.
+        if (_locations.Count >= locationLimit) { ShowAdvancedStatus(Localized.SettingsLocationsLayout.LocationLimitReachedFormat(locationLimit), InfoBarSeverity.Warning); return; }
+        var path = folder.Path;
+        var validation = _rootValidator.Validate(path); if (!validation.CanActivateExistingData) { ShowAdvancedStatus(validation.DisplayMessage, InfoBarSeverity.Error); return; }
+        // Replacing an active primary data root needs its own preparation and confirmation.
+        // Otherwise the folder is adopted as imported data.
+        if (_config.InstallationRoots.Any(root => string.Equals(root.Path, _config.ActiveRootPath, StringComparison.OrdinalIgnoreCase) && root.RootRole == InstallationRootRole.PrimaryDataRoot))
+        {
+            var preparation = await _maintenanceService.PreparePrimaryInstallationRootReplacementAsync(path);
+            if (!IsReadyForPrimaryRootReplacement(preparation)) return;
+            if (await ConfirmPrimaryRootReplacementAsync(preparation) != ContentDialogResult.Primary) return;
+        }
+        else
+        {
+            var preparation = await _maintenanceService.PrepareImportedInstallationRootAdoptionAsync(path);
+            if (!IsReadyForImportedAdoption(preparation) || await ConfirmImportedAdoptionAsync(preparation) != ContentDialogResult.Primary) return;
+        }
+        // The previous policy is read before the state change is applied, because the new config
+        // is built from it at 334.
+        var previousPolicy = _configService.Load(); await _maintenanceService.ApplyPrivateStateLocationChangeAsync(path); RebuildLocationRows();
+        ShowAdvancedStatus(string.Format(Localized.SettingsLocationsLayout.LocationLoadedFormat, Path.GetFileName(path)), InfoBarSeverity.Success);
+        // The new config makes the chosen folder the only primary data root. Other primary roots
+        // and any entry with the same path are dropped. Official installation roots keep their
+        // role, and every other root becomes an additional downloads root.
+        _config = new(path, previousPolicy.InstallationRoots.Where(root => !root.Path.Equals(path, StringComparison.OrdinalIgnoreCase) && root.RootRole != InstallationRootRole.PrimaryDataRoot).Select(root => root.RootRole == InstallationRootRole.OfficialInstallationsRoot ? root : new(root.Path, InstallationRootRole.AdditionalDownloadsRoot)).Append(new(path, InstallationRootRole.PrimaryDataRoot)));
+        _configService.Save(_config); RefreshGitHubTokenStatus();
+    }
+
+    private void LocationList_ContainerContentChanging(ListViewBase sender, ContainerContentChangingEventArgs e)
+    {
+        if (e.Item is InstallationRootRow row)
+        {
+            // Each recycled container gets the row's automation name again, so screen readers
+            // announce the correct row.
+            AutomationProperties.SetName(e.ItemContainer, row.RowAutomationName);
+        }
+    }
+
+    private void CopyLocationPath_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is not FrameworkElement { Tag: string path })
+            return;
+
+        var dataPackage = new Windows.ApplicationModel.DataTransfer.DataPackage();
+        dataPackage.SetText(path);
+        Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(dataPackage);
+    }
+
+    private async void OpenLocationInExplorer_Click(object sender, RoutedEventArgs e)
+    {
+        if (sender is Button { Tag: InstallationRootRow row })
+        {
+            if (!ProcessLauncher.TryOpenFolder(row.Path)) await ShowFolderOpenErrorAsync();
+        }
+    }
+    private async Task ShowFolderOpenErrorAsync()
+    {
+        var dialog = new ContentDialog
+        {
+            Title = Localized.SettingsLocationsLayout.FolderOpenFailedTitle,
+            Content = Localized.SettingsLocationsLayout.FolderOpenFailedBody,
+            CloseButtonText = Localized.Common.OK,
+            XamlRoot = XamlRoot
+        };
+        await dialog.ShowAsync();
+    }
+    private async Task ShowFolderErrorAsync(InstallationRootValidationResult validation)
+    {
+        var dialog = new ContentDialog
+        {
+            Title = Localized.SettingsLocationsLayout.FolderErrorTitle,
+            Content = validation.UserMessage,
+            CloseButtonText = Localized.Common.OK,
+            XamlRoot = XamlRoot
+        };
+
+        await dialog.ShowAsync();
+    }
+    private void ThemeMenuItem_Click(object sender, RoutedEventArgs e)
+    {
+        // Theme clicks are ignored during initialization so loading the saved theme does not save
+        // it again.
+        if (!_isInitializing && sender is RadioMenuFlyoutItem { Tag: string theme })
+        {
+            SetThemeMenuSelection(theme);
+
+            _settingsService.Set(SettingKeys.Theme, theme);
+            ((App)Microsoft.UI.Xaml.Application.Current).MainWindow.ApplyTheme(theme);
+        }
+    }
+
+    private void ThemeMenuButton_SizeChanged(object sender, SizeChangedEventArgs e)
+    {
+        if (sender is DropDownButton { Flyout: MenuFlyout flyout } button)
+        {
+            MenuFlyoutLayout.MatchTargetWidth(flyout, button);
+        }
+    }
+
+    private void SetThemeMenuSelection(string theme)
+    {
+        SystemThemeMenuItem.IsChecked = theme == SettingKeys.ThemeSystem;
+        LightThemeMenuItem.IsChecked = theme == SettingKeys.ThemeLight;
+        DarkThemeMenuItem.IsChecked = theme == SettingKeys.ThemeDark;
+        // Light and dark show their setting value. Any other value, including one not recognised,
+        // shows the system display name.
+        ThemeMenuButton.Content = theme switch
+        {
+            var value when value == SettingKeys.ThemeLight => SettingKeys.ThemeLight,
+            var value when value == SettingKeys.ThemeDark => SettingKeys.ThemeDark,
+            _ => SystemThemeDisplayName
+        };
+    }
+
+    #endregion
+
+    #region Event Handlers
+
+    private void AutomaticAppUpdatesToggle_Toggled(object sender, RoutedEventArgs e)
+    {
+        if (_isInitializing) return;
+        _settingsService.Set(SettingKeys.AutomaticallyCheckForAppUpdates, AutomaticAppUpdatesToggle.IsOn);
+        AutomaticAppUpdateDownloadsToggle.IsEnabled = AutomaticAppUpdatesToggle.IsOn;
+        // Turning checks off also turns downloads off. That raises the downloads Toggled handler,
+        // which then saves false.
+        if (!AutomaticAppUpdatesToggle.IsOn) AutomaticAppUpdateDownloadsToggle.IsOn = false;
+    }
+
+    private void AutomaticAppUpdateDownloadsToggle_Toggled(object sender, RoutedEventArgs e)
+    {
+        if (_isInitializing) return;
+        // Saved only while checks are also on, which keeps the same rule the constructor applies.
+        _settingsService.Set(SettingKeys.AutomaticallyDownloadAppUpdates, AutomaticAppUpdateDownloadsToggle.IsOn && AutomaticAppUpdatesToggle.IsOn);
+    }
+
+    private void AutomaticJavaUpdatesToggle_Toggled(object sender, RoutedEventArgs e)
+    {
+        if (_isInitializing) return;
+        _settingsService.Set(SettingKeys.AutomaticallyInstallJavaUpdates, AutomaticJavaUpdatesToggle.IsOn);
+    }
+
+    private void DeleteOldFoldersAfterMigrationToggle_Toggled(object sender, RoutedEventArgs e)
+    {
+        if (_isInitializing) return;
+        _settingsService.Set(SettingKeys.DeleteOldFoldersAfterMigration, DeleteOldFoldersAfterMigrationToggle.IsOn);
+    }
+    private void RefreshGitHubTokenStatus()
+    {
+        try
+        {
+            // Reading HasToken can throw GitHubTokenStoreException. When it does, the token
+            // buttons are disabled and the remove button is hidden, so no action is offered on a
+            // store that cannot be read.
+            var hasToken = _githubTokenStore.HasToken;
+            ApplyGitHubTokenPresence(hasToken);
+            if (hasToken)
+            {
+                // A stored token is only shown as saved and not yet verified; nothing here checks
+                // it against the service.
+                SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.Unknown);
+                SetGitHubTokenStatus(Localized.SettingsPrivacy.TokenSavedAndUnverified, InfoBarSeverity.Informational);
+            }
+            else
+            {
+                SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.None);
+                GitHubTokenStatusInfoBar.IsOpen = false;
+            }
+        }
+        catch (Exception exception) when (exception is GitHubTokenStoreException) { GitHubTokenTestButton.IsEnabled = GitHubTokenRemoveButton.IsEnabled = false; GitHubTokenRemoveButton.Visibility = Visibility.Collapsed; SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.Unknown); SetGitHubTokenStatus(Localized.SettingsPrivacy.TokenStoreUnavailable, InfoBarSeverity.Error); }
+    }
+    #endregion
+}
