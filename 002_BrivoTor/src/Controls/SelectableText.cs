@@ -1,4 +1,5 @@
 using Microsoft.UI.Input;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 
@@ -23,9 +24,15 @@ public sealed class SelectableText : ContentControl
         ProtectedCursor   = InputSystemCursor.Create(InputSystemCursorShape.IBeam);
     }
 
+    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
+        nameof(Text),
+        typeof(string),
+        typeof(SelectableText),
+        new PropertyMetadata(string.Empty, (d, e) => ((SelectableText)d)._textBlock.Text = e.NewValue as string ?? string.Empty));
+
     public string Text
     {
-        get => _textBlock.Text;
-        set => _textBlock.Text = value;
+        get => (string)GetValue(TextProperty);
+        set => SetValue(TextProperty, value);
     }
 }

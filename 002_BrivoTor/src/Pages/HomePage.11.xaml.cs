@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.Storage.Pickers;
-using BrivoTor.Helpers;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Xaml;
@@ -42,8 +42,8 @@ public sealed partial class HomePage : Page
                 Path.GetFileName(folder.Path),
                 false));
         _config.ActiveRootPath = folder.Path;
-        await _configService.SaveAsync(AppPaths.ConfigFile, _config);
-        await RefreshAsync(false, true);
+        await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
+        await RefreshAsync(showLoadingState: true);
     }
 
     private async Task AddToPathAsync(
@@ -84,7 +84,7 @@ public sealed partial class HomePage : Page
         // FoojaySecondaryOrderChance.
         _secondaryUpdateProvider = Random.Shared.NextDouble() < FoojaySecondaryOrderChance
             ? JavaUpdateProvider.Foojay
-            : JavaUpdateProvider.Adoptium;
+            : JavaUpdateProvider.Sdkman;
         UpdateCheckProviderStack.Children.Clear();
         // Width is reset to zero so the stack starts empty before providers report in.
         UpdateCheckProviderStack.Width = 0;
@@ -99,16 +99,16 @@ public sealed partial class HomePage : Page
         yield return BuildBadge(
             FormatScope(row.Scope),
             null,
-            Loc.Get("ActiveLocationHint"),
-            GetScopeBadgeTooltip(row),
+            null,
+            Loc.Get("ActiveLocationHint") + Environment.NewLine + GetScopeBadgeTooltip(row),
             null);
 
         if (row.IsEffective)
             yield return BuildBadge(
                 Loc.Get("Active"),
                 null,
-                Loc.Get("ActiveBadgeHint"),
-                GetEffectiveBadgeTooltip(row),
+                null,
+                Loc.Get("ActiveBadgeHint") + Environment.NewLine + GetEffectiveBadgeTooltip(row),
                 null);
         // Any state not listed falls through to the not-configured badge.
         yield return row.State switch
@@ -116,26 +116,26 @@ public sealed partial class HomePage : Page
             JavaEnvironmentState.Configured => BuildBadge(
                 Loc.Get("ConfiguredByThisApp"),
                 null,
-                Loc.Get("ActiveLocationHint"),
-                GetStateBadgeTooltip(row),
+                null,
+                Loc.Get("ActiveLocationHint") + Environment.NewLine + GetStateBadgeTooltip(row),
                 null),
             JavaEnvironmentState.External => BuildBadge(
                 Loc.Get("ConfiguredExternally"),
                 null,
-                Loc.Get("ConfiguredExternallyHint"),
-                GetStateBadgeTooltip(row),
+                null,
+                Loc.Get("ConfiguredExternallyHint") + Environment.NewLine + GetStateBadgeTooltip(row),
                 null),
             JavaEnvironmentState.Broken => BuildBadge(
                 Loc.Get("Broken"),
                 null,
-                Loc.Get("BrokenHint"),
-                GetStateBadgeTooltip(row),
+                null,
+                Loc.Get("BrokenHint") + Environment.NewLine + GetStateBadgeTooltip(row),
                 null),
             _ => BuildBadge(
                 Loc.Get("NotConfigured"),
                 null,
-                Loc.Get("ActiveLocationHint"),
-                GetStateBadgeTooltip(row),
+                null,
+                Loc.Get("ActiveLocationHint") + Environment.NewLine + GetStateBadgeTooltip(row),
                 null)
         };
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading;
@@ -24,9 +25,9 @@ namespace BrivoTor.Pages
             }
 
             _hasLoaded = true;
-            // The setting decides whether installations load on startup and defaults to true when
-            // absent.
-            await RefreshAsync(_settingsService.Get<bool>($$""" app | preload_installations_on_startup """, true), true);
+            // The setting decides whether the first load also checks for updates and defaults to
+            // true when absent.
+            await RefreshAsync(showLoadingState: true, checkForUpdates: _settingsService.Get(SettingsKeys.CheckForJavaUpdatesAutomatically, true));
         }
 
         private async Task RunUpdateCheckAsync(bool announceCompletion, CancellationToken cancellationToken)
@@ -54,7 +55,7 @@ namespace BrivoTor.Pages
                 {
                     if (announceCompletion)
                     {
-                        ShowMessage($$""" app | no_update_targets """, InfoBarSeverity.Informational);
+                        ShowMessage(AppText.HomeNoUpdateTargets, InfoBarSeverity.Informational);
                     }
 
                     return;
@@ -85,7 +86,7 @@ namespace BrivoTor.Pages
             }
             catch (Exception ex)
             {
-                ShowMessage($$""" app | update_check_failed """ + ex.Message, InfoBarSeverity.Error);
+                ShowMessage(AppText.HomeUpdateCheckFailed + ex.Message, InfoBarSeverity.Error);
             }
             finally
             {
@@ -121,12 +122,12 @@ namespace BrivoTor.Pages
                 bool launched = await Launcher.LaunchFolderAsync(folder);
                 if (!launched)
                 {
-                    ShowMessage($$""" app | unable_to_open_folder """, InfoBarSeverity.Error);
+                    ShowMessage(AppText.HomeUnableToOpenFolder, InfoBarSeverity.Error);
                 }
             }
             catch (Exception ex)
             {
-                ShowMessage($$""" app | open_folder_failed """ + ex.Message, InfoBarSeverity.Error);
+                ShowMessage(AppText.HomeOpenFolderFailed + ex.Message, InfoBarSeverity.Error);
             }
         }
 
@@ -145,39 +146,27 @@ namespace BrivoTor.Pages
                 return;
             }
 
-            try
-            {
-                var folder = await StorageFolder.GetFolderFromPathAsync(tag);
-                bool launched = await Launcher.LaunchFolderAsync(folder);
-                if (!launched)
-                {
-                    ShowMessage($$""" app | unable_to_open_folder """, InfoBarSeverity.Error);
-                }
-            }
-            catch (Exception ex)
-            {
-                ShowMessage($$""" app | open_folder_failed """ + ex.Message, InfoBarSeverity.Error);
-            }
+            await OpenHomeFolderAsync(tag);
         }
 
         private async Task<bool> SetActiveRootAsync(string rootPath)
         {
-            var config = await _configService.LoadAsync<JavaManagerConfig>($$""" app | config_file_name """, new JavaManagerConfig(), default);
+            var config = await _configService.LoadAsync<JavaManagerConfig>(AppConfigFiles.JavaManager, new JavaManagerConfig(), default);
             // A path that is not one of the configured roots is rejected without saving, and the
             // caller gets false.
-            if (!config.InstallationRoots.Any(root => IsSameRoot(root, rootPath)))
+            if (!config.InstallationRoots.Any(root => PathsEqual(root.Path, rootPath)))
             {
                 return false;
             }
 
             config.ActiveRootPath = rootPath;
-            await _configService.SaveAsync<JavaManagerConfig>($$""" app | config_file_name """, config, default);
+            await _configService.SaveAsync<JavaManagerConfig>(AppConfigFiles.JavaManager, config, default);
             // Reload after saving so the page reflects the new active root.
-            await RefreshAsync(false, true);
+            await RefreshAsync(showLoadingState: true);
             return true;
         }
 
-        private async void Operations_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private async void Operations_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
             // Only the first update operation in each change is handled; an add takes precedence
             // over a remove in the same event.
@@ -204,7 +193,42 @@ namespace BrivoTor.Pages
                 return;
             }
 
-            await RefreshAsync(false, false);
+            await RefreshAsync();
+        }
+
+        private void OnUpdateLookupProgress(JavaUpdateLookupProgress value, CancellationToken cancellationToken)
+        {
+            // Progress from a check that has been cancelled or superseded is ignored; only the
+            // check whose token matches the page's current source may update the progress
+            // display.
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
+            var current = _updateCheckCancellation;
+            if (current != null && current.Token == cancellationToken)
+            {
+                UpdateUpdateCheckProgress(value);
+            }
+        }
+
+        /// <summary>
+        /// A blank active root matches every installation, so nothing is filtered out until a root
+        /// is chosen.
+        /// </summary>
+        private static bool IsInstallationInRoot(JavaInstallation item, string? activeRootPath)
+            => string.IsNullOrWhiteSpace(activeRootPath) || PathsEqual(item.RootPath, activeRootPath);
+
+        /// <summary>
+        /// Releases are keyed by distribution, major and variant, the key the update lookup writes.
+        /// </summary>
+        private static JavaInstallation ApplyRefreshedRelease(JavaInstallation installation, IReadOnlyDictionary<string, JavaRelease> refreshedReleases)
+        {
+            var key = JavaUpdateLookupKeys.Create(installation.Distribution, installation.Version.Major, installation.Variant);
+            return refreshedReleases.TryGetValue(key, out var release)
+                ? installation with { LatestRelease = release }
+                : installation;
         }
     }
 }

@@ -1,7 +1,7 @@
 using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using BrivoTor.Utilities;
+using BrivoTor.Controls;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
@@ -23,7 +23,7 @@ namespace BrivoTor.Pages;
 
 public sealed partial class HomePage : Page
 {
-    private async Task RefreshAsync(bool showLoadingState, bool checkForUpdates)
+    public async Task RefreshAsync(bool showLoadingState = false, bool checkForUpdates = false)
     {
         _hasLoaded = true;
         // A running update check and any earlier refresh are cancelled first, so their results
@@ -53,12 +53,12 @@ public sealed partial class HomePage : Page
 
         try
         {
-            _config = await _configService.LoadAsync(CoreEnvironmentPaths.BrivoTorConfigPath, new JavaManagerConfig(), refreshCancellationToken);
+            _config = await _configService.LoadAsync(AppConfigFiles.JavaManager, new JavaManagerConfig(), refreshCancellationToken);
             // The config is written back only when EnsureActiveRoot reports it changed something,
             // which avoids a save on every refresh.
             if (_config.EnsureActiveRoot())
             {
-                await _configService.SaveAsync(CoreEnvironmentPaths.BrivoTorConfigPath, _config, refreshCancellationToken);
+                await _configService.SaveAsync(AppConfigFiles.JavaManager, _config, refreshCancellationToken);
             }
 
             SetLoadingStage(AppText.HomeLoadingScanning, AppText.HomeLoadingScanningDetail);
@@ -77,7 +77,7 @@ public sealed partial class HomePage : Page
             {
                 // The check runs without being awaited and shares the refresh token, so the next
                 // refresh cancels it too.
-                StartUpdateCheckAsync(false, refreshCancellationToken);
+                _ = StartUpdateCheckAsync(false, refreshCancellationToken);
             }
         }
         catch (OperationCanceledException) when (refreshCancellationToken.IsCancellationRequested)
@@ -126,11 +126,11 @@ public sealed partial class HomePage : Page
             _config.ManagedInstallations.RemoveAll(value =>
                 NormalizePath(value).Equals(home, StringComparison.OrdinalIgnoreCase));
 
-            await _configService.SaveAsync(CoreEnvironmentPaths.BrivoTorConfigPath, _config);
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
             // The undo record is stored only after the save succeeds, so undo never points at a
             // removal that was not persisted.
             _removedInstallationUndo = removedInstallationUndo;
-            await RefreshAsync(false, false);
+            await RefreshAsync();
             ShowRemovedFromListMessage(removedInstallationUndo);
         }
         catch (Exception ex)
@@ -145,16 +145,16 @@ public sealed partial class HomePage : Page
     {
         // When no visible card lies under the path, the active root moves to its parent folder so
         // the card appears in the filtered list. For C:\Java\jdk-21 the root becomes C:\Java.
-        if (!_items.Any(candidate => PathPrefixes(homePath, NormalizePath(candidate.HomePath))))
+        if (!_items.Any(candidate => PathsEqual(homePath, candidate.HomePath)))
         {
             // A path with no parent, such as a drive root, sets the active root to null.
             _config.ActiveRootPath = Directory.GetParent(homePath)?.FullName;
-            await _configService.SaveAsync(CoreEnvironmentPaths.BrivoTorConfigPath, _config);
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
             BuildLocationMenu();
             ApplyFilterAndSort();
         }
 
-        var card = _items.FirstOrDefault(candidate => PathPrefixes(homePath, NormalizePath(candidate.HomePath)));
+        var card = _items.FirstOrDefault(candidate => PathsEqual(homePath, candidate.HomePath));
         if (card is not null)
         {
             InstallationList.ScrollIntoView(card, ScrollIntoViewAlignment.Leading);
@@ -209,7 +209,7 @@ public sealed partial class HomePage : Page
         {
             Text = value,
             TextWrapping = TextWrapping.Wrap,
-            Foreground = GetBrush(AppText.TextSecondary, AppText.TextSecondary)
+            Foreground = GetBrush("TextFillColorSecondaryBrush")
         });
         var verificationBox = new CheckBox
         {

@@ -1,5 +1,5 @@
-using BrivoTor.Dialogs;
-using BrivoTor.Helpers;
+using BrivoTor.Controls;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Dispatching;
@@ -18,34 +18,30 @@ public sealed partial class HomePage
     private enum JavaEnvironmentKind
     {
         JavaHome = 0,
-        Path = 1
+        Path = 1,
+        TempCleanup = 2
     }
 
     private enum JavaEnvironmentState
     {
         Configured = 0,
         External = 1,
-        Broken = 2
+        Broken = 2,
+        Mismatch = 3,
+        Empty = 4
     }
 
     private async void SetJavaHome_Click(object sender, RoutedEventArgs e)
     {
-        var tag = (sender as FrameworkElement)?.Tag as string;
-        if (tag is null)
-        {
-            return;
-        }
+        // The buttons carry no Tag, so the current JAVA_HOME is preselected instead.
+        var tag = (sender as FrameworkElement)?.Tag as string ?? CurrentJavaHome(EnvironmentScope.User) ?? string.Empty;
 
         await RunSetJavaHomeDialogAsync(tag, null, EnvironmentVariables.Java11OrLaterHomeHint);
     }
 
     private async void SetPath_Click(object sender, RoutedEventArgs e)
     {
-        var tag = (sender as FrameworkElement)?.Tag as string;
-        if (tag is null)
-        {
-            return;
-        }
+        var tag = (sender as FrameworkElement)?.Tag as string ?? CurrentJavaHome(EnvironmentScope.User) ?? string.Empty;
 
         await RunPathTargetDialogAsync(tag, null, EnvironmentVariables.PathTargetHint);
     }
@@ -104,7 +100,7 @@ public sealed partial class HomePage
             homePath);
         var dialog = new ContentDialog
         {
-            Style = Application.Current.Resources[TaskDialogStyle] as Style,
+            Style = Application.Current.Resources["DefaultContentDialogStyle"] as Style,
             XamlRoot = XamlRoot,
             Title = SR.HomePage_ShellReload_Title,
             Content = content,
@@ -142,7 +138,7 @@ public sealed partial class HomePage
         previousCancellation?.Cancel();
         try
         {
-            await LoadUpdatesAsync(cancellation.Token, announceCompletion);
+            await RunUpdateCheckAsync(announceCompletion, cancellation.Token);
         }
         finally
         {
@@ -166,10 +162,10 @@ public sealed partial class HomePage
                 _config.ManagedInstallations.Add(undo.HomePath);
             }
 
-            await _configService.SaveAsync(AppConfigFile, _config);
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
             _removedInstallationUndo = null;
             PageInfoBar.IsOpen = false;
-            await RefreshAsync(false, false);
+            await RefreshAsync();
         }
         catch (Exception ex)
         {
@@ -193,7 +189,8 @@ public sealed partial class HomePage
             return;
         }
 
-        var migrateEnvironmentReferences = _settingsService.Get(SettingsKeys.MigrateToNewHome, true);
+        // The operation manager always moves JAVA_HOME and PATH references to a new home folder.
+        const bool migrateEnvironmentReferences = true;
         var hasReassignedReferences = !JavaOperation.PathsEqual(targetPath, installation.HomePath);
         if (hasReassignedReferences)
         {
@@ -227,7 +224,7 @@ public sealed partial class HomePage
                 installation,
                 release,
                 _config.ActiveRootPath,
-                migrateEnvironmentReferences);
+                _settingsService.Get(SettingsKeys.DeleteOldFoldersAfterMigrationUpdates, true));
         }
         catch (Exception ex)
         {

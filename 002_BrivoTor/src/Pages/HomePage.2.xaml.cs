@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BrivoTor;
+using BrivoTor.Controls;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Xaml;
@@ -36,7 +38,7 @@ public sealed partial class HomePage : Page
         var dialog = new ContentDialog
         {
             Title = title,
-            Content = new ScrollViewer { Content = content, MaxHeight = 560 },
+            Content = new ScrollViewer { Content = content, MaxHeight = 560, VerticalScrollBarVisibility = ScrollBarVisibility.Auto },
             PrimaryButtonText = AppResources.Common.Apply,
             CloseButtonText = AppResources.Common.LaterOrNow,
             DefaultButton = ContentDialogButton.Primary,
@@ -199,7 +201,18 @@ public sealed partial class HomePage : Page
         // no match is External.
         var state = !valid ? JavaEnvironmentState.Broken : installation is null ? JavaEnvironmentState.External : JavaEnvironmentState.Configured;
         var subtitle = installation is null ? GetExternalJavaDisplayName(value) : $"{installation.DisplayName} · {installation.VersionText}";
-        return new JavaEnvironmentRow(title, kind, scope, state, "JAVA_HOME", subtitle, value, value, null, installation, isEffective);
+        return new JavaEnvironmentRow(
+            RowKey: $"JAVA_HOME-{scope}",
+            Kind: kind,
+            Scope: scope,
+            State: state,
+            Title: title,
+            Value: value,
+            DetailPath: subtitle,
+            JavaHomePath: value,
+            PathEntry: null,
+            Installation: installation,
+            IsEffective: isEffective);
     }
 
     IReadOnlyList<JavaEnvironmentRow> BuildPathRows(EnvironmentScope scope)
@@ -239,7 +252,21 @@ public sealed partial class HomePage : Page
             var detailPath = candidate.HomePath is null ? candidate.ResolvedPath : candidate.HomePath;
             // The raw entry becomes the row value, which later Path actions use to locate it. The
             // expanded path is kept separately for repair and copying.
-            return new JavaEnvironmentRow(title, JavaEnvironmentKind.Path, scope, state, "Path", subtitle, candidate.Entry, detailPath, candidate.ExpandedPath, installation, false);
+            return new JavaEnvironmentRow(
+                RowKey: $"Path-{scope}-{index}",
+                Kind: JavaEnvironmentKind.Path,
+                Scope: scope,
+                State: state,
+                Title: title,
+                Value: candidate.Entry,
+                DetailPath: $"{subtitle} · {detailPath}",
+                JavaHomePath: candidate.HomePath,
+                PathEntry: candidate.Entry,
+                Installation: installation,
+                IsEffective: false)
+            {
+                ExpandedPath = candidate.ExpandedPath
+            };
         }).ToArray();
     }
 
@@ -285,7 +312,7 @@ public sealed partial class HomePage : Page
         var icon = new FontIcon
         {
             Width = 24,
-            Glyph = row.Kind == JavaEnvironmentKind.JavaHome ? "" : "",
+            Glyph = row.Kind == JavaEnvironmentKind.JavaHome ? "\uE8B7" : "\uE71B",
             FontFamily = (Microsoft.UI.Xaml.Media.FontFamily)Microsoft.UI.Xaml.Application.Current.Resources["SymbolThemeFontFamily"],
             Foreground = GetStateBrush(row.State),
             FontSize = 18
@@ -324,7 +351,7 @@ public sealed partial class HomePage : Page
         {
             Style = (Microsoft.UI.Xaml.Style)Microsoft.UI.Xaml.Application.Current.Resources["SubtleButtonStyle"],
             Flyout = BuildEnvironmentActionsFlyout(row),
-            Content = new FontIcon { Glyph = "" }
+            Content = new FontIcon { Glyph = "\uE712" }
         };
         // The automation id joins kind and scope, for example "JavaHomeUserEnvironmentRowActions".
         // Path rows of the same scope share one id.
@@ -343,13 +370,16 @@ public sealed partial class HomePage : Page
     IEnumerable<FrameworkElement> BuildBadges(JavaEnvironmentRow row)
     {
         yield return BuildBadge(FormatScope(row.Scope), null, null, GetScopeBadgeTooltip(row));
-        yield return BuildBadge(row.Effective, null, null, GetEffectiveBadgeTooltip(row));
+        if (row.IsEffective)
+        {
+            yield return BuildBadge(Loc.Get("Active"), null, null, GetEffectiveBadgeTooltip(row));
+        }
         yield return row.State switch
         {
-            JavaEnvironmentState.Configured => BuildBadge(row.State.ToString(), "InfoBarSuccessSeverityIconBackground", "TextFillColorPrimaryBrush", GetStateBadgeTooltip(row), "InfoBarSuccessSeverityIconBorderBrush"),
-            JavaEnvironmentState.External => BuildBadge(row.State.ToString(), "InfoBarInformationalSeverityIconBackground", "TextFillColorPrimaryBrush", GetStateBadgeTooltip(row), "InfoBarInformationalSeverityIconBorderBrush"),
-            JavaEnvironmentState.Broken => BuildBadge(row.State.ToString(), "InfoBarErrorSeverityIconBackground", "TextFillColorPrimaryBrush", GetStateBadgeTooltip(row), "InfoBarErrorSeverityIconBorderBrush"),
-            _ => BuildBadge(row.State.ToString(), null, null, GetStateBadgeTooltip(row))
+            JavaEnvironmentState.Configured => BuildBadge(Loc.Get("ConfiguredByThisApp"), "InfoBarSuccessSeverityIconBackground", "TextFillColorPrimaryBrush", GetStateBadgeTooltip(row), "InfoBarSuccessSeverityIconBorderBrush"),
+            JavaEnvironmentState.External => BuildBadge(Loc.Get("ConfiguredExternally"), "InfoBarInformationalSeverityIconBackground", "TextFillColorPrimaryBrush", GetStateBadgeTooltip(row), "InfoBarInformationalSeverityIconBorderBrush"),
+            JavaEnvironmentState.Broken => BuildBadge(Loc.Get("Broken"), "InfoBarErrorSeverityIconBackground", "TextFillColorPrimaryBrush", GetStateBadgeTooltip(row), "InfoBarErrorSeverityIconBorderBrush"),
+            _ => BuildBadge(Loc.Get("NotConfigured"), null, null, GetStateBadgeTooltip(row))
         };
     }
 
@@ -412,33 +442,44 @@ public sealed partial class HomePage : Page
         var flyout = new MenuFlyout();
         if (row.Kind == JavaEnvironmentKind.JavaHome)
         {
-            AddMenuItem(flyout, AppResources.HomePage.RepairJavaHosePath, "", () => RepairHosePathAsync(row.Scope));
-            AddMenuItem(flyout, AppResources.HomePage.CleanUpAllJavaHoseEntries, "", () => CleanUpAllJavaHoseEntriesAsync(row.Scope));
+            AddMenuItem(flyout, AppResources.HomePage.RepairJavaHosePath, "\uE90F", () => ShowPathRepairDialogAsync(AppResources.HomePage.RepairJavaHosePath, row.Scope, row.JavaHomePath));
+            AddMenuItem(flyout, AppResources.HomePage.CleanUpAllJavaHoseEntries, "\uE74D", () => CleanOldScopeAsync(row.Scope, row.JavaHomePath));
             // Moving, copying and opening a folder need a home path. Rows without one offer none
             // of these.
             if (!string.IsNullOrWhiteSpace(row.JavaHomePath))
             {
-                AddMenuItem(flyout, AppResources.HomePage.SwitchTo + FormatScope(OppositeScope(row.Scope)) + AppResources.HomePage.EnvironmentCopy, "", () => CopyEnvironmentAsync(row.Scope, OppositeScope(row.Scope)));
-                AddMenuItem(flyout, AppResources.HomePage.CopyJavaHomePath, "", () => CopyTextAsync(row.JavaHomePath!));
+                AddMenuItem(flyout, AppResources.HomePage.SwitchTo + FormatScope(OppositeScope(row.Scope)) + AppResources.HomePage.EnvironmentCopy, "\uE8AB", () => ReassignScopeAsync(row, OppositeScope(row.Scope)));
+                AddMenuItem(flyout, AppResources.HomePage.CopyJavaHomePath, "\uE8C8", () => Task.FromResult(ClipboardText.TrySetText(row.JavaHomePath!)));
                 AddOpenFolderMenuItem(flyout, row.JavaHomePath!);
             }
             return flyout;
         }
 
         // Repair receives the expanded path when available and falls back to the raw entry.
-        AddMenuItem(flyout, AppResources.HomePage.FixThisJavaEntry, "", () => RepairHosePathEntryAsync(row.Scope, row.Value, row.ExpandedPath ?? row.Value));
-        AddMenuItem(flyout, AppResources.HomePage.RemoveThisJavaEntry, "", () => RemovePathEntryAsync(row.Scope, row.Value));
+        AddMenuItem(flyout, AppResources.HomePage.FixThisJavaEntry, "\uE90F", () => ShowSwitchDialogAsync(AppResources.HomePage.FixThisJavaEntry, row.Scope, row.JavaHomePath ?? string.Empty));
+        AddMenuItem(flyout, AppResources.HomePage.RemoveThisJavaEntry, "\uE738", async () =>
+        {
+            try
+            {
+                await _environmentService.CleanPathAsync(row.Scope, [row.Value]);
+                RefreshStatus();
+            }
+            catch (Exception ex)
+            {
+                ShowMessage(ex.Message, InfoBarSeverity.Error);
+            }
+        });
         if (!string.IsNullOrWhiteSpace(row.JavaHomePath))
         {
-            AddMenuItem(flyout, AppResources.HomePage.SwitchTo + FormatScope(OppositeScope(row.Scope)) + AppResources.HomePage.EnvironmentCopy, "", () => CopyEnvironmentAsync(row.Scope, OppositeScope(row.Scope)));
-            AddMenuItem(flyout, AppResources.HomePage.CopyThisPath, "", () => CopyPathEntryAsync(row.Scope, row.Value));
+            AddMenuItem(flyout, AppResources.HomePage.SwitchTo + FormatScope(OppositeScope(row.Scope)) + AppResources.HomePage.EnvironmentCopy, "\uE8AB", () => ShowAddPathCleanupDialogAsync(row, OppositeScope(row.Scope)));
+            AddMenuItem(flyout, AppResources.HomePage.CopyThisPath, "\uE8C8", () => Task.FromResult(ClipboardText.TrySetText(row.Value)));
             AddOpenFolderMenuItem(flyout, row.JavaHomePath!);
         }
         else
         {
             // Without a home path, the copied reference prefers the expanded path, then the detail
             // path, then the raw entry.
-            AddMenuItem(flyout, AppResources.HomePage.CopyReference, "", () => CopyTextAsync(row.ExpandedPath ?? row.DetailPath ?? row.Value));
+            AddMenuItem(flyout, AppResources.HomePage.CopyReference, "\uE8C8", () => Task.FromResult(ClipboardText.TrySetText(row.ExpandedPath ?? row.DetailPath ?? row.Value)));
         }
         return flyout;
     }
@@ -460,9 +501,9 @@ public sealed partial class HomePage : Page
     {
         // A separator keeps the folder action apart from the editing actions above it.
         flyout.Items.Add(new MenuFlyoutSeparator());
-        AddMenuItem(flyout, AppResources.HomePage.OpenFile, "", async () =>
+        AddMenuItem(flyout, AppResources.HomePage.OpenFile, "\uE838", async () =>
         {
-            await JavaInstallationDetection.OpenFolderAsync(homePath);
+            await OpenHomeFolderAsync(homePath);
         });
     }
 }

@@ -1,3 +1,4 @@
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Dispatching;
@@ -20,30 +21,7 @@ namespace BrivoTor.Pages;
 public sealed partial class HomePage : Page
 {
     /// <summary>
-    /// Warnings are shown only when the operation ran and returned some. A cancelled dialog stays
-    /// silent.
-    /// </summary>
-    private async void SetPath_Click(object sender, RoutedEventArgs e)
-    {
-        var result = await EnvironmentOperationPanel.SetPathAsync(this, null);
-        if (result is { Cancelled: false, Warnings.Count: > 0 })
-        {
-            await EnvironmentOperationPanel.ShowWarningsAsync(this, result.Warnings);
-        }
-    }
-
-    private async void SetJavaHome_Click(object sender, RoutedEventArgs e)
-    {
-        var result = await EnvironmentOperationPanel.SetJavaHomeAsync(this, null);
-        if (result is { Cancelled: false, Warnings.Count: > 0 })
-        {
-            await EnvironmentOperationPanel.ShowWarningsAsync(this, result.Warnings);
-        }
-    }
-
-    /// <summary>
-    /// Managed installations are revealed in the list. Any other home opens in the installation
-    /// window under a name taken from its release file.
+    /// Managed installations are revealed in the list. Any other home opens in Explorer.
     /// </summary>
     private async Task OpenEnvironmentTargetAsync(string homePath)
     {
@@ -54,15 +32,10 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        var name = GetExternalJavaDisplayName(homePath);
-        // Opening is marshalled through the dispatcher helper so the navigation service is used on
-        // the UI thread.
-        await OpenJavaInstallationWindowOnDispatcherAsync(
-            _navigationService,
-            async service => await service.OpenHomeAsync(homePath, name));
+        await OpenHomeFolderAsync(homePath);
     }
 
-    private Task RevealInstallationAsync(string homePath) => RevealInstallationCoreAsync(homePath);
+    private Task RevealInstallationAsync(string homePath) => FlashLocationAsync(homePath);
 
     /// <summary>
     /// Toggles the highlight on even steps, so a card blinks three times over six 180 ms steps
@@ -75,11 +48,11 @@ public sealed partial class HomePage : Page
 
         for (var index = 0; index < flashCount; index++)
         {
-            card.IsHighlighted = index % 2 == 0;
+            card.SetHighlighted(index % 2 == 0);
             await Task.Delay(TimeSpan.FromMilliseconds(intervalMilliseconds));
         }
 
-        card.IsHighlighted = false;
+        card.SetHighlighted(false);
     }
 
     private JavaInstallation? FindInstallation(string home) =>
@@ -246,7 +219,7 @@ public sealed partial class HomePage : Page
             FontFamily = (FontFamily)Application.Current.Resources["SymbolThemeFontFamily"],
             FontSize = 14,
             Glyph = "\uE946",
-            Foreground = GetBrush("StatusNeutralForegroundBrush", "StatusNeutralForegroundBrush")
+            Foreground = GetBrush("StatusNeutralForegroundBrush")
         };
         AutomationProperties.SetName(guideIcon, "Java 状态说明");
         ToolTipService.SetToolTip(guideIcon, new TextBlock
@@ -356,11 +329,11 @@ public sealed partial class HomePage : Page
         commandBar.PrimaryCommands.Add(BuildStatusAppBarButton(
             "设置 JAVA_HOME",
             "\uE943",
-            async () => await EnvironmentOperationPanel.SetJavaHomeAsync(this, null)));
+            () => RunSetJavaHomeDialogAsync(CurrentJavaHome(EnvironmentScope.User) ?? string.Empty, null, EnvironmentVariables.Java11OrLaterHomeHint)));
         commandBar.PrimaryCommands.Add(BuildStatusAppBarButton(
             "写入 PATH",
             "\uE70E",
-            async () => await EnvironmentOperationPanel.SetPathAsync(this, null)));
+            () => RunPathTargetDialogAsync(CurrentJavaHome(EnvironmentScope.User) ?? string.Empty, null, EnvironmentVariables.PathTargetHint)));
         AutomationProperties.SetAutomationId(commandBar, "JavaStatusPopupCommandBar");
         return commandBar;
     }
@@ -386,11 +359,11 @@ public sealed partial class HomePage : Page
             }
             catch (IOException ex)
             {
-                await EnvironmentOperationPanel.ShowWarningsAsync(this, [ex.Message]);
+                ShowMessage(ex.Message, InfoBarSeverity.Warning);
             }
             catch (UnauthorizedAccessException ex)
             {
-                await EnvironmentOperationPanel.ShowWarningsAsync(this, [ex.Message]);
+                ShowMessage(ex.Message, InfoBarSeverity.Warning);
             }
         };
 
@@ -458,12 +431,12 @@ public sealed partial class HomePage : Page
         }
 
         var sourceCard = _items.FirstOrDefault(i => PathsEqual(
-            i.Installation.HomePath,
-            e.SourceHomePath));
+            i.Installation?.HomePath,
+            e.SourceInstallationId));
         // The index is read now, while the source card is still in the list.
         var sourcePosition = _items.ToList().FindIndex(i => PathsEqual(
-            i.Installation.HomePath,
-            e.SourceHomePath));
+            i.Installation?.HomePath,
+            e.SourceInstallationId));
         if (sourcePosition >= 0)
         {
             _pendingUpdatePositions[e.InstalledPath] = sourcePosition;
@@ -474,47 +447,14 @@ public sealed partial class HomePage : Page
             CreateNotificationItem(e, sourceCard?.Installation));
     }
 
-    private async void Operations_CollectionChanged(
-        object? sender,
-        NotifyCollectionChangedEventArgs e)
-    {
-        if (e.Action != NotifyCollectionChangedAction.Add)
-        {
-            return;
-        }
-
-        // Only Add events are handled, so NewItems is set here. Operations other than updates with
-        // a known install path are ignored.
-        for (var index = 0; index < e.NewItems!.Count; index++)
-        {
-            if (e.NewItems[index] is not JavaOperation
-                {
-                    Kind: JavaOperationKind.Update,
-                    InstalledPath: { } installedPath
-                } operation)
-            {
-                continue;
-            }
-
-            // Finished may be raised off the UI thread, so the card swap is queued on the page
-            // dispatcher. The path and operation are captured per item so each handler swaps its
-            // own card.
-            operation.Finished += (_, _) => _ = DispatcherQueue.TryEnqueue(
-                DispatcherQueuePriority.Normal,
-                () => ReplaceUpdateCardInPlace(
-                    installedPath,
-                    operation));
-        }
-    }
-
     /// <summary>
     /// Swaps the card at the same list index rather than removing and re-adding it, so the list
     /// keeps its order and scroll position. The old card is disposed before the slot is
     /// overwritten, and nothing happens if no card matches the path.
     /// </summary>
     private void ReplaceUpdateCardInPlace(
-        string installationId,
-        JavaOperation operation)
+        string? installationId,
+        JavaOperation? operation)
     {
         if (installationId is null)
         {
@@ -522,7 +462,7 @@ public sealed partial class HomePage : Page
         }
 
         var index = _items.ToList().FindIndex(card => PathsEqual(
-            card.Installation.HomePath,
+            card.Installation?.HomePath,
             installationId));
         if (index < 0)
         {
@@ -530,7 +470,7 @@ public sealed partial class HomePage : Page
         }
 
         var oldItem = _items[index];
-        var newItem = new JavaInstallationCard(oldItem.Installation, operation);
+        var newItem = new JavaInstallationCard(oldItem.Installation!, operation);
         oldItem.Dispose();
         _items[index] = newItem;
     }
@@ -544,7 +484,7 @@ public sealed partial class HomePage : Page
         foreach (var (path, completion) in _pendingCompletionReveals.ToArray())
         {
             var card = _items.FirstOrDefault(item => PathsEqual(
-                item.Installation.HomePath,
+                item.Installation?.HomePath,
                 path));
             if (card is not null)
             {
@@ -582,7 +522,7 @@ public sealed partial class HomePage : Page
     /// </summary>
     private static string GetRuntimeName(JavaRelease release) => release.Distribution switch
     {
-        JavaDistribution.AdoptiumTemurin => release.Vendor,
+        JavaDistribution.Temurin => release.Vendor,
         JavaDistribution.JetBrainsRuntime when !string.IsNullOrWhiteSpace(release.Variant) => "JetBrains Java " + release.Variant,
         _ => JavaDistributionDisplay.GetName(release.Distribution)
     };

@@ -9,6 +9,7 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 
 namespace BrivoTor.Pages;
@@ -39,7 +40,7 @@ public sealed partial class HomePage : Page
     {
         InitializeComponent();
 
-        var services = App.Current.Services;
+        var services = ((App)Application.Current).Services;
         _configService = services.GetRequiredService<IAppConfigService>();
         _environmentService = services.GetRequiredService<IEnvironmentService>();
         _deletionService = services.GetRequiredService<IJavaDeletionService>();
@@ -53,11 +54,11 @@ public sealed partial class HomePage : Page
         _telemetry = services.GetRequiredService<IDesktopTelemetry>();
 
         InstallationList.ItemsSource = _items;
-        _operationManager.Operations.CollectionChanged += Operations_CollectionChanged;
+        ((INotifyCollectionChanged)_operationManager.Operations).CollectionChanged += Operations_CollectionChanged;
         _operationManager.OperationCompleted += OperationManager_OperationCompleted;
         BuildSortMenu();
 
-        SetLoadingStage(OperationProgressStates.InspectingInstallations);
+        SetLoadingStage(AppText.HomeLoadingScanning, AppText.HomeLoadingScanningDetail);
         SetLoadingState(true);
         UpdateInstallationActionAvailability();
 
@@ -72,126 +73,25 @@ public sealed partial class HomePage : Page
     }
 
     /// <summary>
-    /// Loads discovery first and release information after the user can already work with local installations.
-    /// </summary>
-    private async void HomePage_Loaded(object sender, RoutedEventArgs e)
-        => await RefreshLocalThenUpdatesAsync();
-
-    /// <summary>
-    /// Reloads installations from disk, either in the background or with the loading state visible.
-    /// </summary>
-    /// <param name="checkForUpdates">True to also look up the latest release of each installation.</param>
-    /// <param name="showLoadingState">True to replace the list with the loading state while loading; false to leave the existing list visible.</param>
-    /// <returns>A task that completes when discovery has finished and the list reflects the new data.</returns>
-    public async Task RefreshAsync(bool checkForUpdates = false, bool showLoadingState = false)
-    {
-        // Only one refresh-type action runs at a time. A call made while another is in progress
-        // returns without doing anything.
-        if (!TryBeginRefresh(out var cancellationToken))
-        {
-            return;
-        }
-
-        try
-        {
-            if (showLoadingState)
-            {
-                SetLoadingState(true);
-            }
-            else
-            {
-                SetRefreshingState(true);
-            }
-
-            _config = await _configService.LoadAsync(cancellationToken);
-            cancellationToken.ThrowIfCancellationRequested();
-
-            // An explicit root that leaves no visible roots would strand the user with nothing to
-            // pick, so the configuration falls back to the standard locations.
-            if (_config.HasExplicitInstallationRoot && !_config.HasVisibleInstallationRoots)
-            {
-                _config = await _configService.ResetToStandardLocationsAsync(cancellationToken);
-                cancellationToken.ThrowIfCancellationRequested();
-            }
-
-            RefreshLocationMenu();
-
-            var discovered = await LoadInstallationsAsync(cancellationToken);
-            cancellationToken.ThrowIfCancellationRequested();
-            // Only a refresh that also checks for updates keeps the previous release data. A plain
-            // refresh replaces the list with discovery results alone.
-            _allInstallations = checkForUpdates ? PreserveUpdateMetadata(discovered) : discovered;
-            RefreshEnvironmentShellProfiles();
-            UpdateManagementState();
-
-            if (checkForUpdates)
-            {
-                await BeginUpdateCheckStatusAsync(cancellationToken);
-                await LoadUpdatesAsync(cancellationToken, announceCompletion: true);
-            }
-
-            // Checked once more after the update lookup so a superseded refresh does not re-render
-            // the list with stale data.
-            cancellationToken.ThrowIfCancellationRequested();
-            SetLoadingState(false);
-            ApplyFilterAndSort();
-        }
-        finally
-        {
-            // Clears the loading and refreshing states on every exit path, including cancellation,
-            // so the page never stays stuck in a busy state.
-            SetLoadingState(false);
-            SetRefreshingState(false);
-            _refreshCancellation?.Dispose();
-            _refreshCancellation = null;
-
-            // Operation completions that arrived during the refresh are held back, then shown once
-            // the list is stable.
-            DrainCompletedOperationReveals();
-        }
-    }
-
-    /// <summary>
     /// Switches the active installation root and reloads installations under the new location.
     /// </summary>
     /// <param name="rootPath">The root path to make active; must be one of the configured roots.</param>
     /// <returns>True when the root switch and the follow-up reload both completed without the operation being superseded.</returns>
     public async Task<bool> OpenLocationAsync(string rootPath)
     {
-        if (!TryBeginRefresh(out _))
-        {
-            return false;
-        }
-
         try
         {
             // This switch is a deliberate configuration action, so running operations are cancelled rather than left
             // working under a new discovery root.
             _operationManager.CancelAll();
             _updateCheckCancellation?.Cancel();
-            // TryBeginRefresh is relied on to have created _refreshCancellation, so the
-            // null-forgiving access depends on that call succeeding first.
-            _config = await _configService.SetActiveRootAsync(rootPath, _refreshCancellation!.Token);
-            if (!await PerformRefreshAsync(
-                showLoadingState: true,
-                cancellationToken: _refreshCancellation.Token,
-                releaseRefreshSupervisor: true))
-            {
-                return false;
-            }
-
-            return true;
+            return await SetActiveRootAsync(rootPath);
         }
         catch (OperationCanceledException)
         {
             // Cancellation here means the switch was superseded, and it is reported as false
             // rather than thrown.
             return false;
-        }
-        finally
-        {
-            _refreshCancellation?.Dispose();
-            _refreshCancellation = null;
         }
     }
 
@@ -216,32 +116,20 @@ public sealed partial class HomePage : Page
         bool announceCompletion,
         CancellationToken parentCancellationToken = default)
     {
-        if (!TryBeginRefresh(out _))
-        {
-            return;
-        }
-
         try
         {
-            _managementConfirmationItem = null;
             // Rebuilds the list with its own releases, giving a fresh array before the lookup
             // merges new results into it.
             _allInstallations = PreserveUpdateMetadata(_allInstallations);
 
-            await BeginUpdateCheckStatusAsync(_refreshCancellation!.Token);
-            await LoadUpdatesAsync(_refreshCancellation.Token, announceCompletion);
+            await CheckUpdateStatusesAsync(parentCancellationToken, announceCompletion);
             ApplyFilterAndSort();
         }
         catch (OperationCanceledException)
         {
             // A cancelled update check leaves its status panel in a cancelled state instead of
             // reporting partial counts.
-            CompleteUpdateCheckCancellation();
-        }
-        finally
-        {
-            _refreshCancellation?.Dispose();
-            _refreshCancellation = null;
+            ResetUpdateCheckStatus();
         }
     }
 
@@ -249,36 +137,35 @@ public sealed partial class HomePage : Page
     {
         var fetchStopwatch = System.Diagnostics.Stopwatch.StartNew();
         var progress = new Progress<JavaUpdateLookupProgress>(UpdateUpdateCheckProgress);
-        var updateResult = await _updateLookupService.CheckAsync(_allInstallations, progress, cancellationToken);
+        var updateResult = await _updateLookupService.LookupAsync(_allInstallations, progress, cancellationToken);
         cancellationToken.ThrowIfCancellationRequested();
 
-        MergeInstallationUpdates(updateResult.Installations);
+        _allInstallations = _allInstallations.Select(item => ApplyRefreshedRelease(item, updateResult.SuccessfulReleases)).ToArray();
         // Counters add up rather than being set, because RefreshAsync and StartUpdateCheckAsync
         // both reset them through BeginUpdateCheckStatusAsync before a lookup.
-        _updateCheckStartedCount += updateResult.CheckedCount;
-        _updateCheckSuccessfulCount += updateResult.SucceededCount;
-        _updateCheckSkippedCount += updateResult.Skipped.Count;
-        _updateCheckFailedCount += updateResult.Failures.Count;
+        _updateCheckStartedCount += updateResult.CheckedGroupCount + updateResult.FailedGroupCount;
+        _updateCheckSuccessfulCount += updateResult.CheckedGroupCount;
+        _updateCheckFailedCount += updateResult.FailedGroupCount;
+        _updateCheckCompletedFailures = [.. _updateCheckCompletedFailures, .. updateResult.Failures];
         fetchStopwatch.Stop();
 
         if (announceCompletion)
         {
-            StopUpdateCheckStopwatch();
+            _updateCheckStopwatch?.Stop();
 
-            _telemetry.CaptureUpdateCheck(new
+            _telemetry.Capture(UpdateCheckTelemetryEvent, new Dictionary<string, object?>
             {
-                scope = _updateCheckIncludesSecondaryUpdateCheck ? "all" : "primary",
-                started = _updateCheckStartedCount,
-                succeeded = _updateCheckSuccessfulCount,
-                skipped = _updateCheckSkippedCount,
-                failed = _updateCheckFailedCount,
-                updates = CountVisibleUpdates(_allInstallations),
-                duration_ms = _updateCheckStopwatch?.ElapsedMilliseconds ?? 0
+                ["scope"] = _updateCheckIncludesSecondaryUpdateCheck ? "all" : "primary",
+                ["started"] = _updateCheckStartedCount,
+                ["succeeded"] = _updateCheckSuccessfulCount,
+                ["skipped"] = _updateCheckSkippedCount,
+                ["failed"] = _updateCheckFailedCount,
+                ["updates"] = _allInstallations.Count(item => item.IsUpdateAvailable),
+                ["duration_ms"] = _updateCheckStopwatch?.ElapsedMilliseconds ?? 0
             });
-            _telemetry.TrackSuccess(DesktopFeature.UpdateCheck, DesktopSurface.Operations, _updateCheckStopwatch);
 
             ShowUpdateCheckResult(
-                CountVisibleUpdates(_allInstallations),
+                _allInstallations.Count(item => item.IsUpdateAvailable),
                 _updateCheckFailedCount,
                 _updateCheckIncludesSecondaryUpdateCheck ? _updateCheckCompletedFailures : updateResult.Failures);
         }
@@ -286,17 +173,14 @@ public sealed partial class HomePage : Page
 
     private async Task BeginUpdateCheckStatusAsync(CancellationToken cancellationToken)
     {
-        _updateCheckCancellationNotice?.Invalidate();
-        _updateCheckCancellationNotice = null;
-        _updateCheckSucceeded = false;
-        _updateCheckIncludesSecondaryUpdateCheck = _settingsService.Settings.AllowSecondaryUpdateCheck;
+        _updateCheckIncludesSecondaryUpdateCheck = _settingsService.Get(SettingsKeys.AllowSecondaryUpdateCheck, false);
         _updateCheckCompletedFailures = [];
         _updateCheckStartedCount = 0;
         _updateCheckSuccessfulCount = 0;
         _updateCheckSkippedCount = 0;
         _updateCheckFailedCount = 0;
-        StartUpdateCheckStopwatch();
-        await ShowUpdateCheckStatusPanelAsync(cancellationToken);
+        _updateCheckStopwatch = System.Diagnostics.Stopwatch.StartNew();
+        await PrepareUpdateCheckStatusPanelAsync(cancellationToken);
     }
 
     private void UpdateUpdateCheckProgress(JavaUpdateLookupProgress value)
@@ -449,9 +333,9 @@ public sealed partial class HomePage : Page
     private ImageSource GetProviderIconSource(JavaUpdateProvider provider)
     {
         var iconUri = new Uri(GetProviderIconUri(provider));
-        // Only the Sdkman asset is a PNG, so it is decoded as a bitmap at 60 px, twice its 30 px
-        // display size. The other providers use SVG sources.
-        return provider == JavaUpdateProvider.Sdkman
+        // The Foojay and Sdkman assets are PNGs, so they are decoded as bitmaps at 60 px, twice
+        // their 30 px display size. GitHub uses an SVG source.
+        return provider is JavaUpdateProvider.Foojay or JavaUpdateProvider.Sdkman
             ? new BitmapImage { UriSource = iconUri, DecodePixelWidth = 60 }
             : new SvgImageSource { UriSource = iconUri };
     }
@@ -475,11 +359,9 @@ public sealed partial class HomePage : Page
 
     private async Task ShowUpdateCheckStatusPanelAsync(CancellationToken cancellationToken)
     {
-        CancelUpdateCheckStatusTransitions();
         // Captures the transition version so a hide that starts during the entrance animation
         // wins. HideUpdateCheckStatusPanel increments the version.
         var transitionVersion = _updateCheckStatusTransitionVersion;
-        _updateCheckStatusHideTime = null;
         // An already visible panel is not animated again, so back-to-back checks do not restart
         // the entrance.
         if (UpdateCheckStatusPanel.Visibility == Visibility.Visible)
@@ -488,10 +370,7 @@ public sealed partial class HomePage : Page
         }
 
         CheckUpdatesButton.Visibility = Visibility.Collapsed;
-        SetProgressPanelVisible(UpdateCheckStatusPanel, false, false);
-        await ProgressPanelAnimations.StartExpandAsync(
-            UpdateCheckStatusPanel,
-            "UpdateCheckStatusEntranceStoryboard");
+        await BeginUpdateCheckStatusTransitionAsync(cancellationToken);
         if (cancellationToken.IsCancellationRequested
             || transitionVersion != _updateCheckStatusTransitionVersion)
         {
@@ -512,28 +391,9 @@ public sealed partial class HomePage : Page
         _ = CollapseUpdateCheckStatusPanelAsync(transitionVersion);
     }
 
-    private async Task CollapseUpdateCheckStatusPanelAsync(int transitionVersion)
-    {
-        SetProgressPanelVisible(UpdateCheckStatusPanel, true, false);
-        await ProgressPanelAnimations.StartCollapseAsync(
-            UpdateCheckStatusPanel,
-            "UpdateCheckStatusDismissalStoryboard",
-            updatePhysicalLayout: false);
-        // A newer show or hide started during the animation, so this collapse leaves the panel
-        // alone.
-        if (transitionVersion != _updateCheckStatusTransitionVersion)
-        {
-            return;
-        }
-
-        UpdateCheckStatusPanel.Visibility = Visibility.Collapsed;
-        SetProgressPanelVisible(UpdateCheckStatusPanel, false, false);
-        ShowCheckUpdatesButton();
-    }
-
     private async void CheckUpdates_Click(object sender, RoutedEventArgs e)
     {
-        _telemetry.TrackClick(DesktopFeature.UpdateCheck, DesktopSurface.Operations);
+        _telemetry.Capture(UpdateCheckClickTelemetryEvent);
         await StartUpdateCheckAsync(announceCompletion: true);
     }
 
@@ -578,7 +438,7 @@ public sealed partial class HomePage : Page
 
         // A system notification is sent only when the window is in the background, where the
         // in-app tip may go unseen.
-        if (!App.Current.MainWindow.IsForegroundWindow)
+        if (!((App)Application.Current).MainWindow.IsForegroundWindow)
         {
             _userNotificationService.TryShow(
                 UserNotificationTrigger.JavaUpdatesFound,
@@ -620,9 +480,9 @@ public sealed partial class HomePage : Page
             HorizontalAlignment = HorizontalAlignment.Left,
             Padding = new Thickness(0)
         };
-        AutomationProperties.SetAutomationId(button, UiElementNames.TeachingTipSettingsLink.Id);
+        AutomationProperties.SetAutomationId(button, "TeachingTipSettingsLink");
         AutomationProperties.SetName(button, "Open GitHub lookup settings");
-        button.Click += OpenGitHubTokenSettings_Click;
+        button.Click += ConfigureGitHubToken_Click;
         content.Children.Add(button);
         return content;
     }
@@ -630,7 +490,7 @@ public sealed partial class HomePage : Page
     private async void OpenGitHubTokenSettings_Click(object sender, RoutedEventArgs e)
     {
         UpdateCheckTeachingTip.IsOpen = false;
-        await App.Current.MainWindow.NavigateWithShellSelectionAsync(typeof(SettingsPage), forward: true);
+        await ((App)Application.Current).MainWindow.ShowGitHubTokenSettingsAsync();
     }
 
     private void BuildLocationMenu()

@@ -7,10 +7,8 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using BrivoTor.Controls;
 using BrivoTor.Models;
-using BrivoTor.Resources.Localization;
+using BrivoTor.Localization;
 using BrivoTor.Services;
-using BrivoTor.Services.Interfaces;
-using BrivoTor.Services.Shared;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -110,7 +108,7 @@ public sealed partial class HomePage : Page
 
     private async void Location_Click(object sender, RoutedEventArgs e)
     {
-        if (!await TrySelectInstallationLocationAsync())
+        if ((sender as FrameworkElement)?.Tag is not string rootPath || !await OpenLocationAsync(rootPath))
         {
             return;
         }
@@ -119,46 +117,9 @@ public sealed partial class HomePage : Page
         await RefreshAsync();
     }
 
-    private async void AddLocation_Click(object sender, RoutedEventArgs e)
+    private void AddLocation_Click(object sender, RoutedEventArgs e)
     {
-        var views = _installationLocationOptions.Select(BuildStatusItemView).ToList();
-        var dialogContent = new StartupOptionsDialogContent(views)
-        {
-            SelectionMode = ListViewSelectionMode.Single,
-            RenderTransformOrigin = new Windows.Foundation.Point(0.5, 0),
-            RenderTransform = new CompositeTransform()
-        };
-
-        var dialog = new ContentDialog
-        {
-            Title = AppLocalization.Instance.Get(AppStringKeys.DefaultJavaLocationTitle),
-            Content = dialogContent,
-            PrimaryButtonText = AppLocalization.Instance.Get(AppStringKeys.DialogOk),
-            CloseButtonText = AppLocalization.Instance.Get(AppStringKeys.DialogCancel),
-            DefaultButton = ContentDialogButton.Primary,
-            IsPrimaryButtonEnabled = false,
-            XamlRoot = Content.XamlRoot,
-            Style = (Style)Resources["DefaultContentDialogStyle"]
-        };
-
-        dialogContent.SelectionChanged += (_, _) =>
-        {
-            // OK stays disabled until a row is selected. A SelectedIndex of -1 means nothing is
-            // selected.
-            dialog.IsPrimaryButtonEnabled = dialogContent.SelectedIndex >= 0;
-        };
-
-        // The dialog result is not checked. The location picker below runs whether the user
-        // pressed OK or Cancel.
-        await dialog.ShowAsync(ContentDialogPlacement.Popup);
-
-        if (!await TrySelectInstallationLocationAsync())
-        {
-            return;
-        }
-
-        ApplyFilterAndSort();
-        await RefreshAsync();
+        ImportRootAsync();
     }
 
     private void Sort_Click(object sender, RoutedEventArgs e)
@@ -431,7 +392,7 @@ public sealed partial class HomePage : Page
         // itself is deferred and is skipped if a newer transition has started.
         element.IsHitTestVisible = false;
         element.Opacity = 0;
-        _ = CollapseAfterStateTransitionAsync(element, transitionVersion);
+        _ = CollapseAfterTransitionAsync(element, transitionVersion);
     }
 
     private async Task CollapseAfterStateTransitionAsync(
@@ -455,19 +416,14 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        // A folder deleted outside the app marks the card as removed instead of trying to open it.
-        if (!Directory.Exists(card.Installation.HomePath))
+        // A folder deleted outside the app gets a hint instead of an attempt to open it.
+        if (!Directory.Exists(card.HomePath))
         {
-            card.IsInstallationRemoved = true;
+            ShowMessage(AppText.HomeInstallationFolderMissing, InfoBarSeverity.Warning);
             return;
         }
 
-        if (!card.OpenInstallationFolderCommand.CanExecute(null))
-        {
-            return;
-        }
-
-        await card.OpenInstallationFolderCommand.ExecuteAsync(null);
+        await OpenHomeFolderAsync(card.HomePath);
     }
 
     public void RevealInstallation(string homePath)
@@ -499,19 +455,14 @@ public sealed partial class HomePage : Page
         });
     }
 
-    private async void Update_Click(object sender, RoutedEventArgs e)
+    private void Update_Click(object sender, RoutedEventArgs e)
     {
-        if ((sender as FrameworkElement)?.Tag is not JavaInstallationCard card)
+        if ((sender as FrameworkElement)?.Tag is not JavaInstallationCard)
         {
             return;
         }
 
-        if (!card.UpdateCommand.CanExecute(null))
-        {
-            return;
-        }
-
-        await card.UpdateCommand.ExecuteAsync(null);
+        UpdateInstallation_Click(sender, e);
     }
 
     private void CancelOperation_Click(object sender, RoutedEventArgs e)
@@ -548,14 +499,11 @@ public sealed partial class HomePage : Page
         return value ? Microsoft.UI.Xaml.Visibility.Collapsed : Microsoft.UI.Xaml.Visibility.Visible;
     }
 
-    private async Task AwaitWithDelayedStatusAsync(string message, Task operation)
-    {
-        await operation;
-    }
+    private void ShowMessage(string message, InfoBarSeverity severity) => ShowMessage(string.Empty, message, severity);
 
-    private void ShowMessage(string message, InfoBarSeverity severity)
+    private void ShowMessage(string title, string message, InfoBarSeverity severity = InfoBarSeverity.Informational)
     {
-        PageInfoBar.Title = string.Empty;
+        PageInfoBar.Title = title;
         PageInfoBar.Message = message;
         PageInfoBar.Severity = severity;
         PageInfoBar.ActionButton = null;
@@ -566,34 +514,6 @@ public sealed partial class HomePage : Page
     private void PageInfoBar_Closed(InfoBar sender, InfoBarClosedEventArgs args)
     {
         PageInfoBar.Visibility = Visibility.Collapsed;
-    }
-
-    /// <summary>
-    /// Returns true to go ahead: either there is no conflict, or the user confirmed. Close is the
-    /// default button, so pressing Enter cancels the install.
-    /// </summary>
-    private async Task<bool> ShowInstallTargetConflictAsync(
-        JavaRelease release,
-        string rootPath,
-        JavaInstallation sourceInstallation)
-    {
-        var target = GetInstallTargetConflictMessage(release, rootPath, sourceInstallation);
-        if (target is null)
-        {
-            return true;
-        }
-
-        var dialog = new ContentDialog
-        {
-            Title = AppLocalization.Instance.Get(AppStringKeys.InstallTargetExistsTitle),
-            Content = BuildInstallTargetConflictContent(target),
-            PrimaryButtonText = AppLocalization.Instance.Get(AppStringKeys.DialogOk),
-            CloseButtonText = AppLocalization.Instance.Get(AppStringKeys.DialogCancel),
-            DefaultButton = ContentDialogButton.Close,
-            XamlRoot = Content.XamlRoot
-        };
-
-        return await dialog.ShowAsync() == ContentDialogResult.Primary;
     }
 
     private string? GetInstallTargetConflictMessage(
@@ -700,18 +620,14 @@ public sealed partial class HomePage : Page
 
     private static bool PathsEqual(string? left, string? right)
     {
-        // A null or blank path never equals anything, not even another blank path.
-        if (string.IsNullOrWhiteSpace(left) || string.IsNullOrWhiteSpace(right))
+        // A null, blank or malformed path never equals anything, not even another blank path.
+        if (left is null || right is null || !TryNormalizePath(left, out var normalizedLeft) || !TryNormalizePath(right, out var normalizedRight))
         {
             return false;
         }
 
         // Paths are made full and a trailing separator is dropped, then compared ignoring case.
-        // For example, C:\Java\jdk\ and c:\java\JDK are treated as equal. GetFullPath throws on a
-        // malformed path.
-        return string.Equals(
-            Path.GetFullPath(left).TrimEnd(Path.DirectorySeparatorChar),
-            Path.GetFullPath(right).TrimEnd(Path.DirectorySeparatorChar),
-            StringComparison.OrdinalIgnoreCase);
+        // For example, C:\Java\jdk\ and c:\java\JDK are treated as equal.
+        return string.Equals(normalizedLeft, normalizedRight, StringComparison.OrdinalIgnoreCase);
     }
 }

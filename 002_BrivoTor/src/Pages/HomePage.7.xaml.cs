@@ -11,28 +11,6 @@ namespace BrivoTor.Pages
     public sealed partial class HomePage : Page
     {
         /// <summary>
-        /// Maps a bool to Visibility for one-way bindings; anything that is not a boxed true,
-        /// including null, counts as false and hides the element.
-        /// </summary>
-        private sealed class BoolToVisibilityConverter : IValueConverter
-        {
-            public object Convert(object value, Type targetType, object parameter, string language)
-            {
-                return BoolToVisibility(value is bool flag && flag);
-            }
-
-            /// <summary>
-            /// Must exist to satisfy IValueConverter even though no two-way binding reaches it.
-            /// </summary>
-            public object ConvertBack(object value, Type targetType, object parameter, string language)
-            {
-                // Only OneTime and OneWay bindings use this converter, so the binding engine never
-                // needs to convert back.
-                throw new NotSupportedException();
-            }
-        }
-
-        /// <summary>
         /// Binds to the card object itself rather than a DataContext, so each element tracks its
         /// own card even when reused outside an ItemsControl template.
         /// </summary>
@@ -56,7 +34,7 @@ namespace BrivoTor.Pages
         {
             // One converter instance is shared by every visibility binding on this card, which
             // works because it holds no state.
-            var visibility = new BoolToVisibilityConverter();
+            var visibility = SharedBoolToVisibility;
 
             var displayNameText = new SelectableText();
             Bind(displayNameText, SelectableText.TextProperty, card, nameof(JavaInstallationCard.DisplayName), BindingMode.OneTime);

@@ -1,7 +1,6 @@
-using BrivoTor.Helpers;
+using BrivoTor.Controls;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using BrivoTor.ViewModels;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -20,15 +19,7 @@ public sealed partial class HomePage : Page
     /// One shared converter instance serves every visibility binding built in this page; it holds
     /// no state, so sharing is harmless.
     /// </summary>
-    private static readonly IValueConverter BoolToVisibilityConverter = new BoolToVisibilityValueConverter();
-
-    public HomePage()
-    {
-        InitializeComponent();
-    }
-
-    public static Visibility BoolToVisibility(bool value) =>
-        value ? Visibility.Visible : Visibility.Collapsed;
+    private static readonly IValueConverter SharedBoolToVisibility = new BoolToVisibilityValueConverter();
 
     /// <summary>
     /// Builds one card in code; no binding has a Source, so every path resolves against the
@@ -135,7 +126,7 @@ public sealed partial class HomePage : Page
     {
         // Every visibility binding is one-way from a bool property, so ConvertBack is never
         // reached through these bindings.
-        Bind(target, UIElement.VisibilityProperty, path, BindingMode.OneWay, BoolToVisibilityConverter);
+        Bind(target, UIElement.VisibilityProperty, path, BindingMode.OneWay, SharedBoolToVisibility);
     }
 
     private sealed partial class BoolToVisibilityValueConverter : IValueConverter

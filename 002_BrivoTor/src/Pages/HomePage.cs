@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using BrivoTor.Configuration;
-using BrivoTor.Helpers;
+using BrivoTor.Controls;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI;
@@ -67,9 +67,16 @@ public sealed partial class HomePage : Page
         JavaEnvironmentState State,
         string Title,
         string Value,
-        string DetailPath,
-        string JavaHomePath,
-        string PathEntry,
+        string? DetailPath,
+        string? JavaHomePath,
+        string? PathEntry,
         JavaInstallation? Installation,
-        bool IsEffective);
+        bool IsEffective)
+    {
+        public string VariableName => Kind == JavaEnvironmentKind.Path ? "Path" : "JAVA_HOME";
+        public string DisplayName => Title;
+        public string? ExpandedPath { get; init; }
+        public bool HasRecoveryActions => Kind == JavaEnvironmentKind.TempCleanup
+            || State is JavaEnvironmentState.Mismatch or JavaEnvironmentState.Broken;
+    }
 }
