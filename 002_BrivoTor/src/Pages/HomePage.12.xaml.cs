@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using System.Collections.Concurrent;
@@ -39,26 +40,26 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        MenuFlyoutSelection<KeyValuePair<JavaDistribution, string>>? vendor = new(
+        MenuFlyoutSelection<KeyValuePair<JavaDistribution, string>> vendor = new(
             Strings.AddDialog_Distribution_Title,
-            Strings.AddDialog_Distribution_Placeholder,
-            minDropdownWidth: 320,
-            descriptionSelector: item => item.Value);
+            "Dialog.Distribution",
+            320,
+            item => item.Value);
         vendor.SetItems(SupportedDistributions);
 
-        MenuFlyoutSelection<string>? variant = new(
+        MenuFlyoutSelection<string> variant = new(
             Strings.AddDialog_Variant_Title,
-            Strings.AddDialog_Variant_Placeholder,
-            minDropdownWidth: 320,
-            descriptionSelector: item => item);
+            "Dialog.Variant",
+            320,
+            item => item);
         variant.SetItems(JbrVariants);
         variant.Visibility = Visibility.Collapsed;
 
-        MenuFlyoutSelection<int>? major = new(
+        MenuFlyoutSelection<int> major = new(
             Strings.AddDialog_Major_Title,
-            Strings.AddDialog_Major_Placeholder,
-            minDropdownWidth: 320,
-            descriptionSelector: item => item.ToString());
+            "Dialog.Major",
+            320,
+            item => item.ToString());
         major.IsEnabled = false;
 
         TextBlock metadataStatus = new() { Visibility = Visibility.Collapsed };
@@ -71,7 +72,7 @@ public sealed partial class HomePage : Page
         TextBlock licenseHeading = new()
         {
             Text = Strings.AddDialog_License_Heading,
-            Style = (Style)Application.Current.Resources[StyleTokens.BodyStrongTextBlockStyle]
+            Style = (Style)Application.Current.Resources["BodyStrongTextBlockStyle"]
         };
         TextBlock licenseSummary = new()
         {
@@ -173,242 +174,274 @@ public sealed partial class HomePage : Page
         AutomationProperties.SetName(licenseConsent, Strings.AddDialog_License_ConsentAutomation);
 
         CancellationTokenSource metadataCancellation = new();
-        JbrRelease? selectedRelease = null;
-        // The status line is shown only in development mode, but an unexpected exception turns it
-        // on for the rest of this dialog.
+        JavaRelease? selectedRelease = null;
+        // The status line is shown only in development mode.
         bool showMetadataStatus = ((App)Application.Current).IsDevelopmentMode;
 
-        void ApplyVendorSelection()
+        void showMetadataProgress(string text)
         {
-            JavaDistribution distribution = vendor.SelectedItem.Key;
-            variant.Visibility = Visibility.Collapsed;
-            string? selectedVariant = default;
-            if (distribution == JavaDistribution.Jbr)
-            {
-                variant.Visibility = Visibility.Visible;
-                // Only the Jbr distribution has variants. For every other vendor the variant stays
-                // null and its selector stays hidden.
-                selectedVariant = variant.SelectedItem;
-            }
-
-            IReadOnlyList<int> versions = _metadataService.GetSupportedFeatureVersions(distribution);
-            major.SetItems(versions, selectedIndex: 0);
-            major.IsEnabled = true;
-            AutomationProperties.SetAutomationId(major.Control, $"Dialog.Major.{distribution}");
-
-            // Assumes the service returns at least one version for every distribution. Index 0 is
-            // both the preselected item and the one requested here.
-            LoadMetadataAsync(distribution, selectedVariant, versions[0], isInitialSelection: true);
+            detailsHost.Visibility = Visibility.Visible;
+            detailsLoadingText.Text = text;
+            detailsLoadingSection.Opacity = 1;
+            licenseSection.Visibility = Visibility.Collapsed;
+            licenseSection.Opacity = 0;
         }
 
-        int metadataVersion = 0;
-        vendor.SelectionChanged += (_, _) => ApplyVendorSelection();
-
-        async void LoadMetadataAsync(
-            JavaDistribution distribution,
-            string? variant,
-            int requestedVersion,
-            bool isInitialSelection = false)
+        // Install needs both a loaded release and an explicit tick of the licence consent.
+        void updateLicenseConsent()
         {
-            // Each load takes a new number. Results, errors and final UI updates from an older
-            // request are dropped once a newer request has started.
-            int currentVersion = ++metadataVersion;
+            dialog.IsPrimaryButtonEnabled = selectedRelease is not null && licenseConsent.IsChecked == true;
+        }
 
-            if (isInitialSelection)
+        void refreshActions()
+        {
+            if (selectedRelease is not null)
             {
-                AnimateDetailsLoadingVisibility(visible: true);
-                licenseSection.Visibility = Visibility.Collapsed;
-                licenseSection.Opacity = 0;
-            }
-            else
-            {
-                AnimateDetailsLoadingVisibility(visible: false);
+                detailsLoadingSection.Opacity = 0;
+                licenseSection.Visibility = Visibility.Visible;
+                licenseSection.Opacity = 1;
             }
 
-            // A panel not yet shown is kept faded out while the new data loads.
-            if (licenseSection.Visibility != Visibility.Visible)
-            {
-                AnimateLicenseFading(visible: false);
-            }
+            updateLicenseConsent();
+        }
 
-            metadataError.IsOpen = false;
-            dialog.IsPrimaryButtonEnabled = false;
-
-            if (showMetadataStatus)
-            {
-                metadataStatus.Text = Strings.AddDialog_LoadingMetadataStatus;
-                metadataStatus.Visibility = Visibility.Visible;
-            }
-
+        void disableDownloadButton()
+        {
             selectedRelease = null;
-            // Consent belongs to a specific release, so it is cleared before every load. A tick
-            // given for the previous release must not carry over.
-            licenseConsent.IsChecked = false;
+            detailsHost.Visibility = Visibility.Collapsed;
+            dialog.IsPrimaryButtonEnabled = false;
+        }
 
+        async Task updateSelectedRelease(CancellationToken cancellationToken)
+        {
+            // The release is cleared and actions refreshed before any await, so the download
+            // button cannot act on the previous selection while the new one loads.
+            selectedRelease = null;
+            refreshActions();
+            if (!vendor.HasSelection)
+            {
+                return;
+            }
+            if (!major.HasSelection)
+            {
+                return;
+            }
+            KeyValuePair<JavaDistribution, string> currentDistribution = vendor.SelectedItem;
+            int currentMajor = major.SelectedItem;
+            showMetadataProgress(LocalizationCatalog.MetadataLoadingRelease);
+            metadataError.IsOpen = false;
             try
             {
-                TaskResult<IReadOnlyList<JbrRelease>> metadataResult = await AwaitWithDelayedStatusAsync(
-                    showLoading: isInitialSelection,
-                    loadTask: _metadataService.GetReleasesAsync(distribution, variant, metadataCancellation.Token));
-
-                // A newer selection started while this one was loading, so this result is stale
-                // and must not touch the dialog.
-                if (currentVersion != metadataVersion)
-                {
-                    return;
-                }
-
-                if (!metadataResult.IsSuccess)
-                {
-                    // On the first load a failure may close the whole dialog and report on the
-                    // page instead. Later failures keep the dialog open and show the inline error.
-                    if (isInitialSelection && AddDialogInvariant.ShouldCloseStartupFailureDialog(metadataStatus.Visibility == Visibility.Visible))
-                    {
-                        metadataError.IsOpen = false;
-                        dialog.Hide();
-                        ShowMessage(Strings.AddDialog_LoadingMetadata, InfoBarSeverity.Error);
-                        return;
-                    }
-
-                    metadataError.Message = $"{Strings.AddDialog_LoadingMetadata}\n{metadataResult.ErrorMessage}";
-                    metadataError.IsOpen = true;
-                    return;
-                }
-
-                JbrRelease[] releases = [.. metadataResult.Value!];
-
-                // The major list is rebuilt from the releases actually returned. For example,
-                // releases for 17, 17 and 21 give the choices 17 and 21.
-                int[] versions = releases
-                    .Select(item => item.FeatureVersion)
-                    .Distinct()
-                    .ToArray();
-                major.SetItems(versions);
-
-                // First throws if no release matches the requested version. The general catch
-                // below then reports it as a load error.
-                JbrRelease? release = releases.First(item => item.FeatureVersion == requestedVersion);
-
+                JavaRelease? release = await _releaseService.GetLatestAsync(currentDistribution.Key, currentMajor, variant.SelectedItem!, cancellationToken);
+                // Results arriving after the selection changed are discarded before they touch
+                // selectedRelease.
+                cancellationToken.ThrowIfCancellationRequested();
                 selectedRelease = release;
-                licenseSummary.Inlines.Clear();
-                licenseSummary.Text = release.LicenseSummary;
-                licenseAgreementText.Inlines.Clear();
-                licenseAgreementText.Text = release.LicenseAgreementText;
-                licenseConsent.IsChecked = false;
-                bool shouldRevealLicenseSection = !AddDialogInvariant.ShouldHideLicensePanelAfterMetadataLoad(
-                    isInitialSelection,
-                    licenseSection.Visibility == Visibility.Visible);
-                if (AddDialogInvariant.ShouldKeepInitialLicensePanelCollapsed(
-                        isInitialSelection,
-                        licenseSection.Visibility == Visibility.Visible))
+                if (release == null)
                 {
-                    licenseSection.Opacity = 0;
+                    disableDownloadButton();
+                    metadataError.Message = LocalizationCatalog.VersionUnavailable;
+                    metadataError.IsOpen = true;
+                    metadataStatus.Text = LocalizationCatalog.VersionUnavailable;
+                    metadataStatus.Visibility = showMetadataStatus ? Visibility.Visible : Visibility.Collapsed;
                 }
-                else if (shouldRevealLicenseSection)
+                else
                 {
-                    AnimateLicenseVisibility(isInitialSelection && licenseSection.Visibility == Visibility.Visible);
-                    AnimateLicenseFading(visible: true);
+                    metadataStatus.Visibility = Visibility.Collapsed;
+                    // A licence carried by the release wins; otherwise it is looked up from
+                    // the catalogue by distribution and version.
+                    JavaLicense currentLicense = release.License ?? JavaLicenseCatalog.Get(release.Distribution, release.Version);
+                    licenseSummary.Text = currentLicense.Summary;
+                    // The agreement text is rebuilt from scratch each time, so the links of
+                    // earlier releases do not accumulate.
+                    licenseAgreementText.Inlines.Clear();
+                    licenseAgreementText.Inlines.Add(new Run { Text = LocalizationCatalog.LicenseAgreementLeading });
+                    Hyperlink licenseLink = new() { NavigateUri = currentLicense.Uri };
+                    AutomationProperties.SetAutomationId(licenseLink, LocalizationCatalog.AutomationLicenseAgreementHyperlink);
+                    licenseLink.Inlines.Add(new Run { Text = currentLicense.Name });
+                    licenseAgreementText.Inlines.Add(licenseLink);
+                    licenseAgreementText.Inlines.Add(new Run { Text = LocalizationCatalog.LicenseAgreementTrailing });
+                    licenseWarning.Title = currentLicense.IsRestricted
+                        ? LocalizationCatalog.LicenseWarningRestrictedTitle
+                        : LocalizationCatalog.LicenseWarningAttentionTitle;
+                    licenseWarning.Message = currentLicense.IsRestricted
+                        ? LocalizationCatalog.LicenseWarningRestrictedMessage
+                        : LocalizationCatalog.LicenseWarningAttentionMessage;
+                    // Restricted licences get the stronger title and message, but the warning
+                    // bar only opens when the licence requires attention.
+                    licenseWarning.IsOpen = currentLicense.RequiresAttention;
+                    // Consent is reset for every newly selected release, so acceptance of one
+                    // licence never carries over to another.
+                    licenseConsent.IsChecked = false;
+                    updateLicenseConsent();
                 }
-
-                if (showMetadataStatus)
-                {
-                    metadataStatus.Text = string.Format(
-                        CultureInfo.CurrentCulture,
-                        Strings.AddDialog_MetadataReadyFormat,
-                        release.FeatureVersion,
-                        release.Variant.Name);
-                    metadataStatus.Visibility = Visibility.Visible;
-                }
+                refreshActions();
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
             }
             catch (Exception ex)
             {
-                // Forces the status line on for later loads so the failure context stays visible.
-                showMetadataStatus = true;
-                metadataError.Message = string.Format(
-                    CultureInfo.CurrentCulture,
-                    Strings.AddDialog_LoadingMetadataWithException,
-                    ex.Message);
+                disableDownloadButton();
+                metadataError.Message = ex.Message;
                 metadataError.IsOpen = true;
-            }
-            finally
-            {
-                // Only the latest request restores the loading and licence state. Otherwise a
-                // stale request could re-enable Install for a release that is no longer selected.
-                if (currentVersion == metadataVersion)
-                {
-                    AnimateLicenseVisibility(licenseSection.Visibility == Visibility.Visible);
-                    AnimateDetailsLoadingVisibility(visible: false);
-                    // Install needs both a loaded release and an explicit tick. The tick was
-                    // cleared above, so after a fresh load this normally leaves Install disabled.
-                    dialog.IsPrimaryButtonEnabled = selectedRelease is not null && licenseConsent.IsChecked == true;
-                }
+                metadataStatus.Text = LocalizationCatalog.VersionUnavailable;
+                metadataStatus.Visibility = showMetadataStatus ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
-        major.SelectionChanged += (_, _) =>
+        async Task RefreshMetadataCoreAsync()
         {
-            if (major.SelectedItem == default)
-            {
-                selectedRelease = null;
-                // Bumping the counter makes any in-flight load discard its result. Clearing the
-                // selection cannot then be overwritten by a late response.
-                ++metadataVersion;
-                dialog.IsPrimaryButtonEnabled = false;
-                return;
-            }
-
-            JavaDistribution distribution = vendor.SelectedItem.Key;
-            string? selectedVariant = variant.Visibility == Visibility.Visible
-                ? variant.SelectedItem
-                : default;
-            LoadMetadataAsync(distribution, selectedVariant, major.SelectedItem);
-        };
-
-        variant.SelectionChanged += (_, _) =>
-        {
-            JavaDistribution distribution = vendor.SelectedItem.Key;
-            if (variant.Visibility != Visibility.Visible || variant.SelectedItem is null)
+            if (!vendor.HasSelection)
             {
                 return;
             }
-
-            LoadMetadataAsync(distribution, variant.SelectedItem, major.SelectedItem);
-        };
-
-        licenseConsent.Checked += (_, _) => dialog.IsPrimaryButtonEnabled = selectedRelease is not null;
-        licenseConsent.Unchecked += (_, _) => dialog.IsPrimaryButtonEnabled = false;
-
-        dialog.PrimaryButtonClick += (_, args) =>
-        {
-            if (AddDialogInvariant.TryPrepareInstall(
-                    selectedRelease,
-                    licenseConsent.IsChecked,
-                    out JavaDistribution distributionToInstall,
-                    out Version versionToInstall,
-                    out JbrVariant variantToInstall,
-                    out string archivePath))
+            // The vendor is captured before the await so later code uses the vendor this
+            // refresh was started for, even if the selection moves on meanwhile.
+            KeyValuePair<JavaDistribution, string> currentVendor = vendor.SelectedItem;
+            metadataCancellation.Cancel();
+            metadataCancellation.Dispose();
+            metadataCancellation = new CancellationTokenSource();
+            CancellationToken cancellationToken = metadataCancellation.Token;
+            // Clearing the release and emptying the major list up front keeps the download
+            // action disabled until metadata for the new vendor has arrived.
+            selectedRelease = null;
+            // Distribution changed — version and variant inapplicable.
+            major.IsEnabled = false;
+            major.SetItems(Array.Empty<int>(), 0);
+            showMetadataProgress(LocalizationCatalog.MetadataLoadingMajors);
+            metadataError.IsOpen = false;
+            refreshActions();
+            // The variant picker is shown only for the JetBrains Runtime; for every other
+            // vendor it is collapsed and ignored by the variant handler.
+            variant.Visibility = currentVendor.Key == JavaDistribution.JetBrainsRuntime ? Visibility.Visible : Visibility.Collapsed;
+            try
             {
-                JavaDistribution distribution = distributionToInstall;
-                Version version = versionToInstall;
-                JbrVariant jbrVariant = variantToInstall;
-                // The sentinel means no archive path was given, and the install call receives null
-                // in that case.
-                string? archivePathToInstall = archivePath == AddDialogInvariant.ManagedArchivePathSentinel ? null : archivePath;
-                CancellationToken cancellationToken = CancellationToken.None;
-                // Not awaited, so the dialog can close while installation continues. A
-                // CancellationToken of None means it cannot be cancelled from here.
-                _ = InstallAndActivateAsync(distribution, version, jbrVariant, archivePathToInstall, cancellationToken);
+                IReadOnlyList<int> releases = await _releaseService.GetLtsMajorsAsync(currentVendor.Key, cancellationToken);
+                // A lookup that finished after a newer one began is dropped here, so stale
+                // majors never replace the current vendor's list.
+                cancellationToken.ThrowIfCancellationRequested();
+                // Setting items at index 0 selects the first major without raising the major
+                // selection handler, so the explicit lookup below is the only one.
+                major.SetItems(releases, 0);
+                major.IsEnabled = releases.Count > 0;
+                // An empty list means the vendor offers no LTS majors; the picker is disabled
+                // and both the status text and the error bar explain why.
+                if (releases.Count == 0)
+                {
+                    disableDownloadButton();
+                    metadataStatus.Text = LocalizationCatalog.MetadataUnavailable;
+                    // The status line only appears when showMetadataStatus allows it, while
+                    // the error bar opens regardless.
+                    metadataStatus.Visibility = showMetadataStatus ? Visibility.Visible : Visibility.Collapsed;
+                    metadataError.Message = LocalizationCatalog.VersionUnavailable;
+                    metadataError.IsOpen = true;
+                }
+                else
+                {
+                    metadataStatus.Visibility = Visibility.Collapsed;
+                    await updateSelectedRelease(cancellationToken);
+                }
+            }
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+            }
+            catch (Exception ex)
+            {
+                disableDownloadButton();
+                metadataStatus.Text = LocalizationCatalog.MetadataRefreshFailed;
+                metadataStatus.Visibility = showMetadataStatus ? Visibility.Visible : Visibility.Collapsed;
+                metadataError.Message = ex.Message;
+                metadataError.IsOpen = true;
+            }
+        }
+
+        // Any earlier metadata lookup is cancelled before a new one starts, so a slow response
+        // for a previously selected major cannot overwrite the release for the current one.
+        async void MajorSelectionChanged()
+        {
+            // An empty major list (no LTS majors for the vendor) leaves nothing to look up.
+            if (!major.HasSelection)
+            {
                 return;
             }
+            metadataCancellation.Cancel();
+            metadataCancellation.Dispose();
+            metadataCancellation = new CancellationTokenSource();
+            await updateSelectedRelease(metadataCancellation.Token);
+        }
 
-            ShowMessage(Strings.AddDialog_NoEffectiveConsent, InfoBarSeverity.Warning);
-            args.Cancel = true;
-        };
+        async void VariantSelectionChanged()
+        {
+            // The variant only matters for the JetBrains Runtime, where the picker is visible.
+            if (variant.Visibility != Visibility.Visible || !major.HasSelection)
+            {
+                return;
+            }
+            metadataCancellation.Cancel();
+            metadataCancellation.Dispose();
+            metadataCancellation = new CancellationTokenSource();
+            await updateSelectedRelease(metadataCancellation.Token);
+        }
 
-        ApplyVendorSelection();
+        async void VendorSelectionChanged()
+        {
+            await RefreshMetadataCoreAsync();
+        }
+
+        void DownloadButton_Click(ContentDialog sender, ContentDialogButtonClickEventArgs args)
+        {
+            // The deferral keeps the dialog open while the handler runs; it is completed in
+            // the finally block on every path.
+            ContentDialogButtonClickDeferral deferral = args.GetDeferral();
+            try
+            {
+                if (selectedRelease is null || licenseConsent.IsChecked != true)
+                {
+                    ShowMessage(Strings.AddDialog_NoEffectiveConsent, InfoBarSeverity.Warning);
+                    args.Cancel = true;
+                    return;
+                }
+
+                // The conflict check runs before enqueueing so an install that clashes with an
+                // existing target in the active root is refused, and cancelling the button
+                // click keeps the dialog open with the reason shown.
+                string? conflictMessage = GetInstallTargetConflictMessage(selectedRelease, _config.ActiveRootPath!, null);
+                if (conflictMessage != null)
+                {
+                    metadataError.Message = LocalizationCatalog.InstallTargetConflict + conflictMessage;
+                    metadataError.IsOpen = true;
+                    args.Cancel = true;
+                    return;
+                }
+
+                // After a successful enqueue the list is refiltered so the pending download
+                // appears, and the page returns to its normal state, closing the picker.
+                _operationManager.EnqueueDownload(selectedRelease, _config.ActiveRootPath!);
+                ApplyFilterAndSort();
+                EnterNormalHomeState();
+            }
+            catch (Exception ex)
+            {
+                // Any failure keeps the dialog open so the user can retry or change the
+                // selection instead of losing it.
+                args.Cancel = true;
+                ShowMessage(ex.Message, InfoBarSeverity.Error);
+            }
+            finally
+            {
+                deferral.Complete();
+            }
+        }
+
+        vendor.SelectionChanged += (_, _) => VendorSelectionChanged();
+        major.SelectionChanged += (_, _) => MajorSelectionChanged();
+        variant.SelectionChanged += (_, _) => VariantSelectionChanged();
+        licenseConsent.Checked += (_, _) => updateLicenseConsent();
+        licenseConsent.Unchecked += (_, _) => updateLicenseConsent();
+        dialog.PrimaryButtonClick += DownloadButton_Click;
+
+        VendorSelectionChanged();
         await dialog.ShowAsync();
         // Closing the dialog cancels any pending metadata request. The load handler ignores the
         // resulting OperationCanceledException.
@@ -419,7 +452,7 @@ public sealed partial class HomePage : Page
 
     private async void RemoveButton_Click(object sender, RoutedEventArgs e)
     {
-        if (!TryGetInstallation(sender, out JavaInstallationCard? installation))
+        if (!TryGetInstallation(sender, out JavaInstallation installation))
         {
             return;
         }
@@ -436,7 +469,7 @@ public sealed partial class HomePage : Page
         ContentDialog dialog = new()
         {
             XamlRoot = XamlRoot,
-            Style = Application.Current.Resources[StyleTokens.DangerContentDialogStyle] as Style,
+            Style = Application.Current.Resources["DefaultContentDialogStyle"] as Style,
             Title = $"{Strings.RemoveDialog_Title_Prefix} {installation.DisplayName}{Strings.RemoveDialog_Title_Suffix}",
             Content = content,
             PrimaryButtonText = Strings.RemoveDialog_Delete,
@@ -444,7 +477,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Close,
             IsPrimaryButtonEnabled = false
         };
-        AutomationProperties.SetAutomationId(dialog, XamlAutomationProperties.RemoveDialog);
+        AutomationProperties.SetAutomationId(dialog, "RemoveDialog");
 
         using CancellationTokenSource scanCancellation = new();
 
@@ -454,12 +487,9 @@ public sealed partial class HomePage : Page
 
         void RefreshSelectionState()
         {
-            IReadOnlyList<EnvironmentReference> selectedReferences = content.SelectedReferences;
-            // Delete is enabled when at least one found reference is left unselected, or when the
-            // analysis reports an error-severity problem. With no analysis the count is 0, so the
-            // first condition is false.
-            dialog.IsPrimaryButtonEnabled = selectedReferences.Count < (analysis?.EnvironmentReferences.Count ?? 0) ||
-                analysis?.Problems.Any(item => item.Severity == JavaDeletionProblemSeverity.Error) == true;
+            // Delete is enabled once the analysis has finished, whichever references are selected
+            // for cleanup; without an analysis it stays disabled.
+            dialog.IsPrimaryButtonEnabled = analysis is not null;
         }
 
         async Task ScanCoreAsync()
@@ -469,34 +499,38 @@ public sealed partial class HomePage : Page
             // be ignored.
             int currentScanVersion = ++scanVersion;
             dialog.IsPrimaryButtonEnabled = false;
-            // Keeps the user's ticks across a rescan. It is null on the first scan, when there is
-            // no previous analysis.
-            IReadOnlyList<EnvironmentReference>? selectedBeforeScan = analysis is null
-                ? default
-                : content.SelectedReferences.ToArray();
             // Cleared so selection checks made during the scan cannot use the previous analysis.
             analysis = default;
-            TaskResult<JavaDeletionAnalysis> analysisResult = await AwaitWithDelayedStatusAsync(
-                content.ShowLoading,
-                _deletionService.AnalyzeAsync(installation, scanCancellation.Token));
+            content.ShowScanning();
+            JavaDeletionAnalysis scanned;
+            try
+            {
+                scanned = await _deletionService.AnalyzeAsync(installation.HomePath, scanCancellation.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+            catch (Exception ex)
+            {
+                if (currentScanVersion != scanVersion)
+                {
+                    return;
+                }
+
+                scanFailed = true;
+                content.ShowScanError($"{Strings.RemoveDialog_ScanError} {ex.Message}");
+                dialog.IsPrimaryButtonEnabled = false;
+                return;
+            }
+
             if (currentScanVersion != scanVersion)
             {
                 return;
             }
 
-            if (!analysisResult.IsSuccess)
-            {
-                scanFailed = true;
-                content.ShowError(
-                    Strings.RemoveDialog_ScanError,
-                    analysisResult.ErrorMessage,
-                    selectedBeforeScan);
-                dialog.IsPrimaryButtonEnabled = false;
-                return;
-            }
-
-            analysis = analysisResult.Value;
-            content.ShowResult(analysis, selectedBeforeScan);
+            analysis = scanned;
+            content.ShowReferences(analysis.EnvironmentReferences);
             RefreshSelectionState();
         }
 
@@ -528,10 +562,10 @@ public sealed partial class HomePage : Page
 
             // The configuration entries are removed and saved before the refresh, so the refreshed
             // list no longer shows the deleted path as managed or ignored.
-            _config.ManagedInstallations.RemoveAll(item => IsSamePath(item, installation.HomePath));
-            _config.IgnoredInstallations.RemoveAll(item => IsSamePath(item, installation.HomePath));
-            await _configService.SaveAsync(Constants.ConfigFileName, _config);
-            await RefreshAsync(silent: false);
+            _config.ManagedInstallations.RemoveAll(item => PathsEqual(item, installation.HomePath));
+            _config.IgnoredInstallations.RemoveAll(item => PathsEqual(item, installation.HomePath));
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
+            await RefreshAsync(showLoadingState: true);
 
             // A failed scan means the skipped count is unknown, so a general warning replaces the
             // count.

@@ -95,14 +95,23 @@ public sealed partial class HomePage : Page
             toolTip.IsOpen = false;
         };
 
-        // If the tooltip closes on its own while the pointer is still over the target, it is not
-        // told to close again. It is forced shut only once the pointer has left.
+        // If the tooltip closes on its own while the pointer is still over the target, it is
+        // reopened on a later dispatcher pass. It is forced shut only once the pointer has left.
         toolTip.Closed += (_, _) =>
         {
             if (!isPointerOver)
             {
                 toolTip.IsOpen = false;
+                return;
             }
+
+            target.DispatcherQueue.TryEnqueue(() =>
+            {
+                if (isPointerOver && target.XamlRoot != null)
+                {
+                    toolTip.IsOpen = true;
+                }
+            });
         };
     }
 
