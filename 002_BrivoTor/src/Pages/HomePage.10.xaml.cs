@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.IO.Compression;
 using BrivoTor.Controls;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using BrivoTor.ViewModels;

@@ -1,4 +1,5 @@
 using BrivoTor.Controls;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Xaml;

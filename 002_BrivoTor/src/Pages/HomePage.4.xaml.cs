@@ -1,3 +1,4 @@
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.Extensions.DependencyInjection;

@@ -40,7 +40,45 @@ public sealed partial class HomePage : Page
     /// Captures what an undo needs to restore a removed installation: its home path and whether it
     /// was managed by this tool.
     /// </summary>
-    private sealed record RemovedInstallationUndo(string HomePath, bool WasManaged);
+    private sealed record RemovedInstallationUndo(string HomePath, bool WasManaged)
+    {
+        /// <summary>
+        /// The fuller snapshot taken by RemoveFromList_Click: besides the home it keeps the list,
+        /// the diagnostics card, the empty-state title, the config flags, the roots and the sort.
+        /// </summary>
+        public RemovedInstallationUndo(
+            JavaInstallation installation,
+            IReadOnlyList<JavaInstallation> allInstallations,
+            string previousDiagnosticsText,
+            Visibility previousDiagnosticsVisibility,
+            string previousEmptyStateTitle,
+            bool previousAutoSync,
+            bool previousAutoDiscover,
+            List<InstallationRoot> previousInstallationRoots,
+            InstallationSort previousInstallationSort)
+            : this(installation.HomePath, installation.IsManaged)
+        {
+            Installation = installation;
+            AllInstallations = allInstallations;
+            PreviousDiagnosticsText = previousDiagnosticsText;
+            PreviousDiagnosticsVisibility = previousDiagnosticsVisibility;
+            PreviousEmptyStateTitle = previousEmptyStateTitle;
+            PreviousAutoSync = previousAutoSync;
+            PreviousAutoDiscover = previousAutoDiscover;
+            PreviousInstallationRoots = previousInstallationRoots;
+            PreviousInstallationSort = previousInstallationSort;
+        }
+
+        public JavaInstallation? Installation { get; }
+        public IReadOnlyList<JavaInstallation>? AllInstallations { get; }
+        public string PreviousDiagnosticsText { get; } = string.Empty;
+        public Visibility PreviousDiagnosticsVisibility { get; } = Visibility.Collapsed;
+        public string PreviousEmptyStateTitle { get; } = string.Empty;
+        public bool PreviousAutoSync { get; }
+        public bool PreviousAutoDiscover { get; }
+        public List<InstallationRoot>? PreviousInstallationRoots { get; }
+        public InstallationSort PreviousInstallationSort { get; }
+    }
 
     private sealed record ScopeControls(
         RadioButton User,
@@ -52,6 +90,8 @@ public sealed partial class HomePage : Page
         /// </summary>
         public EnvironmentScope SelectedScope =>
             Machine.IsChecked == true ? EnvironmentScope.Machine : EnvironmentScope.User;
+
+        public bool UserScopeSelected => User.IsChecked == true;
     }
 
     private sealed record PathCleanupControls(

@@ -3,7 +3,6 @@ using BrivoTor.Controls;
 using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using BrivoTor.Styling;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -32,15 +31,25 @@ public sealed partial class HomePage : Page
     private readonly IDesktopTelemetry _telemetry;
     private CancellationTokenSource? _refreshCancellation;
     private CancellationTokenSource? _updateCheckCancellation;
-    private BrivoTor.Services.JavaUpdateProvider _secondaryUpdateProvider = BrivoTor.Services.JavaUpdateProvider.Adoptium;
+    private BrivoTor.Services.JavaUpdateProvider _secondaryUpdateProvider = BrivoTor.Services.JavaUpdateProvider.Sdkman;
     private RemovedInstallationUndo? _removedInstallationUndo;
-    private BrivoTor.Models.InstallationSort _installationSort = BrivoTor.Models.InstallationSort.Version;
+    private BrivoTor.Models.InstallationSort _installationSort = BrivoTor.Models.InstallationSort.Newest;
     private bool _hasLoaded;
     private bool _hasEnteredNormalHomeState;
     private Flyout? _javaStatusFlyout;
     private StackPanel? _environmentRowsPanel;
     private int _updateCheckStatusTransitionVersion;
     private int _stateTransitionVersion;
+    private const string UpdateCheckTelemetryEvent = "java_update_check_completed";
+    private const string UpdateCheckClickTelemetryEvent = "java_update_check_clicked";
+    private const string DiscoverWindowsGlyph = "\uE721";
+    private bool _updateCheckIncludesSecondaryUpdateCheck;
+    private IReadOnlyList<JavaUpdateLookupFailure> _updateCheckCompletedFailures = [];
+    private int _updateCheckStartedCount;
+    private int _updateCheckSuccessfulCount;
+    private int _updateCheckSkippedCount;
+    private int _updateCheckFailedCount;
+    private System.Diagnostics.Stopwatch? _updateCheckStopwatch;
     private async void RemoveFromList_Click(object sender, RoutedEventArgs e)
     {
         if (!TryGetInstallation(sender, out var installation))
@@ -62,7 +71,7 @@ public sealed partial class HomePage : Page
             EmptyStateTitle.Text,
             _config.AutoSync,
             _config.AutoDiscover,
-            _config.InstallationRoots.Select(item => item.Clone()).ToList(),
+            _config.InstallationRoots.Select(item => item with { }).ToList(),
             _installationSort);
 
         _allInstallations = remainingInstallations;
@@ -70,7 +79,7 @@ public sealed partial class HomePage : Page
         // Removing from the list is more than a view change. The home is recorded in the config as
         // manually removed, both automatic flags are turned off and the sort switches to Name.
         // Undo and the save-failure path must reverse every one of these.
-        _config.ManuallyRemovedJavaHomes.Add(installation.HomePath);
+        _config.IgnoredInstallations.Add(installation.HomePath);
         _config.AutoSync = false;
         _config.AutoDiscover = false;
         _installationSort = BrivoTor.Models.InstallationSort.Name;
@@ -79,10 +88,10 @@ public sealed partial class HomePage : Page
             ApiDiagnosticsText.Text = AppText.AdjustedWindowsEntriesDescription;
             ApiDiagnosticsCard.Visibility = Visibility.Visible;
             SetEmptyState(DiscoverWindowsGlyph, AppText.HomeInstallationsEmpty, AppText.NoLocalJavaFound, showFolderSetting: false, isLocationButtonEnabled: true);
-            RenderInstallationCount(installations: []);
-            ApplyFilter();
+            UpdateInstallationCountText();
+            ApplyFilterAndSort();
             ShowRemovedFromListMessage(undo);
-            await SaveConfigAsync(clearInspectionCache: false);
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
         }
         catch (Exception exception)
         {
@@ -90,17 +99,17 @@ public sealed partial class HomePage : Page
             // later edits to the restored state cannot alter the saved copy.
             // `_removedInstallationUndo` is cleared because there is nothing left to undo. The
             // failure is reported without rethrowing, because this is an async void handler.
-            _allInstallations = undo.AllInstallations.Select(item => item.Clone()).ToArray();
+            _allInstallations = undo.AllInstallations!.Select(item => item with { }).ToArray();
             _removedInstallationUndo = null;
-            _ = _config.ManuallyRemovedJavaHomes.RemoveAll(item => string.Equals(item, installation.HomePath, StringComparison.OrdinalIgnoreCase));
+            _ = _config.IgnoredInstallations.RemoveAll(item => string.Equals(item, installation.HomePath, StringComparison.OrdinalIgnoreCase));
             _config.AutoSync = undo.PreviousAutoSync;
             _config.AutoDiscover = undo.PreviousAutoDiscover;
-            _config.InstallationRoots = undo.PreviousInstallationRoots.Select(item => item.Clone()).ToList();
+            _config.InstallationRoots = undo.PreviousInstallationRoots!.Select(item => item with { }).ToList();
             _installationSort = undo.PreviousInstallationSort;
             ApiDiagnosticsText.Text = undo.PreviousDiagnosticsText;
             ApiDiagnosticsCard.Visibility = undo.PreviousDiagnosticsVisibility;
-            _telemetry.CaptureError("移出列表保存配置失败", exception);
-            ShowPageMessage(AppText.RemoveFromList, exception.Message, InfoBarSeverity.Error);
+            _telemetry.CaptureException(exception, "移出列表保存配置失败");
+            ShowMessage(AppText.RemoveFromList, exception.Message, InfoBarSeverity.Error);
         }
     }
 
@@ -128,15 +137,15 @@ public sealed partial class HomePage : Page
             // failed save can put the original object back untouched.
             var savedConfig = _config;
             var candidateConfig = CloneConfig(_config);
-            candidateConfig.ManuallyRemovedJavaHomes = candidateConfig.ManuallyRemovedJavaHomes.Where(item => !string.Equals(item, undo.Installation.HomePath, StringComparison.OrdinalIgnoreCase)).ToList();
+            candidateConfig.IgnoredInstallations = candidateConfig.IgnoredInstallations.Where(item => !string.Equals(item, undo.Installation!.HomePath, StringComparison.OrdinalIgnoreCase)).ToList();
             candidateConfig.AutoSync = undo.PreviousAutoSync;
             candidateConfig.AutoDiscover = undo.PreviousAutoDiscover;
-            candidateConfig.InstallationRoots = undo.PreviousInstallationRoots.Select(item => item.Clone()).ToList();
+            candidateConfig.InstallationRoots = undo.PreviousInstallationRoots!.Select(item => item with { }).ToList();
 
             _config = candidateConfig;
             try
             {
-                await SaveConfigAsync();
+                await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
             }
             catch
             {
@@ -148,17 +157,17 @@ public sealed partial class HomePage : Page
                 throw;
             }
 
-            _allInstallations = undo.AllInstallations.Select(item => item.Clone()).ToArray();
+            _allInstallations = undo.AllInstallations!.Select(item => item with { }).ToArray();
             _installationSort = undo.PreviousInstallationSort;
             _removedInstallationUndo = null;
             ApiDiagnosticsText.Text = undo.PreviousDiagnosticsText;
             ApiDiagnosticsCard.Visibility = undo.PreviousDiagnosticsVisibility;
             EmptyStateTitle.Text = undo.PreviousEmptyStateTitle;
-            ApplyFilter();
+            ApplyFilterAndSort();
         }
         catch (Exception ex)
         {
-            ShowPageMessage(AppText.UndoRemove, ex.Message, InfoBarSeverity.Error);
+            ShowMessage(AppText.UndoRemove, ex.Message, InfoBarSeverity.Error);
         }
     }
 
@@ -240,7 +249,7 @@ public sealed partial class HomePage : Page
                 }
                 else
                 {
-                    ShowPageMessage(AppText.CopyCommand, AppText.SaveImageCopyFailed, InfoBarSeverity.Warning);
+                    ShowMessage(AppText.CopyCommand, AppText.SaveImageCopyFailed, InfoBarSeverity.Warning);
                 }
 
                 args.Cancel = true;
@@ -527,7 +536,7 @@ public sealed partial class HomePage : Page
 
     /// <summary>
     /// The undo action carries its snapshot in `Tag`. Its `Click` goes to
-    /// `UndoRemoveFromList_Click`, which reads `_removedInstallationUndo` rather than the tag.
+    /// `ReturnOfflineInstallation_Click`, which checks the tag against `_removedInstallationUndo`.
     /// </summary>
     private void ShowRemovedFromListMessage(RemovedInstallationUndo undo)
     {
@@ -538,7 +547,7 @@ public sealed partial class HomePage : Page
             HorizontalAlignment = HorizontalAlignment.Left
         };
         AutomationProperties.SetAutomationId(action, AppAutomationIds.UndoRemoveButton);
-        action.Click += UndoRemoveFromList_Click;
+        action.Click += ReturnOfflineInstallation_Click;
         PageInfoBar.Title = AppText.RemovedFromList;
         PageInfoBar.Message = string.Empty;
         PageInfoBar.Severity = InfoBarSeverity.Informational;
@@ -647,11 +656,11 @@ public sealed partial class HomePage : Page
         var inspectAfterApply = new CheckBox
         {
             Content = AppText.InspectAfterApply,
-            IsChecked = _config.InspectAfterApply && AiIntegrationFeature.IsEnabled(_config) && !string.IsNullOrWhiteSpace(_config.OpenCodePath)
+            IsChecked = AiIntegrationFeature.IsEnabled(_config)
         };
         automation(inspectAfterApply, AppAutomationIds.PostApplyAiCheck);
         var panel = new StackPanel { Spacing = 12 };
-        panel.Children.Add(installationPicker);
+        panel.Children.Add(installationPicker.Root);
         panel.Children.Add(new TextBlock { Text = AppText.JavaHomeTargetPrompt });
         panel.Children.Add(scopeControls.User);
         panel.Children.Add(scopeControls.Machine);
@@ -701,7 +710,7 @@ public sealed partial class HomePage : Page
 
     private async Task RunSetJavaHomeFromPathDialogAsync(EnvironmentScope defaultScope)
     {
-        var found = _installationService.GetPathJavaInstallations(_config.ManagedBinPath);
+        var found = GetPathJavaInstallations();
         if (found.Count == 0)
         {
             ShowMessage(AppText.PathCleanupNoCandidates, InfoBarSeverity.Informational);
@@ -711,14 +720,14 @@ public sealed partial class HomePage : Page
         var inspectAfterApply = new CheckBox
         {
             Content = AppText.InspectAfterApply,
-            IsChecked = _config.InspectAfterApply && AiIntegrationFeature.IsEnabled(_config) && !string.IsNullOrWhiteSpace(_config.OpenCodePath)
+            IsChecked = AiIntegrationFeature.IsEnabled(_config)
         };
         automation(inspectAfterApply, AppAutomationIds.PostApplyAiCheck);
         // Without the AI feature, no dialog is shown. The first installation found on PATH is
         // applied in the default scope.
         if (!AiIntegrationFeature.IsEnabled(_config))
         {
-            await ApplyPathJavaHomeAsync(found[0], defaultScope).ConfigureAwait(true);
+            await ApplyHomeTargetAsync(found[0], defaultScope, false).ConfigureAwait(true);
             return;
         }
 
@@ -727,7 +736,7 @@ public sealed partial class HomePage : Page
         var picker = CreateInstallationPicker(found, found[0].HomePath, AppAutomationIds.SetJavaHomeFromPathPicker);
         var scopeControls = CreateScopeControls(defaultScope, AppAutomationIds.SetJavaHomeFromPathTarget);
         var panel = new StackPanel { Spacing = 12 };
-        panel.Children.Add(picker);
+        panel.Children.Add(picker.Root);
         panel.Children.Add(new TextBlock { Text = AppText.JavaHomeTargetPrompt });
         panel.Children.Add(scopeControls.User);
         panel.Children.Add(scopeControls.Machine);
@@ -763,7 +772,7 @@ public sealed partial class HomePage : Page
         }
 
         var target = scopeControls.UserScopeSelected ? EnvironmentScope.User : EnvironmentScope.Machine;
-        await ApplyPathJavaHomeAsync(selected, target, inspectAfterApply.IsChecked == true).ConfigureAwait(true);
+        await ApplyHomeTargetAsync(selected, target, inspectAfterApply.IsChecked == true).ConfigureAwait(true);
     }
 
     private async Task RunPathFromJavaHomeDialogAsync(EnvironmentScope defaultScope)
@@ -779,7 +788,7 @@ public sealed partial class HomePage : Page
         var picker = CreateInstallationPicker(_allInstallations, preferredHome, AppAutomationIds.SetPathFromJavaHomePicker);
         var scopeControls = CreateScopeControls(defaultScope, AppAutomationIds.SetPathFromJavaHomeTarget);
         var panel = new StackPanel { Spacing = 12 };
-        panel.Children.Add(picker);
+        panel.Children.Add(picker.Root);
         panel.Children.Add(new TextBlock
         {
             Text = AppText.PathTargetPrompt,
@@ -819,12 +828,6 @@ public sealed partial class HomePage : Page
 
         var selectedScope = scopeControls.UserScopeSelected ? EnvironmentScope.User : EnvironmentScope.Machine;
         var selectedHome = selectedInstallation.HomePath;
-        // When the pick is the managed JAVA_HOME, its managed home path is used as the PATH target
-        // instead of the raw home.
-        if (string.Equals(selectedInstallation.HomePath, _config.ManagedJavaHomePath, StringComparison.OrdinalIgnoreCase))
-        {
-            selectedHome = selectedInstallation.ManagedHomePath;
-        }
 
         // No PATH entries are cleaned up in this flow.
         await ApplyPathTargetAsync(selectedHome, selectedScope, []);
@@ -842,7 +845,7 @@ public sealed partial class HomePage : Page
         var scopeControls = CreateScopeControls(defaultScope ?? EnvironmentScope.User, AppAutomationIds.SetJavaHomeTarget);
         var cleanupControls = CreatePathCleanupControls(AppAutomationIds.SetJavaHomeCleanup);
         var panel = new StackPanel { Spacing = 12 };
-        panel.Children.Add(picker);
+        panel.Children.Add(picker.Root);
         panel.Children.Add(new TextBlock { Text = AppText.JavaHomeTargetPrompt });
         panel.Children.Add(scopeControls.User);
         panel.Children.Add(scopeControls.Machine);
@@ -874,7 +877,7 @@ public sealed partial class HomePage : Page
             RefreshPathCleanupCandidates(scope, selected.HomePath, cleanupControls);
         }
 
-        picker.Button.Click += (_, _) => refreshCleanup();
+        picker.SelectionChanged += (_, _) => refreshCleanup();
         scopeControls.User.Checked += (_, _) => refreshCleanup();
         scopeControls.Machine.Checked += (_, _) => refreshCleanup();
 
@@ -1171,36 +1174,7 @@ public sealed partial class HomePage : Page
 
     private async Task ApplyPathTargetAsync(string home, EnvironmentScope scope, IReadOnlyCollection<string> cleanupEntries)
     {
-        // Entries to remove are joined with ";", the PATH separator. An empty selection gives an
-        // empty string.
-        var requestedPathValue = string.Join(";", cleanupEntries);
-        // The snapshot is taken before the busy operation and passed in as the state to compare
-        // against. The backup check runs in the background without being awaited.
-        var currentSnapshot = await _environmentService.CheckPathTargetCurrentAsync(home, scope).ConfigureAwait(true);
-        _ = CheckJavaBackupAsync(home);
-        var report = await _operationManager.ExecuteAsync(
-            JavaOperationBusyKeys.ChangingEnvironment,
-            AppText.ChangeJavaHome,
-            home,
-            scope.ToString(),
-            async cancellationToken =>
-            {
-                var result = await _environmentService.ApplyPathReplacementWithMigrationAsync(home, scope, requestedPathValue, currentSnapshot, cancellationToken);
-                return CreateApplyReport(result, null, home);
-            });
-        _telemetry.AddExceptionFingerprint(report.Details ?? report.Message, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
-        if (report.IsCanceled)
-        {
-            _ = ShowOperationReportAsync(report);
-            return;
-        }
-        if (!report.IsSuccess)
-        {
-            _ = ShowOperationReportAsync(report);
-            return;
-        }
-        // The success message differs depending on whether any entries were removed.
-        await ShowMessageAsync(AppText.EditComplete, AppText.PathTargetComplete(scope, cleanupEntries.Count > 0), InfoBarSeverity.Success);
+        await AddToPathAsync(home, scope, cleanupEntries);
     }
 
     private async Task RunPathCleanupDialogAsync(EnvironmentScope scope, string excludedHome)
