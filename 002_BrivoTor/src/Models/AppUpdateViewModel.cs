@@ -15,12 +15,12 @@ namespace BrivoTor.Models;
 public sealed class AppUpdateViewModel : ObservableObject, IDisposable
 {
     private readonly IAppUpdateCoordinator _coordinator;
-    private readonly DispatcherQueue _dispatcherQueue;
+    private readonly Microsoft.UI.Dispatching.DispatcherQueue _dispatcherQueue;
     private CancellationTokenSource? _activeOperationCancellation;
     private AppUpdateState _state;
     private bool _isDisposed;
 
-    public AppUpdateViewModel(IAppUpdateCoordinator coordinator, DispatcherQueue dispatcherQueue)
+    public AppUpdateViewModel(IAppUpdateCoordinator coordinator, Microsoft.UI.Dispatching.DispatcherQueue dispatcherQueue)
     {
         _coordinator = coordinator;
         _dispatcherQueue = dispatcherQueue;
@@ -219,7 +219,7 @@ public sealed class AppUpdateViewModel : ObservableObject, IDisposable
         _activeOperationCancellation = operationCancellation;
         try
         {
-            await _coordinator.CheckForUpdatesAsync(hasUserUpdateCheckingIntent: true,
+            await _coordinator.CheckForUpdatesAsync(userInitiated: true,
                 operationCancellation.Token);
         }
         catch (OperationCanceledException) when (operationCancellation.IsCancellationRequested)

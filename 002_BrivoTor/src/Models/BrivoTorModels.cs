@@ -63,7 +63,9 @@ public enum JavaDistribution
     OracleOpenJdk,
     Temurin,
     OracleGraalVm,
-    GraalVmCommunity
+    GraalVmCommunity,
+    Microsoft,
+    Custom
 }
 
 public enum JavaOperationKind

@@ -28,9 +28,9 @@ public sealed record JavaInstallation(
 
     /// <summary>
     /// Every distribution except JetBrains Runtime supports updates; JetBrains Runtime only for
-    /// variants "21" and "25".
+    /// major versions 21 and 25.
     /// </summary>
-    public bool SupportsUpdates => Distribution != JavaDistribution.JetBrainsRuntime || Variant is "21" or "25";
+    public bool SupportsUpdates => Distribution != JavaDistribution.JetBrainsRuntime || Version.Major is 21 or 25;
     public bool HasUnsupportedUpdates => Distribution == JavaDistribution.JetBrainsRuntime && !SupportsUpdates;
     public string UpdateSupportDescription => "JetBrains does not publish GitHub release assets for this JBR version. Use the JetBrains960 SDK-Release feed in the SDK Manager.";
 

@@ -29,7 +29,7 @@ public sealed class JavaInstallationCard : ObservableObject, IDisposable
     {
         // Only a download operation may back a card without an installation; update operations go
         // through the other constructor.
-        if (downloadOperation.Kind != OperationKind.Download)
+        if (downloadOperation.Kind != JavaOperationKind.Download)
         {
             throw new ArgumentException("A downloading card must be backed by a download operation.", nameof(downloadOperation));
         }

@@ -9,4 +9,5 @@ public sealed record JavaLicense(
     Uri Uri,
     string Summary,
     bool IsRestricted = false,
-    bool RequiresAttention = false);
+    bool RequiresAttention = false,
+    bool RequiresRelicense = false);

@@ -396,10 +396,7 @@ internal static partial class JavaProviderVersionParser
 
         // JavaVersion is copied into a local before setting Build and BuildRevision, keeping the
         // parsed base parts as they were.
-        JavaVersion dotted = jdkVersion;
-        dotted.Build = Parse(match, "build");
-        dotted.BuildRevision = Parse(match, "revision");
-        version = dotted;
+        version = jdkVersion with { Build = Parse(match, "build"), BuildRevision = Parse(match, "revision") };
         return true;
     }
 

@@ -13,7 +13,7 @@ public readonly record struct JavaVersion(int Major, int Minor, int Security, in
         string text = value.Trim().Trim('"').Replace('_', '.');
         string[] pieces = text.Split('+', 2);
         string[] main = pieces[0].Split('.', 45, StringSplitOptions.RemoveEmptyEntries);
-        if (!int.TryParse(main[0], out int major))
+        if (main.Length == 0 || !int.TryParse(main[0], out int major))
         {
             return false;
         }

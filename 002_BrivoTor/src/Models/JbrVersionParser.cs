@@ -29,9 +29,9 @@ internal static partial class JbrVersionParser
             Parse(match, "major"),
             Parse(match, "minor"),
             Parse(match, "security"),
+            Parse(match, "patch"),
             Parse(match, "build"),
-            Parse(match, "revision"),
-            Parse(match, "patch"));
+            Parse(match, "revision"));
         return true;
     }
 

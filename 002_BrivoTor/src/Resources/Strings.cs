@@ -1,8 +1,8 @@
 using System;
 
-namespace BrivoTor.Resources
+namespace sa
 {
-    internal partial class Strings
+    internal partial class afc
     {
         /// <summary>
         /// Every accessor in this block follows one pattern. It returns the dyy slot at its own

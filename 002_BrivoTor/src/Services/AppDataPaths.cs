@@ -47,7 +47,7 @@ public static class AppDataPaths
 
     public static string SettingsFile
     {
-        get { return Path.Combine( ConfigDirectory, "java-manager.json" ) ; }
+        get { return Path.Combine( ConfigDirectory, AppConfigFiles.JavaManager ) ; }
     }
 
     public static string LegalAcceptancesFile

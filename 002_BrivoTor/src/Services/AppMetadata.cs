@@ -63,7 +63,7 @@ public static class AppMetadata
             throw new ArgumentOutOfRangeException( nameof( kind ) ) ;
         }
 
-        var documentSlug = kind == LegalDocumentKind.EndUserLicenseAgreement
+        var documentSlug = kind == LegalDocumentKind.License
             ? "terms-of-use"
             : "privacy" ;
 

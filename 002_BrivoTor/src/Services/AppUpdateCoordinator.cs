@@ -6,6 +6,8 @@ namespace BrivoTor.Services;
 
 public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
 {
+    public const string DefaultReleaseNotesUrl = AppMetadata.ReleaseNotesUrl;
+
     private static readonly TimeSpan StaleAfter = TimeSpan.FromHours(24);
     private static readonly TimeSpan SuccessfulCheckInterval = TimeSpan.FromHours(24);
     private static readonly TimeSpan InitialFailureDelay = TimeSpan.FromMinutes(15);
@@ -389,17 +391,17 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
         if (pendingRestart.IsReady
             && IsNewerVersion(pendingRestart.AvailableVersion, AppMetadata.Version))
         {
-            var pendingVersion = _settingsService.Get<string>(SettingsKeys.PendingAppUpdateVersion, string.Empty)!;
+            var pendingVersion = _settingsService.Get<string>(SettingsKeys.AppUpdateReadyToRestartVersion, string.Empty)!;
             // A stored deferral only applies to the same pending version, compared
             // case-insensitively; a newer downloaded package shows as not deferred.
-            var restartDeferred = _settingsService.Get<bool>(SettingsKeys.PendingAppUpdateRestartDeferred, false)
+            var restartDeferred = _settingsService.Get<bool>(SettingsKeys.AppUpdateRestartDeferred, false)
                 && string.Equals(pendingVersion, pendingRestart.AvailableVersion, StringComparison.OrdinalIgnoreCase);
 
             return new AppUpdateState(
                 AppUpdateStatus.ReadyToRestart,
                 restartDeferred ? UpdateStrings.RestartDeferred : UpdateStrings.RestartWhenReady,
                 pendingRestart.AvailableVersion,
-                pendingRestart.ReleaseNotesUrl ?? _settingsService.Get<string>(SettingsKeys.AppUpdateReleaseNotesUrl, string.Empty),
+                pendingRestart.ReleaseNotesUrl ?? _settingsService.Get<string>(SettingsKeys.LastAppUpdateReleaseNotesUrl, string.Empty),
                 IsRestartDeferred: restartDeferred);
         }
 
@@ -409,7 +411,7 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
 
     private AppUpdateState LoadPersistedCheckState()
     {
-        var statusText = _settingsService.Get<string>(SettingsKeys.AppUpdateCheckStatus, string.Empty);
+        var statusText = _settingsService.Get<string>(SettingsKeys.LastAppUpdateStatus, string.Empty);
         // Only settled outcomes are restored. Missing text, unparseable text and transient
         // statuses such as Checking or Downloading start as NotChecked.
         if (!Enum.TryParse<AppUpdateStatus>(statusText, out var status)
@@ -418,7 +420,7 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
             return AppUpdateState.NotChecked;
         }
 
-        var checkedFeedUrl = _settingsService.Get<string>(SettingsKeys.AppUpdateCheckedFeedUrl, string.Empty);
+        var checkedFeedUrl = _settingsService.Get<string>(SettingsKeys.LastAppUpdateFeedIdentity, string.Empty);
         // A result recorded against another feed is discarded along with the schedule, so the next
         // automatic check runs immediately.
         if (!string.Equals(checkedFeedUrl, AppMetadata.UpdateFeedUrl, StringComparison.OrdinalIgnoreCase))
@@ -432,9 +434,9 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
         // A missing or unreadable timestamp counts as stale. A timestamp in the future is not
         // stale.
         var isStale = !checkedAt.HasValue || DateTimeOffset.UtcNow - checkedAt.Value > StaleAfter;
-        var version = _settingsService.Get<string>(SettingsKeys.AppUpdateAvailableVersion, string.Empty);
-        var releaseNotesUrl = _settingsService.Get<string>(SettingsKeys.AppUpdateReleaseNotesUrl, string.Empty);
-        var storedDiagnosticReason = _settingsService.Get<string>(SettingsKeys.AppUpdateDiagnosticReason, string.Empty);
+        var version = _settingsService.Get<string>(SettingsKeys.LastAppUpdateAvailableVersion, string.Empty);
+        var releaseNotesUrl = _settingsService.Get<string>(SettingsKeys.LastAppUpdateReleaseNotesUrl, string.Empty);
+        var storedDiagnosticReason = _settingsService.Get<string>(SettingsKeys.LastAppUpdateDiagnosticReason, string.Empty);
 
         // Failed results are restored regardless of age; staleness only affects UpToDate and
         // UpdateAvailable.
@@ -491,39 +493,39 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
         switch (state.Status)
         {
             case AppUpdateStatus.UpToDate:
-                _settingsService.Set(SettingsKeys.AppUpdateCheckStatus, AppUpdateStatus.UpToDate.ToString());
-                _settingsService.Set(SettingsKeys.AppUpdateLastCheckedAt, (state.CheckedAt ?? DateTimeOffset.UtcNow).ToString("O", System.Globalization.CultureInfo.InvariantCulture));
-                _settingsService.Set(SettingsKeys.AppUpdateCheckedFeedUrl, AppMetadata.UpdateFeedUrl);
-                _settingsService.Remove(SettingsKeys.AppUpdateAvailableVersion);
-                _settingsService.Remove(SettingsKeys.AppUpdateReleaseNotesUrl);
-                _settingsService.Remove(SettingsKeys.AppUpdateDiagnosticReason);
+                _settingsService.Set(SettingsKeys.LastAppUpdateStatus, AppUpdateStatus.UpToDate.ToString());
+                _settingsService.Set(SettingsKeys.LastAppUpdateCheckedAt, (state.CheckedAt ?? DateTimeOffset.UtcNow).ToString("O", System.Globalization.CultureInfo.InvariantCulture));
+                _settingsService.Set(SettingsKeys.LastAppUpdateFeedIdentity, AppMetadata.UpdateFeedUrl);
+                _settingsService.Remove(SettingsKeys.LastAppUpdateAvailableVersion);
+                _settingsService.Remove(SettingsKeys.LastAppUpdateReleaseNotesUrl);
+                _settingsService.Remove(SettingsKeys.LastAppUpdateDiagnosticReason);
                 // Any new check result supersedes a pending restart record.
                 ClearReadyToRestartState();
                 break;
             // UpdateAvailable without a version matches no case and writes nothing. ReadyToRestart
             // and other statuses are not stored here either.
             case AppUpdateStatus.UpdateAvailable when !string.IsNullOrWhiteSpace(state.AvailableVersion):
-                _settingsService.Set(SettingsKeys.AppUpdateCheckStatus, AppUpdateStatus.UpdateAvailable.ToString());
-                _settingsService.Set(SettingsKeys.AppUpdateLastCheckedAt, (state.CheckedAt ?? DateTimeOffset.UtcNow).ToString("O", System.Globalization.CultureInfo.InvariantCulture));
-                _settingsService.Set(SettingsKeys.AppUpdateAvailableVersion, state.AvailableVersion);
-                _settingsService.Set(SettingsKeys.AppUpdateReleaseNotesUrl, state.ReleaseNotesUrl ?? string.Empty);
-                _settingsService.Set(SettingsKeys.AppUpdateCheckedFeedUrl, AppMetadata.UpdateFeedUrl);
-                _settingsService.Remove(SettingsKeys.AppUpdateDiagnosticReason);
+                _settingsService.Set(SettingsKeys.LastAppUpdateStatus, AppUpdateStatus.UpdateAvailable.ToString());
+                _settingsService.Set(SettingsKeys.LastAppUpdateCheckedAt, (state.CheckedAt ?? DateTimeOffset.UtcNow).ToString("O", System.Globalization.CultureInfo.InvariantCulture));
+                _settingsService.Set(SettingsKeys.LastAppUpdateAvailableVersion, state.AvailableVersion);
+                _settingsService.Set(SettingsKeys.LastAppUpdateReleaseNotesUrl, state.ReleaseNotesUrl ?? string.Empty);
+                _settingsService.Set(SettingsKeys.LastAppUpdateFeedIdentity, AppMetadata.UpdateFeedUrl);
+                _settingsService.Remove(SettingsKeys.LastAppUpdateDiagnosticReason);
                 ClearReadyToRestartState();
                 break;
             case AppUpdateStatus.Failed:
-                _settingsService.Set(SettingsKeys.AppUpdateCheckStatus, AppUpdateStatus.Failed.ToString());
-                _settingsService.Set(SettingsKeys.AppUpdateLastCheckedAt, (state.CheckedAt ?? DateTimeOffset.UtcNow).ToString("O", System.Globalization.CultureInfo.InvariantCulture));
-                _settingsService.Set(SettingsKeys.AppUpdateCheckedFeedUrl, AppMetadata.UpdateFeedUrl);
-                _settingsService.Remove(SettingsKeys.AppUpdateAvailableVersion);
-                _settingsService.Remove(SettingsKeys.AppUpdateReleaseNotesUrl);
+                _settingsService.Set(SettingsKeys.LastAppUpdateStatus, AppUpdateStatus.Failed.ToString());
+                _settingsService.Set(SettingsKeys.LastAppUpdateCheckedAt, (state.CheckedAt ?? DateTimeOffset.UtcNow).ToString("O", System.Globalization.CultureInfo.InvariantCulture));
+                _settingsService.Set(SettingsKeys.LastAppUpdateFeedIdentity, AppMetadata.UpdateFeedUrl);
+                _settingsService.Remove(SettingsKeys.LastAppUpdateAvailableVersion);
+                _settingsService.Remove(SettingsKeys.LastAppUpdateReleaseNotesUrl);
                 if (string.IsNullOrWhiteSpace(state.DiagnosticReason))
                 {
-                    _settingsService.Remove(SettingsKeys.AppUpdateDiagnosticReason);
+                    _settingsService.Remove(SettingsKeys.LastAppUpdateDiagnosticReason);
                 }
                 else
                 {
-                    _settingsService.Set(SettingsKeys.AppUpdateDiagnosticReason, state.DiagnosticReason);
+                    _settingsService.Set(SettingsKeys.LastAppUpdateDiagnosticReason, state.DiagnosticReason);
                 }
                 ClearReadyToRestartState();
                 break;
@@ -543,32 +545,32 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
             return;
         }
 
-        _settingsService.Set(SettingsKeys.PendingAppUpdateVersion, state.AvailableVersion);
-        _settingsService.Set(SettingsKeys.PendingAppUpdateRestartDeferred, restartDeferred);
+        _settingsService.Set(SettingsKeys.AppUpdateReadyToRestartVersion, state.AvailableVersion);
+        _settingsService.Set(SettingsKeys.AppUpdateRestartDeferred, restartDeferred);
         // Shares the release notes key with the check state; it is used as the fallback when the
         // pending package has no URL.
-        _settingsService.Set(SettingsKeys.AppUpdateReleaseNotesUrl, state.ReleaseNotesUrl ?? string.Empty);
+        _settingsService.Set(SettingsKeys.LastAppUpdateReleaseNotesUrl, state.ReleaseNotesUrl ?? string.Empty);
     }
 
     private void ClearPersistedCheckState()
     {
-        _settingsService.Remove(SettingsKeys.AppUpdateCheckStatus);
-        _settingsService.Remove(SettingsKeys.AppUpdateLastCheckedAt);
-        _settingsService.Remove(SettingsKeys.AppUpdateAvailableVersion);
-        _settingsService.Remove(SettingsKeys.AppUpdateReleaseNotesUrl);
-        _settingsService.Remove(SettingsKeys.AppUpdateDiagnosticReason);
-        _settingsService.Remove(SettingsKeys.AppUpdateCheckedFeedUrl);
+        _settingsService.Remove(SettingsKeys.LastAppUpdateStatus);
+        _settingsService.Remove(SettingsKeys.LastAppUpdateCheckedAt);
+        _settingsService.Remove(SettingsKeys.LastAppUpdateAvailableVersion);
+        _settingsService.Remove(SettingsKeys.LastAppUpdateReleaseNotesUrl);
+        _settingsService.Remove(SettingsKeys.LastAppUpdateDiagnosticReason);
+        _settingsService.Remove(SettingsKeys.LastAppUpdateFeedIdentity);
     }
 
     private void ClearReadyToRestartState()
     {
-        _settingsService.Remove(SettingsKeys.PendingAppUpdateVersion);
-        _settingsService.Remove(SettingsKeys.PendingAppUpdateRestartDeferred);
+        _settingsService.Remove(SettingsKeys.AppUpdateReadyToRestartVersion);
+        _settingsService.Remove(SettingsKeys.AppUpdateRestartDeferred);
     }
 
     private DateTimeOffset? ReadLastCheckedAt()
     {
-        var text = _settingsService.Get<string>(SettingsKeys.AppUpdateLastCheckedAt, string.Empty);
+        var text = _settingsService.Get<string>(SettingsKeys.LastAppUpdateCheckedAt, string.Empty);
         // Reads the round-trip "O" text. Values without an offset are taken as UTC, and empty or
         // invalid text gives null.
         return DateTimeOffset.TryParse(
@@ -595,7 +597,7 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
             case AppUpdateStatus.UpToDate:
             case AppUpdateStatus.UpdateAvailable:
             case AppUpdateStatus.ReadyToRestart:
-                _settingsService.Set(SettingsKeys.AppUpdateConsecutiveFailureCount, 0);
+                _settingsService.Set(SettingsKeys.ConsecutiveAppUpdateCheckFailures, 0);
                 // A successful check waits 24 hours plus up to 5 minutes of jitter, and any
                 // success resets the failure count.
                 SetNextAutomaticCheckAt(now + SuccessfulCheckInterval + _getJitter(MaximumJitter));
@@ -608,10 +610,10 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
                 // The counter is clamped to 1..16 so the power of two stays small; any count past
                 // 6 already hits the cap.
                 var failures = Math.Clamp(
-                    _settingsService.Get<int>(SettingsKeys.AppUpdateConsecutiveFailureCount, 0) + 1,
+                    _settingsService.Get<int>(SettingsKeys.ConsecutiveAppUpdateCheckFailures, 0) + 1,
                     1,
                     16);
-                _settingsService.Set(SettingsKeys.AppUpdateConsecutiveFailureCount, failures);
+                _settingsService.Set(SettingsKeys.ConsecutiveAppUpdateCheckFailures, failures);
 
                 // Backoff doubles from 15 minutes per consecutive failure and is capped at 6
                 // hours: failures 1..5 wait 15, 30, 60, 120 and 240 minutes, and failure 6 onward
@@ -627,7 +629,7 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
 
     private DateTimeOffset? ReadNextAutomaticCheckAt()
     {
-        var text = _settingsService.Get<string>(SettingsKeys.AppUpdateNextAttemptAt, string.Empty);
+        var text = _settingsService.Get<string>(SettingsKeys.NextAutomaticAppUpdateCheckAt, string.Empty);
         return DateTimeOffset.TryParse(
             text,
             System.Globalization.CultureInfo.InvariantCulture,
@@ -639,13 +641,13 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
 
     private void SetNextAutomaticCheckAt(DateTimeOffset value)
         => _settingsService.Set(
-            SettingsKeys.AppUpdateNextAttemptAt,
+            SettingsKeys.NextAutomaticAppUpdateCheckAt,
             value.ToString("O", System.Globalization.CultureInfo.InvariantCulture));
 
     private void ClearAutomaticCheckSchedule()
     {
-        _settingsService.Remove(SettingsKeys.AppUpdateNextAttemptAt);
-        _settingsService.Set(SettingsKeys.AppUpdateConsecutiveFailureCount, 0);
+        _settingsService.Remove(SettingsKeys.NextAutomaticAppUpdateCheckAt);
+        _settingsService.Set(SettingsKeys.ConsecutiveAppUpdateCheckFailures, 0);
     }
 
     private void SetState(AppUpdateState state)

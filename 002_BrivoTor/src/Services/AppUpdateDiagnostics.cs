@@ -84,7 +84,7 @@ public sealed class AppUpdateDiagnostics : IAppUpdateDiagnostics
         UpdateEntry(id, entry => entry with
         {
             CompletedAt = DateTimeOffset.UtcNow,
-            Response = ErrorType.Unknown.ToString(),
+            Response = exception.GetType().Name,
             Error = exception.Message
         });
     }

@@ -15,9 +15,9 @@ ILegalAcceptanceStore legalAcceptanceStore
     #region Constants
 
     /// <summary>
-    /// This must match the file name in AppDataPaths.SettingsFile; the two are written separately.
+    /// The same file as AppDataPaths.SettingsFile; both take the name from AppConfigFiles.
     /// </summary>
-    private const string ConfigFileName = "java-manager.json" ;
+    private const string ConfigFileName = AppConfigFiles.JavaManager ;
 
     #endregion
 

@@ -47,7 +47,7 @@ internal sealed class DownloadProgressThrottler
                 InstallationStage.Downloading,
                 bytesReceived,
                 _totalBytes,
-                true,
-                fields));
+                isIndeterminate: _totalBytes is null,
+                updatedFields: fields));
     }
 }

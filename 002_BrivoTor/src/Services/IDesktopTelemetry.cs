@@ -28,7 +28,7 @@ public interface IDesktopTelemetry
     /// Disposing the returned handle ends the operation, so a using block keeps start and end
     /// paired.
     /// </summary>
-    IDisposable StartOperation(string name, string operation, bool highValue = false);
+    IDisposable StartOperation(string name, string operation, bool isStartup = false, bool sampled = true);
 
     /// <summary>
     /// Marks a clean exit so the session is not reported as a crash.

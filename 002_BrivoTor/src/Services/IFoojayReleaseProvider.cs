@@ -14,7 +14,7 @@ public interface IFoojayReleaseProvider
         JavaDistribution distribution,
         CancellationToken cancellationToken = default);
 
-    Task<JavaRelease> GetLatestAsync(
+    Task<JavaRelease?> GetLatestAsync(
         JavaDistribution distribution,
         int major,
         string variant,

@@ -13,7 +13,7 @@ public interface IJavaReleaseService
         JavaDistribution distribution,
         CancellationToken cancellationToken = default);
 
-    Task<JavaRelease> GetLatestAsync(
+    Task<JavaRelease?> GetLatestAsync(
         JavaDistribution distribution,
         int major,
         string variant,

@@ -9,7 +9,7 @@ public interface IOracleGraalVmProvider
     Task<IReadOnlyList<int>> GetAvailableMajorsAsync(
         CancellationToken cancellationToken = default);
 
-    Task<JavaRelease> GetLatestAsync(
+    Task<JavaRelease?> GetLatestAsync(
         int major,
         CancellationToken cancellationToken = default);
 }

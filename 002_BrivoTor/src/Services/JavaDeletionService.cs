@@ -47,7 +47,7 @@ public sealed class JavaDeletionService : IJavaDeletionService
         CancellationToken cancellationToken = default)
     {
         // Revalidate at the final destructive boundary, even after UI confirmation.
-        _ = _installerService.ValidateDeleteTarget(installation.HomePath, installation.RootPath);
+        _installerService.ValidateDeleteTarget(installation.HomePath, installation.RootPath);
         // Only User and Machine scopes are routed; a reference with any other scope is dropped
         // from both arrays and never removed.
         var userReferences = referencesToRemove.Where(reference =>

@@ -161,6 +161,7 @@ public sealed class JavaInstallationService : IJavaInstallationService
             var value when value.Contains(JavaManagerDefaults.TemurinVendorFragment, StringComparison.Ordinal) || value.Contains(JavaManagerDefaults.TemurinVendorSignal, StringComparison.Ordinal) => JavaDistribution.Temurin,
             var value when value.Contains(JavaManagerDefaults.CorrettoVendorFragment, StringComparison.Ordinal) || value.Contains(JavaManagerDefaults.CorrettoVendorSignal, StringComparison.Ordinal) => JavaDistribution.Corretto,
             var value when value.Contains(JavaManagerDefaults.ZuluVendorFragment, StringComparison.Ordinal) || value.Contains(JavaManagerDefaults.ZuluVendorSignal, StringComparison.Ordinal) => JavaDistribution.Zulu,
+            var value when value.Contains(JavaManagerDefaults.MicrosoftVendorSignal, StringComparison.Ordinal) => JavaDistribution.Microsoft,
             var value when value.Contains(JavaManagerDefaults.GraalVmVendorSignal, StringComparison.Ordinal) && value.Contains(JavaManagerDefaults.OracleDistributionFragment, StringComparison.Ordinal) => JavaDistribution.OracleGraalVm,
             var value when value.Contains(JavaManagerDefaults.GraalVmVendorSignal, StringComparison.Ordinal) => JavaDistribution.GraalVmCommunity,
             var value when value.Contains(JavaManagerDefaults.OracleDistributionFragment, StringComparison.Ordinal) => JavaDistribution.OracleOpenJdk,
@@ -181,6 +182,7 @@ public sealed class JavaInstallationService : IJavaInstallationService
         JavaDistribution.OracleOpenJdk or JavaDistribution.OracleGraalVm => JavaManagerDefaults.OracleVendorName,
         JavaDistribution.Temurin => JavaManagerDefaults.TemurinVendorName,
         JavaDistribution.GraalVmCommunity => JavaManagerDefaults.GraalVmCommunityVendorName,
+        JavaDistribution.Microsoft => JavaManagerDefaults.MicrosoftVendorName,
         _ => JavaManagerDefaults.MissingVendorFallback
     };
 

@@ -12,7 +12,7 @@ namespace BrivoTor.Services;
 /// </summary>
 public sealed class JavaOperationManager : IJavaOperationManager
 {
-    private const string ConfigFileName = "java-manager.json";
+    private const string ConfigFileName = AppConfigFiles.JavaManager;
     private static readonly TimeSpan NotificationBatchWindow = TimeSpan.FromSeconds(8);
 
     private readonly ObservableCollection<JavaOperation> _operations = [];
@@ -50,8 +50,8 @@ public sealed class JavaOperationManager : IJavaOperationManager
         _telemetry = telemetry;
         // The stored limit is clamped, so an out-of-range setting still yields a usable cap. The
         // default is 3.
-        _downloadLimit = ClampLimit(settingsService.Get(SettingsKeys.DownloadLimit, 3));
-        _updateLimit = ClampLimit(settingsService.Get(SettingsKeys.UpdateLimit, 3));
+        _downloadLimit = ClampLimit(settingsService.Get(SettingsKeys.ConcurrentDownloadLimit, 3));
+        _updateLimit = ClampLimit(settingsService.Get(SettingsKeys.ConcurrentUpdateLimit, 3));
         Operations = new ReadOnlyObservableCollection<JavaOperation>(_operations);
     }
 
@@ -87,7 +87,7 @@ public sealed class JavaOperationManager : IJavaOperationManager
             release,
             rootPath,
             installation,
-            deleteOldFolderAfterMigration ?? _settingsService.Get(SettingsKeys.DeleteOldAfterUpdate, true)));
+            deleteOldFolderAfterMigration ?? _settingsService.Get(SettingsKeys.DeleteOldFoldersAfterMigrationUpdates, true)));
     }
 
     public void Cancel(JavaOperation operation)

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Versioning;
 using BrivoTor.Models;
-using BrivoTor.Properties;
 
 namespace BrivoTor.Services;
 

@@ -367,6 +367,14 @@ public sealed class LegalAcceptanceStore : ILegalAcceptanceStore
 
     private static bool TryGetSchemaVersion(JsonElement root, out int schemaVersion)
     {
+        // A ledger that is not a JSON object (null, an array, a number) has no version and is
+        // quarantined like malformed JSON.
+        schemaVersion = default;
+        if (root.ValueKind != JsonValueKind.Object)
+        {
+            return false;
+        }
+
         foreach (var property in root.EnumerateObject())
         {
             if (string.Equals(property.Name, nameof(LegalAcceptanceLedger.SchemaVersion), StringComparison.OrdinalIgnoreCase)

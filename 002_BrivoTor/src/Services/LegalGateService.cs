@@ -41,8 +41,8 @@ public sealed class LegalGateService : ILegalGateService
             requiresLicenseAcceptance: !acceptanceState.LicenseAccepted,
             requiresPrivacyAcknowledgement: !acceptanceState.PrivacyAccepted,
             entryPoint: acceptanceState.HasAnyReceipt
-                ? LegalGateEntryPoint.Reconfirmation
-                : LegalGateEntryPoint.FirstLaunch);
+                ? LegalGateEntryPoint.DocumentUpdate
+                : LegalGateEntryPoint.NewInstallation);
     }
 
     public Task AcceptAsync(

@@ -9,6 +9,15 @@ namespace BrivoTor.Services;
 public sealed partial class OracleGraalVmProvider : IOracleGraalVmProvider
 {
     private const string SdkmanJavaList = "https://api.sdkman.io/2/candidates/java/windowsx64/versions/list?installed=";
+    private const string SdkmanGraalVendor = "graal";
+    private const string WindowsX64 = "x64";
+    private const string WindowsArm64 = "aarch64";
+    private const string WindowsX86 = "x86";
+    private const string OracleGraalVmDisplayName = "Oracle GraalVM";
+    private const string OracleGraalVmFolderSuffix = "oracle-graalvm";
+    private const string OracleGraalVmMirrorPrefix = "https://download.oracle.com/graalvm/";
+    private const string OracleGraalVmShortTermMirrorPrefix = "https://download.oracle.com/graalvm/";
+    private const string ArchiveBuildSeparator = "_";
 
     private readonly HttpClient _httpClient;
     private readonly IProviderRequestScheduler _requestScheduler;
@@ -79,7 +88,9 @@ public sealed partial class OracleGraalVmProvider : IOracleGraalVmProvider
             architecture,
             downloadUri,
             downloadFileName,
-            $"GraalVM Community {candidate.Version.Major}.x {architecture}",
+            // The slug names the kit folder: lower case, no '+', "jdk-" first, as both the
+            // installer and the elevated helper require, e.g. "jdk-21.0.5-oracle-graalvm".
+            $"jdk-{FormatArchiveVersion(candidate.Version)}-{OracleGraalVmFolderSuffix}",
             License: JavaLicenseCatalog.Get(JavaDistribution.OracleGraalVm, candidate.Version));
     }
 
@@ -111,20 +122,21 @@ public sealed partial class OracleGraalVmProvider : IOracleGraalVmProvider
         {
             var plainLine = AnsiEscapeSequence().Replace(line, string.Empty);
             var cells = plainLine.Split('|').Select(cell => cell.Trim()).ToArray();
-            // Only rows that split into exactly six cells and have "tem" in the fourth cell count
-            // as candidates; headers, separators and other vendors' rows are skipped.
+            // Only rows that split into exactly six cells and have "graal" (Oracle GraalVM) in the
+            // fourth cell count as candidates; headers, separators and other vendors' rows are
+            // skipped.
             if (cells.Length != 6 ||
-                !string.Equals(cells[3], "tem", StringComparison.OrdinalIgnoreCase))
+                !string.Equals(cells[3], SdkmanGraalVendor, StringComparison.OrdinalIgnoreCase))
             {
                 continue;
             }
 
             var versionText = cells[2];
             var identifier = cells[5];
-            // Rows whose version mentions GraalCE, whose identifier lacks the "-tem" suffix, or
+            // Rows whose version mentions GraalCE, whose identifier lacks the "-graal" suffix, or
             // whose version does not parse are dropped rather than failing the whole list.
             if (versionText.Contains("GraalCE", StringComparison.OrdinalIgnoreCase) ||
-                !identifier.EndsWith("-tem", StringComparison.OrdinalIgnoreCase) ||
+                !identifier.EndsWith("-" + SdkmanGraalVendor, StringComparison.OrdinalIgnoreCase) ||
                 !JavaVersion.TryParse(versionText, out var version))
             {
                 continue;
@@ -187,4 +199,9 @@ public sealed partial class OracleGraalVmProvider : IOracleGraalVmProvider
     private static partial Regex AnsiEscapeSequence();
 
     internal sealed record SdkmanCandidate(JavaVersion Version, string Identifier);
+}
+
+internal static class OracleGraalVmProviderPolicy
+{
+    public const string ProviderKey = ProviderRequestScheduler.SdkmanProvider;
 }

@@ -10,7 +10,8 @@ public sealed record UserNotification(
     string Message,
     string Action,
     string? TargetPath = null,
-    string? Detail = null,
+    string? TargetTabTag = null,
     string? Tag = null,
     string? Group = null,
-    bool SuppressDisplay = false);
+    bool SuppressDisplay = false,
+    string? Detail = null);

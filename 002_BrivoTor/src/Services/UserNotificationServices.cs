@@ -312,11 +312,11 @@ public sealed class UserNotificationService : IUserNotificationService
 
     private static string GetSettingsKey(UserNotificationTrigger trigger) => trigger switch
     {
-        UserNotificationTrigger.JavaDownloadCompleted => AppSettingKeys.CompletionNotificationJavaDownloadEnabled,
-        UserNotificationTrigger.JavaUpdateCompleted => AppSettingKeys.CompletionNotificationJavaUpdateEnabled,
-        UserNotificationTrigger.JavaUpdatesFound => AppSettingKeys.CompletionNotificationJavaUpdatesFoundEnabled,
-        UserNotificationTrigger.AppUpdateAvailable => AppSettingKeys.CompletionNotificationAppUpdateAvailableEnabled,
-        UserNotificationTrigger.AppUpdateReadyToRestart => AppSettingKeys.CompletionNotificationAppUpdateAvailableEnabled,
+        UserNotificationTrigger.JavaDownloadCompleted => SettingsKeys.NotifyWhenJavaDownloadCompletes,
+        UserNotificationTrigger.JavaUpdateCompleted => SettingsKeys.NotifyWhenJavaUpdateCompletes,
+        UserNotificationTrigger.JavaUpdatesFound => SettingsKeys.NotifyWhenJavaUpdatesFound,
+        UserNotificationTrigger.AppUpdateAvailable => SettingsKeys.NotifyWhenAppUpdateAvailable,
+        UserNotificationTrigger.AppUpdateReadyToRestart => SettingsKeys.NotifyWhenAppUpdateAvailable,
         _ => throw new ArgumentOutOfRangeException(nameof(trigger))
     };
 
@@ -335,8 +335,8 @@ public sealed class WindowsAppNotificationSender : IAppNotificationSender
         try
         {
             var builder = new AppNotificationBuilder()
-                .AddArgument(AppNotificationActivationController.ActionArgument, notification.Action)
-                .AddArgument(AppNotificationActivationController.TargetPathArgument, notification.TargetPath ?? string.Empty)
+                .AddArgument(NotificationActions.Argument, notification.Action)
+                .AddArgument(NotificationActions.TargetPathArgument, notification.TargetPath ?? string.Empty)
                 .AddText(notification.Title)
                 .AddText(notification.Message);
             var logoUri = TryCreateLogoUri(AppContext.BaseDirectory);

@@ -21,4 +21,10 @@ public static class NotificationActions
     public const string ShowHome = "ShowHome";
     public const string ShowSettings = "ShowSettings";
     public const string ShowAppUpdateRestart = "ShowAppUpdateRestart";
+
+    /// <summary>
+    /// Names of the toast arguments that carry the action and the target path.
+    /// </summary>
+    public const string Argument = "action";
+    public const string TargetPathArgument = "targetPath";
 }

@@ -1,0 +1,6 @@
+namespace BrivoTor.Models;
+
+public sealed class AppUpdateStateChangedEventArgs(AppUpdateState state) : EventArgs
+{
+    public AppUpdateState State { get; } = state;
+}

@@ -1,0 +1,32 @@
+// Stand-in for the PostHog .NET client (not served by the package feed). It has only the members
+// BrivoTor uses, accepts events and flushes, and sends nothing anywhere.
+namespace PostHog;
+
+public sealed class PostHogOptions
+{
+    public string? ProjectApiKey { get; set; }
+    public Uri? HostUrl { get; set; }
+}
+
+public sealed class PostHogClient : IAsyncDisposable
+{
+    public PostHogClient(PostHogOptions options)
+    {
+        Options = options ?? throw new ArgumentNullException(nameof(options));
+    }
+
+    public PostHogOptions Options { get; }
+
+    /// <summary>
+    /// Accepts an event and drops it: this stand-in sends nothing.
+    /// </summary>
+    public void Capture(string distinctId, string eventName, IReadOnlyDictionary<string, object?>? properties = null)
+    {
+        ArgumentException.ThrowIfNullOrWhiteSpace(distinctId);
+        ArgumentException.ThrowIfNullOrWhiteSpace(eventName);
+    }
+
+    public Task FlushAsync() => Task.CompletedTask;
+
+    public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+}
