@@ -33,6 +33,11 @@ public interface IJavaOperationManager
     void UpdateLimits(int downloadLimit, int updateLimit);
 
     /// <summary>
+    /// Cancels every queued and running job; unlike ShutdownAsync, new jobs may be queued after.
+    /// </summary>
+    void CancelAll();
+
+    /// <summary>
     /// Await before exit so running jobs stop first.
     /// </summary>
     Task ShutdownAsync();

@@ -158,26 +158,19 @@ public sealed class JavaOperationManager : IJavaOperationManager
         }
     }
 
+    public void CancelAll()
+    {
+        lock (_gate)
+            CancelOperations();
+    }
+
     public async Task ShutdownAsync()
     {
         Task[] runningTasks;
         lock (_gate)
         {
             _isShuttingDown = true;
-            foreach (var operation in _operations.ToArray())
-            {
-                if (operation.IsQueued)
-                {
-                    Remove(operation);
-                    continue;
-                }
-
-                if (!operation.CanCancel || operation.IsFailed)
-                    continue;
-
-                operation.SetCancelling();
-                operation.Cancellation.Cancel();
-            }
+            CancelOperations();
 
             // The tasks are captured under the lock. After the lock is released, the finally
             // blocks in RunAsync clear ExecutionTask and remove finished rows.
@@ -200,6 +193,28 @@ public sealed class JavaOperationManager : IJavaOperationManager
         catch
         {
             // Each operation has already recorded its own details.
+        }
+    }
+
+    /// <summary>
+    /// Queued rows are removed and running ones signalled; rows past the point of no return and
+    /// failed rows stay. Called under _gate.
+    /// </summary>
+    private void CancelOperations()
+    {
+        foreach (var operation in _operations.ToArray())
+        {
+            if (operation.IsQueued)
+            {
+                Remove(operation);
+                continue;
+            }
+
+            if (!operation.CanCancel || operation.IsFailed)
+                continue;
+
+            operation.SetCancelling();
+            operation.Cancellation.Cancel();
         }
     }
 
