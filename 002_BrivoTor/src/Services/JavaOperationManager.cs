@@ -12,7 +12,7 @@ namespace BrivoTor.Services;
 /// </summary>
 public sealed class JavaOperationManager : IJavaOperationManager
 {
-    private const string ConfigFileName = "java-manager.json";
+    private const string ConfigFileName = AppConfigFiles.JavaManager;
     private static readonly TimeSpan NotificationBatchWindow = TimeSpan.FromSeconds(8);
 
     private readonly ObservableCollection<JavaOperation> _operations = [];
@@ -50,8 +50,8 @@ public sealed class JavaOperationManager : IJavaOperationManager
         _telemetry = telemetry;
         // The stored limit is clamped, so an out-of-range setting still yields a usable cap. The
         // default is 3.
-        _downloadLimit = ClampLimit(settingsService.Get(SettingsKeys.DownloadLimit, 3));
-        _updateLimit = ClampLimit(settingsService.Get(SettingsKeys.UpdateLimit, 3));
+        _downloadLimit = ClampLimit(settingsService.Get(SettingsKeys.ConcurrentDownloadLimit, 3));
+        _updateLimit = ClampLimit(settingsService.Get(SettingsKeys.ConcurrentUpdateLimit, 3));
         Operations = new ReadOnlyObservableCollection<JavaOperation>(_operations);
     }
 
@@ -87,7 +87,7 @@ public sealed class JavaOperationManager : IJavaOperationManager
             release,
             rootPath,
             installation,
-            deleteOldFolderAfterMigration ?? _settingsService.Get(SettingsKeys.DeleteOldAfterUpdate, true)));
+            deleteOldFolderAfterMigration ?? _settingsService.Get(SettingsKeys.DeleteOldFoldersAfterMigrationUpdates, true)));
     }
 
     public void Cancel(JavaOperation operation)
@@ -158,26 +158,19 @@ public sealed class JavaOperationManager : IJavaOperationManager
         }
     }
 
+    public void CancelAll()
+    {
+        lock (_gate)
+            CancelOperations();
+    }
+
     public async Task ShutdownAsync()
     {
         Task[] runningTasks;
         lock (_gate)
         {
             _isShuttingDown = true;
-            foreach (var operation in _operations.ToArray())
-            {
-                if (operation.IsQueued)
-                {
-                    Remove(operation);
-                    continue;
-                }
-
-                if (!operation.CanCancel || operation.IsFailed)
-                    continue;
-
-                operation.SetCancelling();
-                operation.Cancellation.Cancel();
-            }
+            CancelOperations();
 
             // The tasks are captured under the lock. After the lock is released, the finally
             // blocks in RunAsync clear ExecutionTask and remove finished rows.
@@ -200,6 +193,28 @@ public sealed class JavaOperationManager : IJavaOperationManager
         catch
         {
             // Each operation has already recorded its own details.
+        }
+    }
+
+    /// <summary>
+    /// Queued rows are removed and running ones signalled; rows past the point of no return and
+    /// failed rows stay. Called under _gate.
+    /// </summary>
+    private void CancelOperations()
+    {
+        foreach (var operation in _operations.ToArray())
+        {
+            if (operation.IsQueued)
+            {
+                Remove(operation);
+                continue;
+            }
+
+            if (!operation.CanCancel || operation.IsFailed)
+                continue;
+
+            operation.SetCancelling();
+            operation.Cancellation.Cancel();
         }
     }
 
