@@ -10,7 +10,7 @@ namespace BrivoTor.Services;
 
 public sealed class EnvironmentService : IEnvironmentService
 {
-    private static readonly string[] KnownVariables = ["JAVA_HOME", "JDK_HOME", "JRE_HOME", "NEW_JAVA_HOME"];
+    private static readonly string[] KnownVariables = ["JAVA_HOME", "JDK_HOME", "JRE_HOME", "NEW_JAVA_HOME", "JAVA_PATH"];
     private static readonly string[] JavaPathHints =
     [
         "jdk", "openjdk", "microsoft", "amazon corretto",

@@ -73,14 +73,15 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
         ValidateRelease(release);
         string stagingToken = Guid.NewGuid().ToString("N");
         string stagingRoot = requiresElevation
-            ? Path.Combine(Path.GetTempPath(), "BrivoTor", "installs", stagingToken)
+            ? Path.Combine(AppDataPaths.RootDirectory, ".jdk", "jdk_extracted", stagingToken)
             : rootPath;
         Directory.CreateDirectory(stagingRoot);
 
         string target = Path.Combine(rootPath, release.FolderSlug);
         // In the direct path the work folder and archive sit inside the root as dot-prefixed,
         // per-run names, so the final Directory.Move stays on one volume and concurrent installs
-        // never collide; in the elevated path they live in a private temp folder that is removed
+        // never collide; in the elevated path they live in a per-run folder of the app's
+        // .jdk\jdk_extracted workspace (the only source the elevated helper accepts) that is removed
         // as a whole afterwards.
         string work = Path.Combine(stagingRoot, requiresElevation ? "extract" : string.Concat(".install-", stagingToken));
         string archive = Path.Combine(stagingRoot, requiresElevation ? "archive.download" : string.Concat(".install-", stagingToken, ".download"));

@@ -9,7 +9,7 @@ internal static partial class Program
     private const int InvalidRequestExitCode = 2;
     private const int OperationFailedExitCode = 3;
     private static readonly TimeSpan RegexTimeout = TimeSpan.FromSeconds(1);
-    private static readonly string[] KnownJavaVariables = ["JAVA_HOME", "JDK_HOME", "JRE_HOME", "JAVA_PATH"];
+    private static readonly string[] KnownJavaVariables = ["JAVA_HOME", "JDK_HOME", "JRE_HOME", "NEW_JAVA_HOME", "JAVA_PATH"];
 
     public static int Main(string[] args)
     {
@@ -48,6 +48,39 @@ internal static partial class Program
         {
             WriteResult(resultPath, requestId, exception.Message);
             return OperationFailedExitCode;
+        }
+    }
+
+    internal static void ExecuteFileOperation(FileOperation operation)
+    {
+        switch (operation.Action)
+        {
+            case "Replace":
+                InstallStagedRuntime(
+                    NormalizeAbsolutePath(operation.RootPath),
+                    operation.SourcePath!,
+                    operation.TargetFolderName!,
+                    operation.ReplacementSourcePath);
+                break;
+
+            case "Delete":
+                // Only a JDK folder directly inside the given root is deleted, never a link to one.
+                var javaHome = NormalizeAbsolutePath(operation.JavaHome);
+                EnsureDirectChild(javaHome, NormalizeAbsolutePath(operation.RootPath));
+                EnsureRuntimeLayout(javaHome);
+                EnsureTreeContainsNoReparsePoints(javaHome);
+                // As in the app, the references go first, then the folder.
+                if (operation.RemoveEnvironmentVariables is { Length: > 0 } || operation.RemoveEnvironmentPath)
+                {
+                    RemoveMachineReferences(javaHome, operation.RemoveEnvironmentVariables, operation.RemoveEnvironmentPath);
+                    BroadcastEnvironmentChange();
+                }
+
+                Directory.Delete(javaHome, recursive: true);
+                break;
+
+            default:
+                throw new InvalidDataException("Unknown file operation.");
         }
     }
 
@@ -140,11 +173,11 @@ internal static partial class Program
                 Environment.SetEnvironmentVariable("JAVA_HOME", javaHome, EnvironmentVariableTarget.Machine);
                 break;
 
-            case "RemoveJavaHome":
+            case "ClearJavaHome":
                 Environment.SetEnvironmentVariable("JAVA_HOME", null, EnvironmentVariableTarget.Machine);
                 break;
 
-            case "EnsurePath":
+            case "AddToPath":
                 var pathHome = NormalizeJavaHome(operation.JavaHome);
                 UpdateMachinePath(null, pathHome, operation.RemovePathEntries);
                 break;
@@ -153,7 +186,7 @@ internal static partial class Program
                 CleanMachinePath(operation.RemovePathEntries);
                 break;
 
-            case "RemoveJavaHomeReferences":
+            case "MigrateReferences":
                 var referencedHome = NormalizeJavaHome(operation.JavaHome);
                 var oldHome = NormalizeAbsolutePath(operation.OldHome);
                 foreach (var variable in KnownJavaVariables)
@@ -167,7 +200,7 @@ internal static partial class Program
                 UpdateMachinePath(oldHome, referencedHome, null);
                 break;
 
-            case "RemoveReferencesToHome":
+            case "RemoveReferences":
                 var removedHome = NormalizeAbsolutePath(operation.OldHome);
                 RemoveMachineReferences(removedHome, operation.RemoveVariables, operation.RemovePathEntries is { Length: > 0 });
                 break;
@@ -348,7 +381,7 @@ internal static partial class Program
             throw new InvalidDataException("A fully qualified path is required.");
         }
 
-        return Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
+        return Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
     }
 
     private static bool PathsEqual(string? left, string? right)
@@ -454,11 +487,11 @@ internal static partial class Program
             out _);
     }
 
-    private sealed record ElevatedRequest(string RequestId, string Operation, JsonElement Payload);
+    internal sealed record ElevatedRequest(string RequestId, string Operation, JsonElement Payload);
 
-    private sealed record OperationResult(string? RequestId, string? Error);
+    internal sealed record OperationResult(string? RequestId, string? Error);
 
-    private sealed record FileOperation(
+    internal sealed record FileOperation(
         string Action,
         string? RootPath,
         string? JavaHome,
@@ -468,7 +501,7 @@ internal static partial class Program
         string[]? RemoveEnvironmentVariables,
         bool RemoveEnvironmentPath);
 
-    private sealed record EnvironmentOperation(
+    internal sealed record EnvironmentOperation(
         string Action,
         string? JavaHome,
         string? OldHome,
