@@ -164,7 +164,7 @@ internal static partial class Program
         }
     }
 
-    private static void ExecuteEnvironmentOperation(EnvironmentOperation operation)
+    internal static void ExecuteEnvironmentOperation(EnvironmentOperation operation)
     {
         switch (operation.Action)
         {
@@ -414,7 +414,7 @@ internal static partial class Program
                ?? throw new InvalidDataException("Invalid operation payload.");
     }
 
-    private static ElevatedRequest ReadRequest(string? path)
+    internal static ElevatedRequest ReadRequest(string? path)
     {
         var normalized = NormalizeAbsolutePath(path);
         EnsureAppWorkingPath(normalized, ".elevated", allowDescendants: false);

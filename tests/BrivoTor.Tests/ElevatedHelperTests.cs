@@ -1,0 +1,117 @@
+using System.Text.Json;
+using BrivoTor.ElevatedHelper;
+using Xunit;
+
+namespace BrivoTor.Tests;
+
+// The elevated helper's rules and file work, run through its own code. The administrator check,
+// the machine environment writes and the broadcast run only on Windows and are read through.
+public sealed class ElevatedHelperTests : IDisposable
+{
+    private const string Slug = "jdk-21.0.5-temurin";
+    private readonly string _temp = Directory.CreateTempSubdirectory("brivotor-helper-").FullName;
+
+    // The helper accepts staged sources and control files only below ...\BrivoTor\.jdk.
+    private string Workspace => Path.Combine(_temp, "BrivoTor", ".jdk");
+
+    private string Root => Path.Combine(_temp, "Java");
+
+    public void Dispose() => Directory.Delete(_temp, recursive: true);
+
+    [Fact]
+    public void StagedRuntimeIsInstalledAndReplacesOnlyTheRegisteredSource()
+    {
+        var target = Path.Combine(Root, Slug);
+        Program.ExecuteFileOperation(Replace(Stage("v1"), Slug, null));
+        Assert.Equal("v1", File.ReadAllText(Path.Combine(target, "release")));
+
+        Assert.Throws<InvalidOperationException>(() => Program.ExecuteFileOperation(Replace(Stage("v2"), Slug, null)));
+        Assert.Throws<InvalidOperationException>(() =>
+            Program.ExecuteFileOperation(Replace(Stage("v2"), Slug, Path.Combine(Root, "jdk-17"))));
+        Assert.Equal("v1", File.ReadAllText(Path.Combine(target, "release")));
+
+        Program.ExecuteFileOperation(Replace(Stage("v2"), Slug, target + Path.DirectorySeparatorChar));
+        Assert.Equal("v2", File.ReadAllText(Path.Combine(target, "release")));
+        Assert.Equal([target], Directory.GetDirectories(Root));
+    }
+
+    [Fact]
+    public void InstallRefusesTargetNamesAndSourcesOutsideTheWorkspace()
+    {
+        Assert.Throws<InvalidDataException>(() => Program.ExecuteFileOperation(Replace(Stage("v1"), "../jdk-21", null)));
+        Assert.Throws<InvalidDataException>(() =>
+            Program.ExecuteFileOperation(Replace(MakeRuntime(Path.Combine(_temp, "Downloads", "jdk-21")), Slug, null)));
+        Assert.Throws<InvalidDataException>(() => Program.ExecuteFileOperation(
+            Replace(MakeRuntime(Path.Combine(_temp, "Other", ".jdk", "jdk_extracted", "t", "jdk-21")), Slug, null)));
+
+        var linked = Stage("v1");
+        Directory.CreateSymbolicLink(Path.Combine(linked, "lib"), Directory.CreateDirectory(Path.Combine(_temp, "elsewhere")).FullName);
+        Assert.Throws<InvalidDataException>(() => Program.ExecuteFileOperation(Replace(linked, Slug, null)));
+        Assert.False(Directory.Exists(Root));
+    }
+
+    [Fact]
+    public void DeleteRemovesOnlyAJdkDirectlyInsideTheRoot()
+    {
+        var jdk = MakeRuntime(Path.Combine(Root, "jdk-21"));
+        var notJdk = Directory.CreateDirectory(Path.Combine(Root, "tools")).FullName;
+        var nested = MakeRuntime(Path.Combine(Root, "vendor", "jdk-17"));
+        var link = Directory.CreateSymbolicLink(Path.Combine(Root, "jdk-link"), jdk).FullName;
+
+        foreach (var refused in new[] { notJdk, nested, link, MakeRuntime(Path.Combine(_temp, "jdk-11")) })
+        {
+            Assert.Throws<InvalidDataException>(() => Program.ExecuteFileOperation(Delete(refused)));
+            Assert.True(Directory.Exists(refused));
+        }
+
+        Program.ExecuteFileOperation(Delete(jdk));
+        Assert.False(Directory.Exists(jdk));
+        Assert.True(Directory.Exists(nested));
+    }
+
+    [Fact]
+    public void UnknownOperationIsAnInvalidRequestWithItsResultWritten()
+    {
+        Assert.Throws<InvalidDataException>(() =>
+            Program.ExecuteFileOperation(new("Move", Root, null, null, null, null, null, false)));
+
+        // Every environment action the app sends is known: a bad home fails its checks, not the name.
+        foreach (var action in new[] { "SetJavaHome", "AddToPath", "MigrateReferences", "RemoveReferences" })
+        {
+            var error = Assert.Throws<InvalidDataException>(() =>
+                Program.ExecuteEnvironmentOperation(new(action, Root, null, null, null)));
+            Assert.DoesNotContain("Unknown", error.Message);
+        }
+
+        var control = Directory.CreateDirectory(Path.Combine(Workspace, ".elevated")).FullName;
+        var requestFile = Path.Combine(control, "r.request.json");
+        var resultFile = Path.Combine(control, "r.result.json");
+        var requestId = Guid.NewGuid().ToString("N");
+        using var payload = JsonDocument.Parse("{}");
+        File.WriteAllText(requestFile, JsonSerializer.Serialize(new Program.ElevatedRequest(requestId, "Unknown", payload.RootElement)));
+
+        // Off Windows the administrator check itself fails (3); on Windows the request is invalid either
+        // because the test runner is not elevated or because the operation is unknown (2).
+        var exitCode = Program.Main(["--request-file", requestFile, "--result-file", resultFile]);
+        Assert.Equal(OperatingSystem.IsWindows() ? 2 : 3, exitCode);
+        var result = JsonSerializer.Deserialize<Program.OperationResult>(File.ReadAllText(resultFile));
+        Assert.False(string.IsNullOrEmpty(result?.Error));
+    }
+
+    private string Stage(string release) => MakeRuntime(
+        Path.Combine(Workspace, "jdk_extracted", Guid.NewGuid().ToString("N"), "extract", "jdk-21.0.5+11"), release);
+
+    private static string MakeRuntime(string path, string release = "JAVA_VERSION=\"21\"")
+    {
+        Directory.CreateDirectory(Path.Combine(path, "bin"));
+        File.WriteAllText(Path.Combine(path, "release"), release);
+        File.WriteAllText(Path.Combine(path, "bin", "java.exe"), string.Empty);
+        return path;
+    }
+
+    private Program.FileOperation Replace(string source, string targetFolderName, string? replacementSourcePath) =>
+        new("Replace", Root, null, source, targetFolderName, replacementSourcePath, null, false);
+
+    private Program.FileOperation Delete(string javaHome) =>
+        new("Delete", Root, javaHome, null, null, null, null, false);
+}
