@@ -1,11 +1,16 @@
 using System.Text.Json;
 using BrivoTor.ElevatedHelper;
-using Xunit;
+using BrivoTor.Services;
 
 namespace BrivoTor.Tests;
 
+[CollectionDefinition(nameof(ElevatedHelperTests), DisableParallelization = true)]
+public sealed class ElevatedHelperCollection;
+
 // The elevated helper's rules and file work, run through its own code. The administrator check,
 // the machine environment writes and the broadcast run only on Windows and are read through.
+// Not run in parallel: one test points BRIVOTOR_APPDATA at its own ...\BrivoTor folder.
+[Collection(nameof(ElevatedHelperTests))]
 public sealed class ElevatedHelperTests : IDisposable
 {
     private const string Slug = "jdk-21.0.5-temurin";
@@ -98,6 +103,34 @@ public sealed class ElevatedHelperTests : IDisposable
         Assert.False(string.IsNullOrEmpty(result?.Error));
     }
 
+    [Fact]
+    public void RequestsTheRunnerWritesReachTheHelperWithTheSameValues()
+    {
+        var previous = Environment.GetEnvironmentVariable("BRIVOTOR_APPDATA");
+        Environment.SetEnvironmentVariable("BRIVOTOR_APPDATA", Path.Combine(_temp, "BrivoTor"));
+        try
+        {
+            // Staged where JavaInstallerService stages an elevated install.
+            var source = MakeRuntime(Path.Combine(AppDataPaths.RootDirectory, ".jdk", "jdk_extracted", "t", "extract", "jdk-21"));
+            var install = new ElevatedFileOperation(ElevatedFileOperation.ReplaceOperation, Root, null, source, Slug, null, null, false);
+            var request = Program.ReadRequest(ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.InternalModeArgument, install, out var id));
+            Assert.Equal((id, "FileOperation"), (request.RequestId, request.Operation));
+            var fileOperation = request.Payload.Deserialize<Program.FileOperation>()!;
+            Assert.Equivalent(install, fileOperation, strict: true);
+            Program.ExecuteFileOperation(fileOperation);
+            Assert.True(File.Exists(Path.Combine(Root, Slug, "bin", "java.exe")));
+
+            var environment = new ElevatedEnvironmentOperation("RemoveReferences", null, source, [source], ["NEW_JAVA_HOME"]);
+            request = Program.ReadRequest(ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.EnvironmentOperationCommand, environment, out id));
+            Assert.Equal((id, "EnvironmentOperation"), (request.RequestId, request.Operation));
+            Assert.Equivalent(environment, request.Payload.Deserialize<Program.EnvironmentOperation>(), strict: true);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("BRIVOTOR_APPDATA", previous);
+        }
+    }
+
     private string Stage(string release) => MakeRuntime(
         Path.Combine(Workspace, "jdk_extracted", Guid.NewGuid().ToString("N"), "extract", "jdk-21.0.5+11"), release);
 
@@ -110,8 +143,8 @@ public sealed class ElevatedHelperTests : IDisposable
     }
 
     private Program.FileOperation Replace(string source, string targetFolderName, string? replacementSourcePath) =>
-        new("Replace", Root, null, source, targetFolderName, replacementSourcePath, null, false);
+        new(ElevatedFileOperation.ReplaceOperation, Root, null, source, targetFolderName, replacementSourcePath, null, false);
 
     private Program.FileOperation Delete(string javaHome) =>
-        new("Delete", Root, javaHome, null, null, null, null, false);
+        new(ElevatedFileOperation.DeleteOperation, Root, javaHome, null, null, null, null, false);
 }
