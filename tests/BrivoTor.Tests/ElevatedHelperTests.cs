@@ -50,8 +50,11 @@ public sealed class ElevatedHelperTests : IDisposable
             Replace(MakeRuntime(Path.Combine(_temp, "Other", ".jdk", "jdk_extracted", "t", "jdk-21")), Slug, null)));
 
         var linked = Stage("v1");
-        Directory.CreateSymbolicLink(Path.Combine(linked, "lib"), Directory.CreateDirectory(Path.Combine(_temp, "elsewhere")).FullName);
-        Assert.Throws<InvalidDataException>(() => Program.ExecuteFileOperation(Replace(linked, Slug, null)));
+        if (Link(Path.Combine(linked, "lib"), Directory.CreateDirectory(Path.Combine(_temp, "elsewhere")).FullName) is not null)
+        {
+            Assert.Throws<InvalidDataException>(() => Program.ExecuteFileOperation(Replace(linked, Slug, null)));
+        }
+
         Assert.False(Directory.Exists(Root));
     }
 
@@ -61,9 +64,9 @@ public sealed class ElevatedHelperTests : IDisposable
         var jdk = MakeRuntime(Path.Combine(Root, "jdk-21"));
         var notJdk = Directory.CreateDirectory(Path.Combine(Root, "tools")).FullName;
         var nested = MakeRuntime(Path.Combine(Root, "vendor", "jdk-17"));
-        var link = Directory.CreateSymbolicLink(Path.Combine(Root, "jdk-link"), jdk).FullName;
+        var link = Link(Path.Combine(Root, "jdk-link"), jdk);
 
-        foreach (var refused in new[] { notJdk, nested, link, MakeRuntime(Path.Combine(_temp, "jdk-11")) })
+        foreach (var refused in new[] { notJdk, nested, link, MakeRuntime(Path.Combine(_temp, "jdk-11")) }.OfType<string>())
         {
             Assert.Throws<InvalidDataException>(() => Program.ExecuteFileOperation(Delete(refused)));
             Assert.True(Directory.Exists(refused));
@@ -133,6 +136,19 @@ public sealed class ElevatedHelperTests : IDisposable
 
     private string Stage(string release) => MakeRuntime(
         Path.Combine(Workspace, "jdk_extracted", Guid.NewGuid().ToString("N"), "extract", "jdk-21.0.5+11"), release);
+
+    // Windows creates a symbolic link only in Developer Mode or elevated; without either the link checks are skipped.
+    private static string? Link(string path, string target)
+    {
+        try
+        {
+            return Directory.CreateSymbolicLink(path, target).FullName;
+        }
+        catch (Exception exception) when (OperatingSystem.IsWindows() && exception is IOException or UnauthorizedAccessException)
+        {
+            return null;
+        }
+    }
 
     private static string MakeRuntime(string path, string release = "JAVA_VERSION=\"21\"")
     {
