@@ -1,5 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
+using BrivoTor.Localization;
+using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Http;
@@ -12,6 +14,7 @@ using Serilog;
 using Serilog.Events;
 using Sentry;
 using Sentry.Protocol;
+using Velopack;
 
 namespace BrivoTor;
 
@@ -30,6 +33,10 @@ public partial class App : Application
 
     public App()
     {
+        // Velopack handles its install and update hooks here (and ends the process for them)
+        // before any window or log file exists; its update manager needs this to have run.
+        VelopackApp.Build().Run();
+
         // Logging is configured before anything else so later startup failures reach the file log;
         // if setup throws, an empty logger keeps Log.Logger usable and the crash file still
         // records the cause.
@@ -94,6 +101,9 @@ public partial class App : Application
                     .BuildServiceProvider();
     }
 
+    public static new App Current
+        => (App)Application.Current;
+
     public IServiceProvider Services
         => _Services;
 
@@ -144,10 +154,14 @@ public partial class App : Application
         catch (Exception exception)
         {
             LogStartupFailure(exception);
-            await MainWindow.ShowLicenseFailureAsync("die Prüfung der lokalen Vertragsversionen");
+            await MainWindow.ShowLicenseFailureAsync(AppLocalization.Instance.Get("Shell_LegalGate_EvaluationStep"));
             MainWindow.ExitFromLicenseGate();
             return;
         }
+
+        // In developer mode a scenario on the command line can make the gate show more, never less.
+        decision = DevelopmentLegalGateScenario.ApplyInDevelopmentMode(
+            decision, IsDevelopmentMode, Environment.GetCommandLineArgs());
 
         // Any startup path that leaves without a recorded acceptance ends in ExitFromLicenseGate,
         // so telemetry and the main window never start before the terms are accepted.
@@ -198,7 +212,7 @@ public partial class App : Application
         var settings = _Services.GetRequiredService<ISettingsService>();
         // The update check runs fire-and-forget so startup is not delayed; the method catches its
         // own exceptions, so nothing escapes unobserved.
-        if (settings.Get(AppSettingKeys.CheckForUpdatesOnStartup, defaultValue: true))
+        if (settings.Get(SettingsKeys.CheckForAppUpdatesAutomatically, defaultValue: true))
             _ = CheckForAppUpdatesOnStartupAsync();
     }
 
@@ -277,14 +291,14 @@ public partial class App : Application
         {
             var settings = _Services.GetRequiredService<ISettingsService>();
             var updateCoordinator = _Services.GetRequiredService<IAppUpdateCoordinator>();
-            var result = await updateCoordinator.CheckForUpdatesAsync(manual: false);
+            var result = await updateCoordinator.CheckForUpdatesAsync(userInitiated: false);
             if (result.Status != Models.AppUpdateStatus.UpdateAvailable)
                 return;
 
             var notificationService = _Services.GetRequiredService<IUserNotificationService>();
             // Without automatic download the user is only told an update exists, and only when the
             // window is not in the foreground, since a focused window can show it directly.
-            if (!settings.Get(AppSettingKeys.AutomaticallyDownloadOnPulse, true))
+            if (!settings.Get(SettingsKeys.DownloadAppUpdatesAutomatically, true))
             {
                 if (!MainWindow.IsForegroundWindow)
                     notificationService.TryShow(

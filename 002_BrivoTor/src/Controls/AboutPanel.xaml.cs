@@ -26,8 +26,8 @@ public sealed partial class AboutPanel : UserControl
 
         // The build is shown in parentheses, for example "1.4.0 (512)".
         VersionBuildText.Text = AppMetadata.Version + " (" + AppMetadata.Build + ")";
-        ConfigureExternalResource(WebsiteLink, AppMetadata.Website, "This build does not include a project website URL.");
-        ConfigureExternalResource(PrivacyPolicyLink, AppMetadata.PrivacyPolicy, "This build does not include a privacy policy URL.");
+        ConfigureExternalResource(WebsiteLink, AppMetadata.WebsiteUrl, "This build does not include a project website URL.");
+        ConfigureExternalResource(PrivacyPolicyLink, AppMetadata.PrivacyPolicyUrl, "This build does not include a privacy policy URL.");
         ConfigureReleaseNotes();
     }
 
@@ -62,7 +62,7 @@ public sealed partial class AboutPanel : UserControl
     {
         // Stores the parsed URI in the field. The click handler relies on it being null whenever
         // the button is disabled.
-        var available = Uri.TryCreate(AppMetadata.ReleaseNotes, UriKind.Absolute, out _releaseNotesUri);
+        var available = Uri.TryCreate(AppMetadata.ReleaseNotesUrl, UriKind.Absolute, out _releaseNotesUri);
         ReleaseNotesButton.IsEnabled = available;
         AutomationProperties.SetHelpText(ReleaseNotesButton, available ? "Opens in your default browser." : "This build does not include a release notes URL.");
         ToolTipService.SetToolTip(ReleaseNotesButton, available ? _releaseNotesUri!.ToString() : "This build does not include a release notes URL.");

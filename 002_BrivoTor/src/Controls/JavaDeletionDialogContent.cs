@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI;
@@ -41,14 +42,14 @@ namespace BrivoTor.Controls
 
             Children.Add(new TextBlock
             {
-                Text = "java.deletion.removeConfirmation",
+                Text = AppLocalization.Instance.Get("java.deletion.removeConfirmation"),
                 TextWrapping = TextWrapping.Wrap
             });
 
             var pathPanel = new StackPanel { Spacing = 4 };
             pathPanel.Children.Add(new TextBlock
             {
-                Text = "controls.selectedPath",
+                Text = AppLocalization.Instance.Get("controls.selectedPath"),
                 Style = Application.Current.Resources[Tokens.CaptionTextStyle] as Style,
                 Foreground = Application.Current.Resources[Tokens.TextSecondaryBrush] as Brush
             });
@@ -71,11 +72,11 @@ namespace BrivoTor.Controls
                 VerticalAlignment = VerticalAlignment.Center
             };
             AutomationProperties.SetAutomationId(_progressRing, "delete-java-references-progress-ring");
-            AutomationProperties.SetName(_progressRing, "controls.scanningReferences");
+            AutomationProperties.SetName(_progressRing, AppLocalization.Instance.Get("controls.scanningReferences"));
 
             _statusText = new TextBlock
             {
-                Text = "java.deletion.scanning",
+                Text = AppLocalization.Instance.Get("java.deletion.scanning"),
                 TextWrapping = TextWrapping.Wrap,
                 VerticalAlignment = VerticalAlignment.Center
             };
@@ -136,7 +137,7 @@ namespace BrivoTor.Controls
             _progressRing.Visibility = Visibility.Visible;
             _progressRing.IsActive = true;
 
-            Announce("java.deletion.scanning");
+            Announce(AppLocalization.Instance.Get("java.deletion.scanning"));
         }
 
         public void ShowReferences(IReadOnlyList<EnvironmentReference> references)
@@ -149,7 +150,7 @@ namespace BrivoTor.Controls
             // status text changes.
             if (references.Count == 0)
             {
-                ShowResult("controls.deletionHasNoReferences");
+                ShowResult(AppLocalization.Instance.Get("controls.deletionHasNoReferences"));
                 return;
             }
 
@@ -160,7 +161,7 @@ namespace BrivoTor.Controls
                 var content = new StackPanel { Spacing = 2 };
                 content.Children.Add(new TextBlock
                 {
-                    Text = FormatScope(reference.Scope) + "common.separator" + reference.Variable,
+                    Text = FormatScope(reference.Scope) + AppLocalization.Instance.Get("common.separator") + reference.Variable,
                     FontWeight = FontWeights.SemiBold
                 });
                 content.Children.Add(new TextBlock
@@ -180,7 +181,7 @@ namespace BrivoTor.Controls
                     HorizontalAlignment = HorizontalAlignment.Stretch
                 };
                 AutomationProperties.SetName(
-                    checkBox, $"java.deletion.updateReference {FormatScope(reference.Scope)} {reference.Variable} {reference.Value}");
+                    checkBox, $"{AppLocalization.Instance.Get("java.deletion.updateReference")} {FormatScope(reference.Scope)} {reference.Variable} {reference.Value}");
                 // Ids follow list position, so the first checkbox is delete-java-reference-0.
                 AutomationProperties.SetAutomationId(checkBox, $"delete-java-reference-{index}");
                 checkBox.Checked += ReferenceSelectionChanged;
@@ -197,10 +198,10 @@ namespace BrivoTor.Controls
                 Content = referenceList
             });
 
-            // For example, 3 references give "3 java.deletion.summary.multiple".
+            // For example, 3 references give "3 environment variables point to …".
             string resultSummary = references.Count == 1
-                ? "java.deletion.summary.single"
-                : $"{references.Count} java.deletion.summary.multiple";
+                ? AppLocalization.Instance.Get("java.deletion.summary.single")
+                : AppLocalization.Instance.Format("java.deletion.summary.multiple", references.Count);
             ShowResult(resultSummary);
         }
 
@@ -214,13 +215,13 @@ namespace BrivoTor.Controls
                 IsOpen = true,
                 IsClosable = false,
                 Severity = InfoBarSeverity.Error,
-                Title = "java.deletion.scanError",
-                Message = message + "java.deletion.scanErrorSuffix"
+                Title = AppLocalization.Instance.Get("java.deletion.scanError"),
+                Message = message + AppLocalization.Instance.Get("java.deletion.scanErrorSuffix")
             });
 
             var retryButton = new Button
             {
-                Content = "common.retry",
+                Content = AppLocalization.Instance.Get("common.retry"),
                 HorizontalAlignment = HorizontalAlignment.Left
             };
             AutomationProperties.SetAutomationId(retryButton, "delete-java-scan-retry-button");
@@ -228,7 +229,7 @@ namespace BrivoTor.Controls
             retryButton.Click += (_, _) => RetryRequested?.Invoke(this, EventArgs.Empty);
             _resultPanel.Children.Add(retryButton);
 
-            ShowResult("java.deletion.scanFailed");
+            ShowResult(AppLocalization.Instance.Get("java.deletion.scanFailed"));
         }
 
         /// <summary>
@@ -272,8 +273,8 @@ namespace BrivoTor.Controls
         {
             // Every scope other than User is shown as system.
             return scope == EnvironmentScope.User
-                ? "environment.scopeUser"
-                : "environment.scopeSystem";
+                ? AppLocalization.Instance.Get("environment.scopeUser")
+                : AppLocalization.Instance.Get("environment.scopeSystem");
         }
     }
 }

@@ -53,7 +53,7 @@ public sealed partial class LegalDocumentReader : UserControl
 
     private void CopyLink_Click(object sender, RoutedEventArgs e)
     {
-        CopyText(_onlineUri.AbsoluteUri, "已复制 GitHub 链接");
+        CopyText(_onlineUri.AbsoluteUri, "已复制网站链接");
     }
 
     private async void OpenOnline_Click(object sender, RoutedEventArgs e)
@@ -64,11 +64,11 @@ public sealed partial class LegalDocumentReader : UserControl
             // LaunchUriAsync returns false when no app handles the URI. Exceptions below get the
             // same message.
             if (!opened)
-                ShowStatus("没有可用的浏览器打开 GitHub 文档", true);
+                ShowStatus("没有可用的浏览器打开网站文档", true);
         }
         catch (Exception)
         {
-            ShowStatus("没有可用的浏览器打开 GitHub 文档", true);
+            ShowStatus("没有可用的浏览器打开网站文档", true);
         }
     }
 
@@ -94,7 +94,7 @@ public sealed partial class LegalDocumentReader : UserControl
     {
         ReaderStatusText.Text = message;
         ReaderStatusText.Foreground = (Brush)Application.Current.Resources[
-            isError ? "SystemFillColorCritical" : "SystemFillColorSuccess"];
+            isError ? "SystemFillColorCriticalBrush" : "SystemFillColorSuccessBrush"];
         ReaderStatusText.Visibility = Visibility.Visible;
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.UI.Input;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 
@@ -23,9 +24,20 @@ public sealed class SelectableText : ContentControl
         ProtectedCursor   = InputSystemCursor.Create(InputSystemCursorShape.IBeam);
     }
 
+    /// <summary>
+    /// A dependency property so the text can be bound; each change is copied into the inner
+    /// TextBlock.
+    /// </summary>
+    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
+        nameof(Text),
+        typeof(string),
+        typeof(SelectableText),
+        new PropertyMetadata(string.Empty, (element, args) =>
+            ((SelectableText)element)._textBlock.Text = args.NewValue as string ?? string.Empty));
+
     public string Text
     {
-        get => _textBlock.Text;
-        set => _textBlock.Text = value;
+        get => (string)GetValue(TextProperty);
+        set => SetValue(TextProperty, value);
     }
 }

@@ -51,7 +51,7 @@ public sealed class ThirdPartyAcknowledgementsDialogContent : UserControl
             QueryIcon = new SymbolIcon(Symbol.Find),
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
-        AutomationProperties.SetName(searchBox, LocalizationService.Instance.GetString("AppLogSearchBox"));
+        AutomationProperties.SetName(searchBox, LocalizationService.Instance.GetString("ThirdPartyLicensesSearchBox"));
         searchBox.TextChanged += SearchBox_TextChanged;
         layout.Children.Add(searchBox);
 

@@ -43,6 +43,27 @@ public sealed record DevelopmentLegalGateScenario(
     }
 
     /// <summary>
+    /// App's use at start: in developer mode a scenario given on the command line is applied, but
+    /// every document the real decision still requires stays required, so a scenario can add a
+    /// review and never lift one. Outside developer mode the decision is returned unchanged.
+    /// </summary>
+    public static LegalGateDecision ApplyInDevelopmentMode(
+        LegalGateDecision decision,
+        bool isDevelopmentMode,
+        IEnumerable<string> arguments)
+    {
+        if (!isDevelopmentMode || !TryParse(arguments, out var scenario))
+            return decision;
+
+        var forced = scenario!.ApplyTo(decision);
+        return forced with
+        {
+            RequiresLicenseAcceptance = forced.RequiresLicenseAcceptance || decision.RequiresLicenseAcceptance,
+            RequiresPrivacyAcknowledgement = forced.RequiresPrivacyAcknowledgement || decision.RequiresPrivacyAcknowledgement
+        };
+    }
+
+    /// <summary>
     /// Tries to parse a development legal-review scenario from command-line arguments.
     /// </summary>
     public static bool TryParse(IEnumerable<string> arguments, out DevelopmentLegalGateScenario? scenario)

@@ -35,7 +35,7 @@ public sealed partial class OnboardingPage : Page
 		_configService = services.GetRequiredService<IAppConfigService>();
 		_rootValidator = services.GetRequiredService<IInstallationRootValidator>();
         RootList.ItemsSource = _roots;
-		var theme = _settingsService.Get(AppSettingKeys.Theme, SystemThemeSetting);
+		var theme = _settingsService.Get(SettingsKeys.Theme, SystemThemeSetting);
 		SetThemeMenuSelection(theme);
 		_isInitializingTheme = false;
         UpdateRootLayout();
@@ -178,7 +178,7 @@ public sealed partial class OnboardingPage : Page
 			return;
 
 		SetThemeMenuSelection(theme);
-		_settingsService.Set(AppSettingKeys.Theme, theme);
+		_settingsService.Set(SettingsKeys.Theme, theme);
 		((App)Application.Current).MainWindow!.ApplyTheme(theme);
 	}
 
@@ -216,7 +216,7 @@ public sealed partial class OnboardingPage : Page
             };
             // The home page is shown only after the save succeeds. On failure, the error is shown
             // in the InfoBar and the page stays open.
-            await _configService.SaveAsync(AppSettingKeys.Configuration, config);
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, config);
             ((App)Application.Current).MainWindow!.ShowHome();
         }
         catch (Exception ex)
