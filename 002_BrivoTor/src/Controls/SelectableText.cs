@@ -24,11 +24,16 @@ public sealed class SelectableText : ContentControl
         ProtectedCursor   = InputSystemCursor.Create(InputSystemCursorShape.IBeam);
     }
 
+    /// <summary>
+    /// A dependency property so the text can be bound; each change is copied into the inner
+    /// TextBlock.
+    /// </summary>
     public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
         nameof(Text),
         typeof(string),
         typeof(SelectableText),
-        new PropertyMetadata(string.Empty, (d, e) => ((SelectableText)d)._textBlock.Text = e.NewValue as string ?? string.Empty));
+        new PropertyMetadata(string.Empty, (element, args) =>
+            ((SelectableText)element)._textBlock.Text = args.NewValue as string ?? string.Empty));
 
     public string Text
     {
