@@ -5,7 +5,6 @@ using BrivoTor.Controls;
 using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using BrivoTor.ViewModels;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
@@ -15,38 +14,6 @@ namespace BrivoTor.Pages;
 
 public sealed partial class HomePage : Page
 {
-    private enum JavaEnvironmentKind
-    {
-        JavaHome,
-        Path,
-        TempCleanup,
-    }
-
-    private enum JavaEnvironmentState
-    {
-        Ready,
-        OutdatedTarget,
-        Missing,
-        Empty,
-    }
-
-    private sealed record JavaEnvironmentRow(
-        string RowKey,
-        JavaEnvironmentKind Kind,
-        EnvironmentScope Scope,
-        JavaEnvironmentState State,
-        string Label,
-        string Value,
-        string SortPath,
-        string? JavaHomePath,
-        string? PathExecutablePath,
-        JavaInstallation? TargetInstallation,
-        bool IsEffective)
-    {
-        public bool HasRecoveryActions => Kind == JavaEnvironmentKind.TempCleanup
-            || State is JavaEnvironmentState.OutdatedTarget or JavaEnvironmentState.Missing;
-    }
-
     /// <summary>
     /// Builds every row for the environment list away from the UI thread, then hands the finished
     /// list to the dispatcher in one step. The list is replaced only if the whole scan succeeds. A
@@ -131,15 +98,15 @@ public sealed partial class HomePage : Page
                 // Otherwise its display value is replaced, but SortPath and JavaHomePath keep the
                 // raw path so that repair actions can still target it.
                 var state = installation is null
-                    ? JavaEnvironmentState.Missing
-                    : JavaEnvironmentState.Ready;
+                    ? JavaEnvironmentState.Broken
+                    : JavaEnvironmentState.Configured;
                 rows.Add(new JavaEnvironmentRow(
                     $"{variableName}-{scope}-{index}",
                     JavaEnvironmentKind.JavaHome,
                     scope,
                     state,
                     variableName,
-                    state == JavaEnvironmentState.Ready
+                    state == JavaEnvironmentState.Configured
                         ? reference.Path
                         : L("Details", "Target not detected"),
                     reference.Path,
@@ -194,10 +161,10 @@ public sealed partial class HomePage : Page
             var target = string.IsNullOrWhiteSpace(javaHome) ? null : FindInstallation(javaHome);
 
             var state = !executableExists
-                ? JavaEnvironmentState.Missing
+                ? JavaEnvironmentState.Broken
                 : target is not null
-                    ? JavaEnvironmentState.Ready
-                    : JavaEnvironmentState.OutdatedTarget;
+                    ? JavaEnvironmentState.Configured
+                    : JavaEnvironmentState.Mismatch;
 
             rows.Add(new JavaEnvironmentRow(
                 $"path-{scope}-{index}",
@@ -227,9 +194,9 @@ public sealed partial class HomePage : Page
     {
         var unavailable = state.UnavailableReason is not null;
         var rowState = unavailable
-            ? JavaEnvironmentState.OutdatedTarget
+            ? JavaEnvironmentState.Mismatch
             : state.HasBackup
-                ? JavaEnvironmentState.Ready
+                ? JavaEnvironmentState.Configured
                 : JavaEnvironmentState.Empty;
         var label = unavailable
             ? state.UnavailableReason
@@ -268,8 +235,8 @@ public sealed partial class HomePage : Page
                 .GroupBy(row => row.State)
                 .OrderBy(stateGroup => GetEnvironmentStatePriority(stateGroup.Key))
                 .SelectMany(stateGroup => group.Key == JavaEnvironmentKind.Path
-                    ? stateGroup.OrderBy(row => row.Scope).ThenBy(row => row.SortPath, StringComparer.OrdinalIgnoreCase)
-                    : stateGroup.OrderBy(row => row.Label, StringComparer.OrdinalIgnoreCase)
+                    ? stateGroup.OrderBy(row => row.Scope).ThenBy(row => row.DetailPath, StringComparer.OrdinalIgnoreCase)
+                    : stateGroup.OrderBy(row => row.Title, StringComparer.OrdinalIgnoreCase)
                         .ThenBy(row => row.Scope)
                         .ThenBy(row => row.Value, StringComparer.OrdinalIgnoreCase))
             )
@@ -278,7 +245,7 @@ public sealed partial class HomePage : Page
         // flagged, and none is flagged if no PATH entry is Ready.
         var effectiveRow = ordered.FirstOrDefault(row =>
             row.Kind == JavaEnvironmentKind.Path
-            && row.State == JavaEnvironmentState.Ready);
+            && row.State == JavaEnvironmentState.Configured);
         return ordered
             .Select(row => row with { IsEffective = row.RowKey == effectiveRow?.RowKey })
             .ToArray();
@@ -309,11 +276,11 @@ public sealed partial class HomePage : Page
                         row.Scope,
                         row.State,
                         GetKindLabel(kind),
-                        state == JavaEnvironmentState.Ready
+                        state == JavaEnvironmentState.Configured
                             ? L("Details", "Ready")
-                            : state == JavaEnvironmentState.OutdatedTarget
+                            : state == JavaEnvironmentState.Mismatch
                                 ? L("Details", "Target not detected")
-                                : state == JavaEnvironmentState.Missing
+                                : state == JavaEnvironmentState.Broken
                                     ? L("Details", "Missing")
                                     : L("Details", "Empty"),
                         string.Empty,

@@ -470,7 +470,7 @@ public sealed partial class HomePage : Page
         ContentDialog dialog = new()
         {
             XamlRoot = XamlRoot,
-            Style = Application.Current.Resources["DefaultContentDialogStyle"] as Style,
+            Style = Application.Current.Resources["DangerContentDialogStyle"] as Style,
             Title = $"{Strings.RemoveDialog_Title_Prefix} {installation.DisplayName}{Strings.RemoveDialog_Title_Suffix}",
             Content = content,
             PrimaryButtonText = Strings.RemoveDialog_Delete,

@@ -432,11 +432,11 @@ public sealed partial class HomePage : Page
 
         var sourceCard = _items.FirstOrDefault(i => PathsEqual(
             i.Installation?.HomePath,
-            e.SourceInstallationId));
+            e.SourceHomePath));
         // The index is read now, while the source card is still in the list.
         var sourcePosition = _items.ToList().FindIndex(i => PathsEqual(
             i.Installation?.HomePath,
-            e.SourceInstallationId));
+            e.SourceHomePath));
         if (sourcePosition >= 0)
         {
             _pendingUpdatePositions[e.InstalledPath] = sourcePosition;

@@ -370,6 +370,10 @@ public sealed class AppLocalization
         ["Home.RemoveDialog_ScanErrorAfterDeletion"] = "Deleted, but references could not be checked. Check JAVA_HOME and PATH.",
         ["Home.RemoveDialog_Title_Prefix"] = "Delete",
         ["Home.RemoveDialog_Title_Suffix"] = "?",
+        ["Home.PathEntryValid"] = "Points to a Java home",
+        ["Home.PathEntryBroken"] = "Points to a missing Java",
+        ["Home.Keyword.Disabled"] = "Disabled",
+        ["Home.Keyword.Missing"] = "Not set",
         ["Home.ClearJavaHomeComplete"] = "JAVA_HOME was cleared for {0}.",
 
     };

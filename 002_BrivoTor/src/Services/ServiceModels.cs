@@ -37,7 +37,19 @@ public sealed record JavaPathEntryCandidate(
     string NormalizedPath,
     string? JavaHome,
     bool Exists,
-    string DetectionReason);
+    string DetectionReason)
+{
+    /// <summary>
+    /// Usable: the folder exists and a Java home was resolved for it.
+    /// </summary>
+    public bool Valid => Exists && JavaHome is not null;
+    public string? HomePath => JavaHome;
+    public string ResolvedPath => NormalizedPath;
+    public string ExpandedPath => NormalizedPath;
+    public string StatusText => BrivoTor.Localization.AppLocalization.Instance.Get(Valid ? "Home.PathEntryValid" : "Home.PathEntryBroken");
+    public string DetailText => DetectionReason;
+    public string AutomationName => $"{Entry}, {StatusText}";
+}
 
 /// <summary>
 /// A provider refused requests for a while; RetryAfter says how long to wait.
