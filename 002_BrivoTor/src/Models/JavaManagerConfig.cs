@@ -12,6 +12,13 @@ public sealed class JavaManagerConfig
     public List<string> IgnoredInstallations { get; set; } = [];
 
     /// <summary>
+    /// Turned off when the user edits the list by hand (home page RemoveFromList_Click); undo turns
+    /// them back on.
+    /// </summary>
+    public bool AutoSync { get; set; } = true;
+    public bool AutoDiscover { get; set; } = true;
+
+    /// <summary>
     /// Points ActiveRootPath at a configured root: kept when it names one, else the first root (or
     /// null without roots). Returns true when it changed, so the caller saves.
     /// </summary>

@@ -26,10 +26,10 @@ public sealed partial class HomePage : Page
         {
             // Reads every variable reference once, so that both scopes of JAVA_HOME are matched
             // against the same list.
-            var allReferences = await Task.Run(() => _environmentReferenceService.Collect(), ct);
-            rows.AddRange(BuildJavaHomeRows(allReferences, EnvironmentScope.System));
+            var allReferences = await Task.Run(CollectEnvironmentReferences, ct);
+            rows.AddRange(BuildJavaHomeRows(allReferences, EnvironmentScope.Machine));
             rows.AddRange(BuildJavaHomeRows(allReferences, EnvironmentScope.User));
-            rows.AddRange(await BuildPathRowsAsync(EnvironmentScope.System, ct));
+            rows.AddRange(await BuildPathRowsAsync(EnvironmentScope.Machine, ct));
             rows.AddRange(await BuildPathRowsAsync(EnvironmentScope.User, ct));
             var state = await Task.Run(() => _environmentTempCleanup.GetState(), ct);
             rows.Add(BuildTempCleanupRow(state));
@@ -59,14 +59,14 @@ public sealed partial class HomePage : Page
     /// a single Empty row, so the user can still see that it is unset and act on it.
     /// </summary>
     private IReadOnlyList<JavaEnvironmentRow> BuildJavaHomeRows(
-        IReadOnlyList<EnvironmentVariableReference> allReferences,
+        IReadOnlyList<EnvironmentReference> allReferences,
         EnvironmentScope scope)
     {
         var rows = new List<JavaEnvironmentRow>();
-        foreach (var variableName in new[] { JavaEnvironmentService.JavaHomeVariableName, JavaEnvironmentService.HomeVariableName })
+        foreach (var variableName in new[] { JavaHomeVariableName, JdkHomeVariableName })
         {
             var matches = Array.FindAll(allReferences.ToArray(), reference =>
-                reference.VariableName.Equals(variableName, StringComparison.OrdinalIgnoreCase)
+                reference.Variable.Equals(variableName, StringComparison.OrdinalIgnoreCase)
                 && reference.Scope == scope);
 
             if (matches.Length == 0)
@@ -93,7 +93,7 @@ public sealed partial class HomePage : Page
             for (var index = 0; index < matches.Length; index++)
             {
                 var reference = matches[index];
-                var installation = FindInstallation(reference.Path);
+                var installation = FindInstallation(reference.Value);
                 // A reference counts as Ready only when its path matches a detected installation.
                 // Otherwise its display value is replaced, but SortPath and JavaHomePath keep the
                 // raw path so that repair actions can still target it.
@@ -107,10 +107,10 @@ public sealed partial class HomePage : Page
                     state,
                     variableName,
                     state == JavaEnvironmentState.Configured
-                        ? reference.Path
+                        ? reference.Value
                         : L("Details", "Target not detected"),
-                    reference.Path,
-                    reference.Path,
+                    reference.Value,
+                    reference.Value,
                     null,
                     installation,
                     false));
@@ -127,8 +127,8 @@ public sealed partial class HomePage : Page
     /// </summary>
     private async Task<IReadOnlyList<JavaEnvironmentRow>> BuildPathRowsAsync(EnvironmentScope scope, CancellationToken ct)
     {
-        var inspection = await Task.Run(() => _environmentService.Inspect(scope), ct);
-        if (inspection.PathValue.Length == 0)
+        var inspection = await Task.Run(() => _environmentService.FindJavaPathEntries(scope, null, _allInstallations.Select(item => item.HomePath)), ct);
+        if ((_environmentService.GetVariable("Path", scope) ?? string.Empty).Length == 0)
         {
             return
             [
@@ -149,7 +149,7 @@ public sealed partial class HomePage : Page
 
         var rows = new List<JavaEnvironmentRow>();
         var index = 0;
-        foreach (var candidate in inspection.Javabins.Concat(inspection.LegacyJavaEntries))
+        foreach (var candidate in inspection)
         {
             var javaHome = candidate.JavaHome;
             // The state is checked in this order. With no java.exe in the entry, the row is
@@ -294,7 +294,7 @@ public sealed partial class HomePage : Page
             }
         }
 
-        Environment = new ObservableCollection<JavaEnvironmentRow>(sections);
+        EnvironmentRows = new ObservableCollection<JavaEnvironmentRow>(sections);
         // Headers carry the state of their group, so they do not change this result. Empty
         // placeholder rows never count as a real environment.
         EnvironmentEmptyText.Text = HasMeaningfulJavaEnvironment
@@ -302,7 +302,7 @@ public sealed partial class HomePage : Page
             : L("Details", "No Java environment found");
     }
 
-    private bool HasMeaningfulJavaEnvironment => Environment.Any(row => row.Kind switch
+    private bool HasMeaningfulJavaEnvironment => EnvironmentRows.Any(row => row.Kind switch
     {
         JavaEnvironmentKind.JavaHome or JavaEnvironmentKind.TempCleanup => row.State != JavaEnvironmentState.Empty,
         JavaEnvironmentKind.Path => row.State != JavaEnvironmentState.Empty,
@@ -319,13 +319,13 @@ public sealed partial class HomePage : Page
         // the handlers below.
         if (sender is not Button { Tag: string tag }
             || !Guid.TryParse(tag, out var id)
-            || Environment.FirstOrDefault(row => row.RowKey == $"pathfix-{id:N}") is not { } row)
+            || EnvironmentRows.FirstOrDefault(row => row.RowKey == $"pathfix-{id:N}") is not { } row)
         {
             return;
         }
 
         var choice = await ExecuteEnvironmentOperationAsync(
-            () => _environmentService.ApplyPrimaryJavaBinFix(row.Scope, id),
+            () => ApplyPrimaryJavaBinFix(row),
             results => TrF(
                 "Details",
                 "PATH fix finished: {0} changes, {1} failures",
@@ -342,7 +342,7 @@ public sealed partial class HomePage : Page
         // The tag is the row key. Kind decides which dialog opens. For PATH rows, JavaHomePath may
         // be null when no home could be derived.
         if (sender is not Button { Tag: string tag }
-            || Environment.FirstOrDefault(row => row.RowKey == tag) is not { } row)
+            || EnvironmentRows.FirstOrDefault(row => row.RowKey == tag) is not { } row)
         {
             return;
         }
@@ -370,7 +370,7 @@ public sealed partial class HomePage : Page
     private async void EnvironmentSetJavaHomeFromPathButton_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not Button { Tag: string tag }
-            || Environment.FirstOrDefault(row => row.RowKey == tag) is not { Kind: JavaEnvironmentKind.Path } row)
+            || EnvironmentRows.FirstOrDefault(row => row.RowKey == tag) is not { Kind: JavaEnvironmentKind.Path } row)
         {
             return;
         }
@@ -383,7 +383,7 @@ public sealed partial class HomePage : Page
         // Moves the entry to the other scope. TempCleanup rows have no move action and fall
         // through.
         if (sender is not Button { Tag: string tag }
-            || Environment.FirstOrDefault(row => row.RowKey == tag) is not { } row)
+            || EnvironmentRows.FirstOrDefault(row => row.RowKey == tag) is not { } row)
         {
             return;
         }
@@ -402,7 +402,7 @@ public sealed partial class HomePage : Page
     private async void EnvironmentPathFromJavaHomeButton_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not Button { Tag: string tag }
-            || Environment.FirstOrDefault(row => row.RowKey == tag) is not { Kind: JavaEnvironmentKind.JavaHome } row)
+            || EnvironmentRows.FirstOrDefault(row => row.RowKey == tag) is not { Kind: JavaEnvironmentKind.JavaHome } row)
         {
             return;
         }
@@ -413,7 +413,7 @@ public sealed partial class HomePage : Page
     private async void EnvironmentCleanupButton_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not Button { Tag: string tag }
-            || Environment.FirstOrDefault(row => row.RowKey == tag) is not { } row)
+            || EnvironmentRows.FirstOrDefault(row => row.RowKey == tag) is not { } row)
         {
             return;
         }
@@ -499,13 +499,13 @@ public sealed partial class HomePage : Page
         if (!mixed)
         {
             var scope = selected[0].Backup.Scope;
-            if (scope == EnvironmentScope.System && !EnvironmentPrivilege.IsElevatedForMachineTarget)
+            if (scope == EnvironmentScope.Machine && !EnvironmentPrivilege.IsElevatedForMachineTarget)
             {
                 // If the admin prompt is declined, control falls through to the direct restore
                 // below.
-                if (await EnsureAdminForSharedChangesAsync(Title ?? "", scope))
+                if (await EnsureAdminForSharedChangesAsync(Title, scope))
                 {
-                    EnvironmentOperationResults results = null;
+                    EnvironmentOperationResults results = null!;
                     var action = BackupItems(selected.Select(item => item.Backup), RestoreBackups);
                     if (action is not null)
                         await ExecuteEnvironmentOperationAsync(() => action(out results),
@@ -546,15 +546,15 @@ public sealed partial class HomePage : Page
         if (!mixed)
         {
             var scope = selected[0].Backup.Scope;
-            if (scope == EnvironmentScope.System && !EnvironmentPrivilege.IsElevatedForMachineTarget)
+            if (scope == EnvironmentScope.Machine && !EnvironmentPrivilege.IsElevatedForMachineTarget)
             {
-                if (await EnsureAdminForSharedChangesAsync(Title ?? "", scope))
+                if (await EnsureAdminForSharedChangesAsync(Title, scope))
                 {
-                    EnvironmentOperationResults results = null;
+                    EnvironmentOperationResults results = null!;
                     var action = BackupItems(selected.Select(item => item.Backup), DeleteBackups);
                     if (action is not null)
                         await ExecuteEnvironmentOperationAsync(() => action(out results),
-                            r => TrF("Details", "Restore finished: {0} changes, {1} failures", r.Changes.Count, r.Errors.Count));
+                            r => TrF("Details", "Delete finished: {0} changes, {1} failures", r.Changes.Count, r.Errors.Count));
                     return;
                 }
             }
@@ -564,7 +564,7 @@ public sealed partial class HomePage : Page
         ApplyEnvironmentOperationResult(
             L("Backups", "Delete backup"),
             results2,
-            TrF("Details", "Restore finished: {0} changes, {1} failures", results2.Changes.Count, results2.Errors.Count));
+            TrF("Details", "Delete finished: {0} changes, {1} failures", results2.Changes.Count, results2.Errors.Count));
 
         // Unlike restore, delete clears the selection whatever the result.
         foreach (var item in selected)
@@ -589,7 +589,7 @@ public sealed partial class HomePage : Page
     {
         var results = action();
         return ApplyEnvironmentOperationResult(
-            L("Details", "Environment scan failed"),
+            L("Details", "Environment updated"),
             results,
             successMessage?.Invoke(results) ?? TrF(
                 "Details",

@@ -21,10 +21,10 @@ public sealed partial class HomePage : Page
     /// </summary>
     private void WireCleanupEnabled(PathCleanupControls controls)
     {
-        controls.Cleanup.Checked += (_, _) => controls.List.IsEnabled = true;
+        controls.Cleanup.Checked += (_, _) => controls.Scroller.IsEnabled = true;
         controls.Cleanup.Unchecked += (_, _) =>
         {
-            controls.List.IsEnabled = false;
+            controls.Scroller.IsEnabled = false;
             foreach (var child in controls.List.Children.OfType<CheckBox>())
                 child.IsChecked = false;
         };
@@ -95,6 +95,7 @@ public sealed partial class HomePage : Page
 
     void RefreshStatus()
     {
+        UpdateEnvironmentCards();
         if (_environmentRowsPanel is null)
         {
             return;

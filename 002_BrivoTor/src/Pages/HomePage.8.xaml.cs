@@ -87,17 +87,17 @@ public sealed partial class HomePage : Page
         actionsPanel.Children.Add(firstFailureButton);
         actionsPanel.Children.Add(secondFailureButton);
 
-        var displayNameRun = new Run();
+        var displayNameRun = new TextBlock();
         // Title parts are OneTime, so renaming an installation later does not refresh an already
         // built card.
-        Bind(displayNameRun, Run.TextProperty, nameof(JavaInstallationCard.DisplayName), BindingMode.OneTime);
+        Bind(displayNameRun, TextBlock.TextProperty, nameof(JavaInstallationCard.DisplayName), BindingMode.OneTime);
 
-        var versionRun = new Run();
-        Bind(versionRun, Run.TextProperty, nameof(JavaInstallationCard.InlineVersionText), BindingMode.OneTime);
+        var versionRun = new TextBlock();
+        Bind(versionRun, TextBlock.TextProperty, nameof(JavaInstallationCard.InlineVersionText), BindingMode.OneTime);
 
-        var titleText = new TextBlock();
-        titleText.Inlines.Add(displayNameRun);
-        titleText.Inlines.Add(versionRun);
+        var titleText = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
+        titleText.Children.Add(displayNameRun);
+        titleText.Children.Add(versionRun);
         Bind(titleText, ToolTipService.ToolTipProperty, nameof(JavaInstallationCard.HomePath), BindingMode.OneTime);
 
         var content = new StackPanel { Spacing = 4 };

@@ -83,6 +83,7 @@ public sealed partial class HomePage
     {
         try
         {
+            _lastJavaHomeChange = new JavaHomeChange(scope, CurrentJavaHome(scope));
             await AwaitWithDelayedStatusAsync(
                 Text.ApplyingChanges,
                 _environmentService.SetJavaHomeAsync(installation.HomePath, scope));

@@ -82,7 +82,7 @@ public sealed partial class HomePage : Page
         _config.IgnoredInstallations.Add(installation.HomePath);
         _config.AutoSync = false;
         _config.AutoDiscover = false;
-        _installationSort = BrivoTor.Models.InstallationSort.Name;
+        _installationSort = BrivoTor.Models.InstallationSort.Vendor;
         try
         {
             ApiDiagnosticsText.Text = AppText.AdjustedWindowsEntriesDescription;
@@ -229,7 +229,7 @@ public sealed partial class HomePage : Page
             // Setting Cancel at the end keeps the blocked dialog open after every click on the
             // copy button, whether or not the copy succeeded. The copy attempt is tracked along
             // with its outcome.
-            blockedDialog.PrimaryButtonClick += (_, args) =>
+            blockedDialog.PrimaryButtonClick += (dialogSender, args) =>
             {
                 var copied = ClipboardText.TrySetText(blockedReason.RecommendedCommand);
                 _telemetry.Analytics.Track(
@@ -593,7 +593,7 @@ public sealed partial class HomePage : Page
         };
         // Cancel keeps this dialog open after copying the path. Only the close button dismisses
         // it.
-        dialog.PrimaryButtonClick += (_, args) =>
+        dialog.PrimaryButtonClick += (dialogSender, args) =>
         {
             _ = ClipboardText.TrySetText(homePath);
             args.Cancel = true;
@@ -1174,6 +1174,7 @@ public sealed partial class HomePage : Page
 
     private async Task ApplyPathTargetAsync(string home, EnvironmentScope scope, IReadOnlyCollection<string> cleanupEntries)
     {
+        RememberPathChange(home, scope);
         await AddToPathAsync(home, scope, cleanupEntries);
     }
 

@@ -27,6 +27,7 @@ public static class SettingsKeys
     public const string CheckForAppUpdatesAutomatically = nameof(CheckForAppUpdatesAutomatically);
     public const string DownloadAppUpdatesAutomatically = nameof(DownloadAppUpdatesAutomatically);
     public const string CheckForJavaUpdatesAutomatically = nameof(CheckForJavaUpdatesAutomatically);
+    public const string AllowSecondaryUpdateCheck = nameof(AllowSecondaryUpdateCheck);
     public const string DeleteOldFoldersAfterMigrationUpdates = nameof(DeleteOldFoldersAfterMigrationUpdates);
     public const string NotifyWhenJavaDownloadCompletes = nameof(NotifyWhenJavaDownloadCompletes);
     public const string NotifyWhenJavaUpdateCompletes = nameof(NotifyWhenJavaUpdateCompletes);
