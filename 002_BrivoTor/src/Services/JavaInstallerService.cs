@@ -268,7 +268,9 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
         // Only HTTPS from these hosts is accepted, and the folder slug may contain only lowercase
         // letters, digits, dots and dashes, starting with a letter or digit, so it can never hold
         // separators or "..", and the target stays inside the root.
-        string[] officialHosts = ["download.oracle.com", "download.java.net", "api.adoptium.net", "static.adoptium.net", "github.com"];
+        // Zulu, Corretto, JetBrains Runtime and Microsoft packages come from their vendors' own
+        // download hosts, as Foojay's direct links and the JBR release notes give them.
+        string[] officialHosts = ["download.oracle.com", "download.java.net", "api.adoptium.net", "static.adoptium.net", "github.com", "cdn.azul.com", "corretto.aws", "cache-redirector.jetbrains.com", "aka.ms"];
         if (release.DownloadUri.Scheme != Uri.UriSchemeHttps
             || !officialHosts.Contains(release.DownloadUri.Host, StringComparer.OrdinalIgnoreCase)
             || !Regex.IsMatch(release.FolderSlug, @"^[a-z0-9][a-z0-9.\-]*$", RegexOptions.CultureInvariant))

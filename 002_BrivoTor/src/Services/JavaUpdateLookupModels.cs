@@ -46,3 +46,13 @@ public sealed record JavaUpdateLookupBatchResult(
     int CheckedGroupCount,
     int FailedGroupCount,
     IReadOnlyList<JavaUpdateLookupFailure> Failures);
+
+/// <summary>
+/// The one key format of <see cref="JavaUpdateLookupBatchResult.SuccessfulReleases"/>: the lookup
+/// writes it per group and the home page builds the same key for each installation.
+/// </summary>
+public static class JavaUpdateLookupKeys
+{
+    public static string Create(JavaDistribution distribution, int major, string? variant)
+        => $"{distribution}|{major}|{variant ?? string.Empty}";
+}
