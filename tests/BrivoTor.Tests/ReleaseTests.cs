@@ -5,6 +5,7 @@ using System.Text;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.Extensions.DependencyInjection;
+using Xunit;
 
 namespace BrivoTor.Tests;
 
@@ -16,6 +17,7 @@ public sealed class ReleaseTests : IDisposable
 {
     private const string Foojay = "https://api.foojay.io/disco/v3.0/";
     private const string TemurinDownload = "https://github.com/adoptium/temurin21-binaries/releases/download/jdk/OpenJDK21U-jdk.zip";
+    private const string ZuluDownload = "https://cdn.azul.com/zulu/bin/zulu21-ca-jdk-win.zip";
 
     private readonly string _root = Path.Combine(Path.GetTempPath(), "brivotor-releases-" + Guid.NewGuid().ToString("N"));
     private readonly FakeHandler _handler = new();
@@ -45,11 +47,11 @@ public sealed class ReleaseTests : IDisposable
         Assert.Equal(new[] { 21, 17 }, await releases.GetLtsMajorsAsync(JavaDistribution.Zulu));
 
         byte[] archive = CreateJdkArchive("21.0.5");
-        ServeTemurin("21.0.5+11", archive);
+        Serve("temurin", TemurinDownload, "21.0.5+11", archive);
         JavaRelease temurin = (await releases.GetLatestAsync(JavaDistribution.Temurin, 21, string.Empty))!;
         Assert.Equal(new JavaVersion(21, 0, 5, 0, 11), temurin.Version);
         Assert.Equal(new Uri(TemurinDownload), temurin.DownloadUri);
-        Assert.Equal("OpenJDK21U-jdk_21.0.5+11.zip", temurin.FileName);
+        Assert.Equal("temurin-jdk_21.0.5+11.zip", temurin.FileName);
         Assert.Equal("jdk-21.0.5-11-temurin", temurin.FolderSlug);
         Assert.Equal(Convert.ToHexString(SHA256.HashData(archive)).ToLowerInvariant(), temurin.Sha256);
         Assert.Equal(JavaArchiveType.Zip, temurin.ArchiveType);
@@ -58,15 +60,17 @@ public sealed class ReleaseTests : IDisposable
         Assert.Contains("distro=temurin", _handler.Requests.Last(request => request.Contains("packages?")));
 
         // JetBrains flavours are file-name prefixes: "jbr-" must not pick the jbrsdk package.
-        _handler.Json("packages?version=21&distro=jetbrains", """{"result":[
+        _handler.Json("packages?version=21&distro=jetbrains", """
+            {"result":[
             {"id":"a","filename":"jbrsdk-21.0.5-windows-x64-b631.16.tar.gz","java_version":"21.0.5+631","archive_type":"tar.gz"},
-            {"id":"b","filename":"jbr-21.0.5-windows-x64-b631.16.tar.gz","java_version":"21.0.5+631","archive_type":"tar.gz"}]}""");
+            {"id":"b","filename":"jbr-21.0.5-windows-x64-b631.16.tar.gz","java_version":"21.0.5+631","archive_type":"tar.gz"}]}
+            """);
         _handler.Json("ids/a", """{"result":[{"direct_download_uri":"https://cache-redirector.jetbrains.com/intellij-jbr/jbrsdk-21.0.5-windows-x64-b631.16.tar.gz","checksum":"","checksum_type":"sha512"}]}""");
         JavaRelease jbr = (await releases.GetLatestAsync(JavaDistribution.JetBrainsRuntime, 21, "jbrsdk"))!;
         Assert.Equal("jbrsdk-21.0.5-windows-x64-b631.16.tar.gz", jbr.FileName);
         Assert.Equal(new JavaVersion(21, 0, 5, 0, 631, 16), jbr.Version);
         Assert.Equal(("jbrsdk", JavaArchiveType.TarGz, (string?)null), (jbr.Variant, jbr.ArchiveType, jbr.Sha256));
-        Assert.Equal("jdk-21.0.5-631.16-jetbrainsruntime-jbrsdk", jbr.FolderSlug);
+        Assert.Equal("jdk-21.0.5-631.16-jetbrains-jbrsdk", jbr.FolderSlug);
         foreach (string slug in new[] { temurin.FolderSlug, jbr.FolderSlug })
         {
             Assert.Matches(@"^[a-z0-9][a-z0-9.\-]*$", slug);
@@ -83,27 +87,27 @@ public sealed class ReleaseTests : IDisposable
         IServiceProvider services = CreateServices();
         var releases = services.GetRequiredService<IJavaReleaseService>();
         var manager = services.GetRequiredService<IJavaOperationManager>();
-        ServeTemurin("21.0.5+11", CreateJdkArchive("21.0.5"));
+        Serve("zulu", ZuluDownload, "21.0.5+11", CreateJdkArchive("21.0.5"));
 
-        JavaRelease release = (await releases.GetLatestAsync(JavaDistribution.Temurin, 21, string.Empty))!;
+        JavaRelease release = (await releases.GetLatestAsync(JavaDistribution.Zulu, 21, string.Empty))!;
         JavaOperation download = manager.EnqueueDownload(release, _root);
         await WaitUntilDoneAsync(manager, download);
 
         Assert.False(download.IsFailed, download.ErrorMessage);
-        string home = Path.Combine(_root, "jdk-21.0.5-11-temurin");
+        string home = Path.Combine(_root, "jdk-21.0.5-11-zulu");
         Assert.True(File.Exists(Path.Combine(home, "bin", "java.exe")));
         string[] metadata = File.ReadAllLines(Path.Combine(home, "release"));
-        Assert.Contains("IMPLEMENTOR=\"Temurin\"", metadata);
+        Assert.Contains("IMPLEMENTOR=\"Zulu\"", metadata);
         Assert.Contains("JAVA_RUNTIME_VERSION=\"21.0.5+11\"", metadata);
         Assert.Contains($"OS_ARCH=\"{release.Architecture}\"", metadata);
-        Assert.Equal(new[] { "jdk-21.0.5-11-temurin" }, Directory.GetFileSystemEntries(_root).Select(Path.GetFileName));
+        Assert.Equal(new[] { "jdk-21.0.5-11-zulu" }, Directory.GetFileSystemEntries(_root).Select(Path.GetFileName));
         var config = await services.GetRequiredService<IAppConfigService>().LoadAsync(AppConfigFiles.JavaManager, new JavaManagerConfig());
         Assert.Contains(home, config.ManagedInstallations);
 
         // A newer build appears; the lookup offers it under the key the home page reads, and the
         // update installs it beside the old kit, moves the references and removes the old folder.
-        ServeTemurin("21.0.6+7", CreateJdkArchive("21.0.6"));
-        var installed = new JavaInstallation(home, home, "Temurin", JavaDistribution.Temurin, new JavaVersion(21, 0, 5, 0, 11), release.Architecture, _root, true);
+        Serve("zulu", ZuluDownload, "21.0.6+7", CreateJdkArchive("21.0.6"));
+        var installed = new JavaInstallation(home, home, "Zulu", JavaDistribution.Zulu, new JavaVersion(21, 0, 5, 0, 11), release.Architecture, _root, true);
         var result = await services.GetRequiredService<IJavaUpdateLookupService>().LookupAsync([installed]);
         JavaRelease newer = result.SuccessfulReleases[JavaUpdateLookupKeys.Create(installed.Distribution, installed.Version.Major, installed.Variant)];
         Assert.True((installed with { LatestRelease = newer }).IsUpdateAvailable);
@@ -112,9 +116,9 @@ public sealed class ReleaseTests : IDisposable
         await WaitUntilDoneAsync(manager, update);
 
         Assert.False(update.IsFailed, update.ErrorMessage);
-        string newHome = Path.Combine(_root, "jdk-21.0.6-7-temurin");
+        string newHome = Path.Combine(_root, "jdk-21.0.6-7-zulu");
         Assert.Equal(new[] { (home, newHome) }, _environment.Migrations);
-        Assert.Equal(new[] { "jdk-21.0.6-7-temurin" }, Directory.GetFileSystemEntries(_root).Select(Path.GetFileName));
+        Assert.Equal(new[] { "jdk-21.0.6-7-zulu" }, Directory.GetFileSystemEntries(_root).Select(Path.GetFileName));
         config = await services.GetRequiredService<IAppConfigService>().LoadAsync(AppConfigFiles.JavaManager, new JavaManagerConfig());
         Assert.Equal(new[] { newHome }, config.ManagedInstallations);
     }
@@ -124,8 +128,8 @@ public sealed class ReleaseTests : IDisposable
     {
         IServiceProvider services = CreateServices();
         var manager = services.GetRequiredService<IJavaOperationManager>();
-        ServeTemurin("21.0.5+11", CreateJdkArchive("21.0.5"), checksumOf: CreateJdkArchive("21.0.4"));
-        JavaRelease release = (await services.GetRequiredService<IJavaReleaseService>().GetLatestAsync(JavaDistribution.Temurin, 21, string.Empty))!;
+        Serve("zulu", ZuluDownload, "21.0.5+11", CreateJdkArchive("21.0.5"), checksumOf: CreateJdkArchive("21.0.4"));
+        JavaRelease release = (await services.GetRequiredService<IJavaReleaseService>().GetLatestAsync(JavaDistribution.Zulu, 21, string.Empty))!;
 
         JavaOperation download = manager.EnqueueDownload(release, _root);
         await WaitUntilDoneAsync(manager, download);
@@ -140,28 +144,42 @@ public sealed class ReleaseTests : IDisposable
     public async Task Update_lookup_keeps_the_successful_group_and_reports_the_failed_one_without_secrets()
     {
         IServiceProvider services = CreateServices();
-        ServeTemurin("21.0.6+7", CreateJdkArchive("21.0.6"));
         _tokens.Token = "ghp_secret";
-        var rateLimited = new HttpResponseMessage(HttpStatusCode.Forbidden) { Content = new StringContent("{\"message\":\"API rate limit exceeded\"}") };
-        rateLimited.Headers.Add("X-RateLimit-Remaining", "0");
-        _handler.Routes["api.github.com/repos/JetBrains/JetBrainsRuntime/releases"] = () => rateLimited;
+        string arch = FoojayReleaseProvider.GetArchitecture();
+        string Link(string file) => $"[{file}](https://cache-redirector.jetbrains.com/intellij-jbr/{file})";
+        string body = string.Join("\\n", new[] { "x64", "aarch64" }.SelectMany(a => new[]
+        {
+            $"| Windows-{a} JBRSDK (JCEF) | {Link($"jbrsdk_jcef-21.0.5-windows-{a}-b631.16.tar.gz")} | {Link($"jbrsdk_jcef-21.0.5-windows-{a}-b631.16.tar.gz.checksum")} |",
+            $"| Windows-{a} JBRSDK | {Link($"jbrsdk-21.0.5-windows-{a}-b631.16.tar.gz")} | {Link($"jbrsdk-21.0.5-windows-{a}-b631.16.tar.gz.checksum")} |",
+        }));
+        _handler.Routes["api.github.com/repos/JetBrains/JetBrainsRuntime/releases"] = () => new HttpResponseMessage(HttpStatusCode.OK)
+        {
+            Content = new StringContent($$"""
+                [{"tag_name":"jbr-release-21.0.6b700.1","draft":false,"prerelease":true,"body":""},
+                 {"tag_name":"jbr-release-21.0.5b631.16","draft":false,"prerelease":false,"body":"{{body}}"},
+                 {"tag_name":"jbr-release-17.0.14b1367.22","draft":false,"prerelease":false,"body":""}]
+                """),
+        };
+        var rateLimited = new HttpResponseMessage(HttpStatusCode.TooManyRequests);
+        rateLimited.Headers.RetryAfter = new System.Net.Http.Headers.RetryConditionHeaderValue(TimeSpan.FromSeconds(60));
+        _handler.Routes[Foojay["https://".Length..] + "packages?version=21&distro=temurin"] = () => rateLimited;
         JavaInstallation temurin = Installation(JavaDistribution.Temurin, null);
         JavaInstallation jbr = Installation(JavaDistribution.JetBrainsRuntime, JavaManagerDefaults.JbrVariantJdk);
         var reports = new List<JavaUpdateLookupProgress>();
 
         var result = await services.GetRequiredService<IJavaUpdateLookupService>().LookupAsync(
-            [temurin, temurin with { Id = "second" }, jbr],
+            [jbr, jbr with { Id = "second" }, temurin],
             new SynchronousProgress<JavaUpdateLookupProgress>(reports.Add));
 
         Assert.Equal((1, 1), (result.CheckedGroupCount, result.FailedGroupCount));
-        var (key, found) = Assert.Single(result.SuccessfulReleases);
-        Assert.Equal((JavaUpdateLookupKeys.Create(JavaDistribution.Temurin, 21, null), new JavaVersion(21, 0, 6, 0, 7)), (key, found.Version));
-        JavaUpdateLookupFailure failure = Assert.Single(result.Failures);
-        Assert.Equal(
-            new JavaUpdateLookupFailure(JavaDistribution.JetBrainsRuntime, 21, JavaManagerDefaults.JbrVariantJdk, JavaUpdateProvider.GitHub, JavaUpdateFailureKind.RateLimitedPrimary, true, failure.RetryAfter),
-            failure);
-        Assert.NotNull(failure.RetryAfter);
+        var (key, release) = Assert.Single(result.SuccessfulReleases);
+        Assert.Equal(JavaUpdateLookupKeys.Create(jbr.Distribution, jbr.Version.Major, jbr.Variant), key);
+        Assert.Equal(new Uri($"https://cache-redirector.jetbrains.com/intellij-jbr/jbrsdk-21.0.5-windows-{arch}-b631.16.tar.gz"), release.DownloadUri);
+        Assert.Equal((new JavaVersion(21, 0, 5, 0, 631, 16), JavaArchiveType.TarGz, "jdk-21.0.5-631.16-jetbrains-jbrsdk"), (release.Version, release.ArchiveType, release.FolderSlug));
         Assert.Equal("Bearer ghp_secret", _handler.Authorizations.Single());
+        Assert.Equal(
+            new JavaUpdateLookupFailure(JavaDistribution.Temurin, 21, string.Empty, JavaUpdateProvider.Foojay, JavaUpdateFailureKind.RateLimitedSecondary, false, TimeSpan.FromSeconds(60)),
+            Assert.Single(result.Failures));
         Assert.Equal(new[] { 1, 2 }, reports.Select(report => report.CompletedGroups).Order());
         Assert.All(reports, report => Assert.Equal(2, report.TotalGroups));
         Assert.Equal(new[] { JavaUpdateProvider.Foojay, JavaUpdateProvider.GitHub }, reports[0].ActiveProviders.Order());
@@ -193,14 +211,16 @@ public sealed class ReleaseTests : IDisposable
             .BuildServiceProvider();
     }
 
-    private void ServeTemurin(string javaVersion, byte[] archive, byte[]? checksumOf = null)
+    private void Serve(string distro, string downloadUri, string javaVersion, byte[] archive, byte[]? checksumOf = null)
     {
-        _handler.Json("packages?version=21&distro=temurin", $$"""{"result":[
-            {"id":"old","filename":"OpenJDK21U-jdk_21.0.4+7.zip","java_version":"21.0.4+7","archive_type":"zip"},
-            {"id":"targz","filename":"OpenJDK21U-jdk_{{javaVersion}}.tar.gz","java_version":"{{javaVersion}}","archive_type":"tar.gz"},
-            {"id":"zip","filename":"OpenJDK21U-jdk_{{javaVersion}}.zip","java_version":"{{javaVersion}}","archive_type":"zip"}]}""");
-        _handler.Json("ids/zip", $$"""{"result":[{"direct_download_uri":"{{TemurinDownload}}","checksum":"{{Convert.ToHexString(SHA256.HashData(checksumOf ?? archive)).ToLowerInvariant()}}","checksum_type":"sha256"}]}""");
-        _handler.Routes[TemurinDownload["https://".Length..]] = () => new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(archive) };
+        _handler.Json("packages?version=21&distro=" + distro, $$"""
+            {"result":[
+            {"id":"old","filename":"{{distro}}-jdk_21.0.4+7.zip","java_version":"21.0.4+7","archive_type":"zip"},
+            {"id":"targz","filename":"{{distro}}-jdk_{{javaVersion}}.tar.gz","java_version":"{{javaVersion}}","archive_type":"tar.gz"},
+            {"id":"zip","filename":"{{distro}}-jdk_{{javaVersion}}.zip","java_version":"{{javaVersion}}","archive_type":"zip"}]}
+            """);
+        _handler.Json("ids/zip", $$"""{"result":[{"direct_download_uri":"{{downloadUri}}","checksum":"{{Convert.ToHexString(SHA256.HashData(checksumOf ?? archive)).ToLowerInvariant()}}","checksum_type":"sha256"}]}""");
+        _handler.Routes[downloadUri["https://".Length..]] = () => new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(archive) };
     }
 
     /// <summary>

@@ -159,14 +159,15 @@ public sealed class FoojayReleaseProvider : IFoojayReleaseProvider
 }
 
 /// <summary>
-/// The install folder name of a downloaded release: "jdk-&lt;version&gt;-&lt;distribution&gt;[-&lt;variant&gt;]",
-/// lower case and without '+', so both the installer and the elevated helper accept it.
+/// The install folder name of a downloaded release: "jdk-&lt;version&gt;-&lt;distribution&gt;[-&lt;variant&gt;]"
+/// with the Foojay distribution name, lower case, '-' for '+' and '_', so both the installer and
+/// the elevated helper accept it.
 /// </summary>
 public static class JavaReleaseFolderSlug
 {
     public static string Create(JavaDistribution distribution, JavaVersion version, string? variant = null)
     {
-        string slug = $"jdk-{version}-{distribution}".Replace('+', '-');
+        string slug = $"jdk-{version}-{FoojayReleaseProvider.GetDistro(distribution)}".Replace('+', '-');
         if (!string.IsNullOrWhiteSpace(variant))
         {
             slug += "-" + variant.Trim();

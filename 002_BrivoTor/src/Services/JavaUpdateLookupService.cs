@@ -81,7 +81,9 @@ public sealed partial class JavaUpdateLookupService : IJavaUpdateLookupService
         CancellationToken cancellationToken = default)
     {
         var groups = installations
-            .Where(installation => installation.SupportsUpdates)
+            // Unknown and custom builds have no release provider to ask.
+            .Where(installation => installation.SupportsUpdates
+                && installation.Distribution is not (JavaDistribution.Unknown or JavaDistribution.Custom))
             .Select(installation => (installation.Distribution, installation.Version.Major, Variant: installation.Variant ?? string.Empty))
             .Distinct()
             .ToArray();
@@ -229,8 +231,8 @@ public sealed partial class JavaUpdateLookupService : IJavaUpdateLookupService
             architecture,
             new Uri(link.Value),
             link.Groups["file"].Value,
-            JavaReleaseFolderSlug.Create(JavaDistribution.JetBrainsRuntime, latest.Version, variant),
-            variant,
+            JavaReleaseFolderSlug.Create(JavaDistribution.JetBrainsRuntime, latest.Version, filePrefix),
+            filePrefix,
             License: JavaLicenseCatalog.Get(JavaDistribution.JetBrainsRuntime, latest.Version),
             ArchiveType: link.Groups["extension"].Value == "zip" ? JavaArchiveType.Zip : JavaArchiveType.TarGz);
     }
