@@ -162,8 +162,11 @@ public sealed class JavaOperation : ObservableObject
     /// </summary>
     public void Report(InstallationProgress progress)
     {
-        // A report that arrives after cancelling or failing must not bring the row back to life.
-        if (State is JavaOperationState.Cancelling or JavaOperationState.Failed)
+        // Reports are posted, so one may arrive after the manager moved on; it must not bring a
+        // cancelled or failed row back, nor step back from the final steps.
+        if (State is JavaOperationState.Cancelling or JavaOperationState.Failed
+            or JavaOperationState.MigratingEnvironment or JavaOperationState.RemovingPreviousInstallation
+            or JavaOperationState.Finalizing)
         {
             return;
         }
