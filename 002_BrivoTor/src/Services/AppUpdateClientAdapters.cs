@@ -1,5 +1,6 @@
 using Velopack;
 using Velopack.Locators;
+using Velopack.Sources;
 
 namespace BrivoTor.Services;
 
@@ -8,12 +9,14 @@ internal sealed record AppUpdateClientAsset(string Version, object NativeAsset);
 
 internal sealed record AppUpdateClientPlan(string Version, object NativeUpdate);
 
-internal sealed class VelopackAppUpdateClientFactory : IAppUpdateClientFactory
+internal sealed class VelopackAppUpdateClientFactory(IAppUpdateDiagnostics diagnostics) : IAppUpdateClientFactory
 {
-    public IAppUpdateClient Create()
+    public IAppUpdateClient? Create()
     {
         // Each call builds a new UpdateManager pointed at the feed for the current process
-        // architecture.
-        return new VelopackAppUpdateClient(new UpdateManager(AppMetadata.UpdateFeedUrl));
+        // architecture, its requests recorded in the update diagnostics. Outside a Velopack
+        // install (a development run) there is nothing to update, so no client is built.
+        var manager = new UpdateManager(new SimpleWebSource(AppMetadata.UpdateFeedUrl, new DiagnosticsFileDownloader(diagnostics)));
+        return manager.IsInstalled ? new VelopackAppUpdateClient(manager) : null;
     }
 }

@@ -17,6 +17,115 @@ public interface ISettingsService
 }
 
 /// <summary>
+/// Keeps the preferences as a JSON object in settings.json in the config directory, held in memory
+/// behind a lock and written through on every change with a temp-file swap, as AppConfigService
+/// does. A missing or unreadable file starts empty, so every Get returns its default.
+/// </summary>
+public sealed class SettingsService : ISettingsService
+{
+    public const string FileName = "settings.json";
+
+    private static readonly JsonSerializerOptions IndentedOptions = new() { WriteIndented = true };
+
+    private readonly object _syncRoot = new();
+    private readonly string _filePath;
+    private readonly Dictionary<string, JsonElement> _values;
+
+    public SettingsService()
+        : this(Path.Combine(AppDataPaths.ConfigDirectory, FileName))
+    {
+    }
+
+    internal SettingsService(string filePath)
+    {
+        _filePath = filePath;
+        _values = Load(filePath);
+    }
+
+    public T Get<T>(string key, T defaultValue)
+    {
+        lock (_syncRoot)
+        {
+            if (!_values.TryGetValue(key, out var element))
+            {
+                return defaultValue;
+            }
+
+            try
+            {
+                // A value stored under another type (e.g. a string where a bool is asked for)
+                // yields the default rather than an exception.
+                return element.Deserialize<T>() ?? defaultValue;
+            }
+            catch (Exception exception) when (exception is JsonException or NotSupportedException or InvalidOperationException)
+            {
+                return defaultValue;
+            }
+        }
+    }
+
+    public void Set<T>(string key, T value)
+    {
+        ArgumentException.ThrowIfNullOrWhiteSpace(key);
+        lock (_syncRoot)
+        {
+            _values[key] = JsonSerializer.SerializeToElement(value);
+            Save();
+        }
+    }
+
+    public void Remove(string key)
+    {
+        lock (_syncRoot)
+        {
+            if (_values.Remove(key))
+            {
+                Save();
+            }
+        }
+    }
+
+    public void Clear()
+    {
+        lock (_syncRoot)
+        {
+            _values.Clear();
+            Save();
+        }
+    }
+
+    private static Dictionary<string, JsonElement> Load(string filePath)
+    {
+        try
+        {
+            if (File.Exists(filePath))
+            {
+                using var stream = File.OpenRead(filePath);
+                var stored = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(stream);
+                if (stored is not null)
+                {
+                    return new Dictionary<string, JsonElement>(stored, StringComparer.Ordinal);
+                }
+            }
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or JsonException)
+        {
+        }
+
+        return new Dictionary<string, JsonElement>(StringComparer.Ordinal);
+    }
+
+    // Called under the lock, so writes reach the file in the order they were made.
+    private void Save()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(_filePath)!);
+        var tempPath = _filePath + ".tmp";
+        File.WriteAllBytes(tempPath, JsonSerializer.SerializeToUtf8Bytes(_values, IndentedOptions));
+        File.Move(tempPath, _filePath, overwrite: true);
+    }
+}
+
+/// <summary>
 /// Each key equals its own member name, so renaming a constant changes the stored key and orphans
 /// the values saved under the old name.
 /// </summary>
