@@ -8,14 +8,12 @@ public sealed class PostHogOptions
     public Uri? HostUrl { get; set; }
 }
 
-public sealed class PostHogClient : IAsyncDisposable
+public sealed class PostHogClient
 {
     public PostHogClient(PostHogOptions options)
     {
-        Options = options ?? throw new ArgumentNullException(nameof(options));
+        ArgumentNullException.ThrowIfNull(options);
     }
-
-    public PostHogOptions Options { get; }
 
     /// <summary>
     /// Accepts an event and drops it: this stand-in sends nothing.
@@ -27,6 +25,4 @@ public sealed class PostHogClient : IAsyncDisposable
     }
 
     public Task FlushAsync() => Task.CompletedTask;
-
-    public ValueTask DisposeAsync() => ValueTask.CompletedTask;
 }

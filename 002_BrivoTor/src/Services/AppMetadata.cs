@@ -16,6 +16,10 @@ public static class AppMetadata
     public const string ReleaseNotesUrl = "https://app.example/changelog/" ;
     public const string PrivacyPolicyUrl = "https://app.example/privacy";
     public const string FeedbackEmailAddress = "feedback@app.example" ;
+    // Root of the support API; ends with "/" so endpoint names are appended directly.
+    public const string ApiEndpoint = "https://api.app.example/" ;
+    // Start argument that turns on developer mode (read by App, compared case-insensitively).
+    public const string StartDeveloperModeArgument = "--developer-mode" ;
 
     #endregion
 
