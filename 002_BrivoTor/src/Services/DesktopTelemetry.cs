@@ -53,22 +53,31 @@ public sealed class DesktopTelemetry(
         if (!string.IsNullOrWhiteSpace(configuration.SentryDsn)
             && (!configuration.IsDevelopment || settings.Get(SettingsKeys.EnableSentryInDevelopment, false)))
         {
-            _sentry = SentrySdk.Init(options =>
+            try
             {
-                options.Dsn = configuration.SentryDsn;
-                options.Environment = configuration.Environment;
-                options.Release = "brivotor@" + AppMetadata.Version;
-                options.TracesSampleRate = configuration.TracesSampleRate;
-                options.IsGlobalModeEnabled = true;
-                options.SendDefaultPii = false;
-            });
-            SentrySdk.ConfigureScope(scope =>
+                _sentry = SentrySdk.Init(options =>
+                {
+                    options.Dsn = configuration.SentryDsn;
+                    options.Environment = configuration.Environment;
+                    options.Release = "brivotor@" + AppMetadata.Version;
+                    options.TracesSampleRate = configuration.TracesSampleRate;
+                    options.IsGlobalModeEnabled = true;
+                    options.SendDefaultPii = false;
+                });
+                SentrySdk.ConfigureScope(scope =>
+                {
+                    scope.User = new SentryUser { Id = _identity.InstallationId };
+                    scope.SetTag("legal_revision", legalRevision);
+                    scope.SetTag("device_cohort", _identity.DeviceCohortId);
+                    scope.SetTag("architecture", AppMetadata.Architecture);
+                });
+            }
+            catch (Exception exception) when (exception is ArgumentException or UriFormatException)
             {
-                scope.User = new SentryUser { Id = _identity.InstallationId };
-                scope.SetTag("legal_revision", legalRevision);
-                scope.SetTag("device_cohort", _identity.DeviceCohortId);
-                scope.SetTag("architecture", AppMetadata.Architecture);
-            });
+                // A malformed DSN leaves crash reporting off instead of stopping the app.
+                _sentry = null;
+                logger.LogWarning(exception, "Sentry could not be started; crash reports stay off.");
+            }
         }
 
         if (!string.IsNullOrWhiteSpace(configuration.PostHogApiKey)
