@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.Json;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using Xunit;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
