@@ -107,6 +107,8 @@ public sealed class AppUpdateViewModel : ObservableObject, IDisposable
         ? "上次检查：" + _state.CheckedAt.Value.ToLocalTime().ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.CurrentCulture)
         : string.Empty;
 
+    public bool ShowLastCheckedText => !string.IsNullOrEmpty(LastCheckedText);
+
     /// <summary>
     /// The info bar appears whenever a diagnostic reason is present, in any status. Only Failed
     /// uses Error severity, and every other status uses Warning.
@@ -357,6 +359,7 @@ public sealed class AppUpdateViewModel : ObservableObject, IDisposable
         OnPropertyChanged(nameof(ProgressValue));
         OnPropertyChanged(nameof(ProgressText));
         OnPropertyChanged(nameof(LastCheckedText));
+        OnPropertyChanged(nameof(ShowLastCheckedText));
         OnPropertyChanged(nameof(ShowInlineInfo));
         OnPropertyChanged(nameof(InfoSeverity));
         OnPropertyChanged(nameof(InlineInfoTitle));

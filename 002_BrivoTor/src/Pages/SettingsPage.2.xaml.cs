@@ -5,8 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using BrivoTor.Services;
-using BrivoTor.Utilities;
-using BrivoTor.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -21,6 +19,7 @@ namespace BrivoTor.Pages;
 public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 {
     private static readonly TimeSpan InitialSettingsPresentationDelay = TimeSpan.FromMilliseconds(150d);
+    private const string TokenCreationUrl = "https://github.com/settings/tokens/new?description=BrivoTor";
 
     private void ApplyGitHubTokenPresence(bool hasToken)
     {
@@ -63,98 +62,6 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         GitHubTokenStatusInfoBar.IsOpen = true;
     }
 
-    private async void SaveGitHubToken_Click(object sender, RoutedEventArgs e)
-    {
-        try
-        {
-            _githubTokenStore.SaveToken(GitHubTokenPasswordBox.Password);
-            // The box is cleared so the saved secret stays out of the control; the placeholder
-            // then signals that a token is stored.
-            GitHubTokenPasswordBox.Password = string.Empty;
-            ApplyGitHubTokenPresence(true);
-            // A newly saved token has not been tested yet, so any earlier result is cleared.
-            SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.None);
-            SetGitHubTokenStatus(LocalizedStrings.GitHubTokenSaved, InfoBarSeverity.Success);
-        }
-        catch (GitHubTokenException exception) when (exception.Kind == GitHubTokenErrorKind.InvalidInput)
-        {
-            SetGitHubTokenStatus(LocalizedStrings.GitHubTokenFormatInvalid, InfoBarSeverity.Warning);
-        }
-        catch (GitHubTokenStoreException)
-        {
-            SetGitHubTokenStatus(LocalizedStrings.GitHubTokenSaveFailed, InfoBarSeverity.Error);
-        }
-    }
-
-    private async void TestGitHubToken_Click(object sender, RoutedEventArgs e)
-    {
-        // Test is disabled and the status bar made non-closable for the whole run so a second test
-        // cannot overlap; the finally block restores both.
-        GitHubTokenTestButton.IsEnabled = false;
-        GitHubTokenStatusInfoBar.IsClosable = false;
-        // The test is capped at 20 seconds; when that expires it surfaces as TaskCanceledException
-        // and is shown as a network interruption.
-        var cancellationSource = new CancellationTokenSource(TimeSpan.FromSeconds(20));
-        try
-        {
-            var validator = App.ServiceProvider.GetRequiredService<GitHubTokenConnectionValidator>();
-            SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.None);
-            SetGitHubTokenStatus(LocalizedStrings.GitHubTokenTesting, InfoBarSeverity.Informational);
-            var result = await validator.ValidateAsync(cancellationSource.Token);
-            // The validation await can outlast the page, so no control is touched once
-            // IsConnectedPage is false.
-            if (!IsConnectedPage)
-            {
-                return;
-            }
-
-            // Only an Invalid result shows the invalid icon; missing repository access, network
-            // failure and unknown results all show the unknown icon.
-            var (message, severity, visual) = result.Status switch
-            {
-                GitHubTokenValidationStatus.Success =>
-                    (LocalizedStrings.GitHubTokenValid, InfoBarSeverity.Success,
-                        GitHubTokenValidationVisual.Valid),
-                GitHubTokenValidationStatus.Invalid =>
-                    (LocalizedStrings.GitHubTokenInvalid, InfoBarSeverity.Warning,
-                        GitHubTokenValidationVisual.Invalid),
-                GitHubTokenValidationStatus.MissingRepositoryAccess =>
-                    (LocalizedStrings.GitHubTokenMissingRepositoryAccess, InfoBarSeverity.Warning,
-                        GitHubTokenValidationVisual.Unknown),
-                GitHubTokenValidationStatus.Network =>
-                    (LocalizedStrings.GitHubTokenNetworkInterrupted, InfoBarSeverity.Warning,
-                        GitHubTokenValidationVisual.Unknown),
-                _ => (LocalizedStrings.GitHubTokenUnknown, InfoBarSeverity.Warning,
-                    GitHubTokenValidationVisual.Unknown),
-            };
-            SetGitHubTokenValidationVisual(visual);
-            SetGitHubTokenStatus(message, severity);
-            Log.Information("GitHub token test completed: {Status}", result.Status);
-        }
-        catch (TaskCanceledException)
-        {
-            if (!IsConnectedPage)
-            {
-                return;
-            }
-
-            SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.Unknown);
-            SetGitHubTokenStatus(LocalizedStrings.GitHubTokenNetworkInterrupted, InfoBarSeverity.Warning);
-        }
-        finally
-        {
-            // Disposed on every path, whether the test succeeded, timed out or failed.
-            cancellationSource.Dispose();
-            if (IsConnectedPage)
-            {
-                GitHubTokenStatusInfoBar.IsClosable = true;
-                // The test button is re-enabled from the store's current state rather than set to
-                // true, because the token may have been removed while the test ran.
-                GitHubTokenTestButton.IsEnabled = _githubTokenStore.HasToken;
-            }
-        }
-    }
-
     private void RemoveGitHubToken_Click(object sender, RoutedEventArgs e)
     {
         try
@@ -175,7 +82,12 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         try
         {
-            await Launcher.LaunchUriAsync(new Uri(TokenCreationUrl));
+            // A launch that returns false gets the same warning as one that throws.
+            if (!await Launcher.LaunchUriAsync(new Uri(TokenCreationUrl)))
+            {
+                SetGitHubTokenStatus(LocalizedStrings.GitHubTokenCreationLaunchFailed,
+                    InfoBarSeverity.Warning);
+            }
         }
         catch (Exception exception)
         {
@@ -211,13 +123,13 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
 
         // Every toggle shares this handler, so all four preferences are written on any change.
-        _settingsService.Set(SettingsService.NotifyJavaDownloadComplete,
+        _settingsService.Set(SettingsKeys.NotifyWhenJavaDownloadCompletes,
             JavaDownloadNotificationsToggle.IsOn);
-        _settingsService.Set(SettingsService.NotifyJavaUpdateComplete,
+        _settingsService.Set(SettingsKeys.NotifyWhenJavaUpdateCompletes,
             JavaUpdateNotificationsToggle.IsOn);
-        _settingsService.Set(SettingsService.NotifyJavaUpdatesFound,
+        _settingsService.Set(SettingsKeys.NotifyWhenJavaUpdatesFound,
             JavaUpdatesFoundNotificationsToggle.IsOn);
-        _settingsService.Set(SettingsService.NotifyAppUpdateReady,
+        _settingsService.Set(SettingsKeys.NotifyWhenAppUpdateAvailable,
             AppUpdateNotificationsToggle.IsOn);
     }
 
@@ -236,8 +148,8 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         UpdateConcurrencyValueText();
         // The same clamped values are stored and handed to the operation manager, so the saved
         // limits and the live limits stay equal.
-        _settingsService.Set(SettingsService.MaxConcurrentDownloadSlots, downloadSlots);
-        _settingsService.Set(SettingsService.MaxConcurrentUpdateSlots, updateSlots);
+        _settingsService.Set(SettingsKeys.ConcurrentDownloadLimit, downloadSlots);
+        _settingsService.Set(SettingsKeys.ConcurrentUpdateLimit, updateSlots);
         _operationManager.UpdateLimits(downloadSlots, updateSlots);
     }
 
@@ -271,8 +183,8 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
     private async void OpenLogsFolder_Click(object sender, RoutedEventArgs e)
     {
-        // Logs remain in /data because they are diagnostics rather than Java data.
-        var logsFolder = Path.Combine(AppContext.BaseDirectory, "data", "logs");
+        // The folder the app's log sink writes to.
+        var logsFolder = AppDataPaths.LogDirectory;
 
         // The folder is created so the launch has a target even before any log has been written.
         if (!Directory.Exists(logsFolder))
@@ -286,7 +198,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
     private async void ResetSettings_Click(object sender, RoutedEventArgs e)
     {
-        if (!IsConnectedPage)
+        if (!IsLoaded)
         {
             return;
         }
@@ -300,57 +212,45 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         var cancellationSource = new CancellationTokenSource(TimeSpan.FromSeconds(35));
         try
         {
-            var owner = App.ServiceProvider.GetRequiredService<ApplicationDataWindowOwner>();
-            var coordinator = App.ServiceProvider.GetRequiredService<ApplicationDataResetCoordinator>();
-            var result = await coordinator.ResetAllAsync(
-                new ApplicationDataResetRequest(owner.Resolve()),
-                cancellationSource.Token);
+            // MainWindow stops pending operations, resets the stored data and restarts the app.
+            await ((App)Application.Current).MainWindow.ResetAndRestartAsync(_maintenanceService)
+                .WaitAsync(cancellationSource.Token);
 
-            if (!IsConnectedPage)
+            if (!IsLoaded)
             {
                 return;
             }
 
-            // Settings are reloaded so the controls show the values left after the reset.
-            await LoadSettingsAsync();
-            _ = RefreshGitHubTokenState();
-            Log.Information("Application data reset to new destination {Destination}", result.DestinationPath);
+            RefreshGitHubTokenStatus();
+            Log.Information("Application data reset");
             AdvancedStatusInfoBar.Message = LocalizedStrings.ActionResetSuccess;
+            AdvancedStatusInfoBar.Severity = InfoBarSeverity.Success;
             AdvancedStatusInfoBar.IsOpen = true;
         }
-        catch (ApplicationDataResetException exception)
+        catch (OperationCanceledException)
         {
-            if (!IsConnectedPage)
+            if (!IsLoaded)
             {
                 return;
             }
 
-            // A failed rollback gets its own message, separate from the generic reset error.
-            var message = exception.Kind switch
-            {
-                ApplicationDataResetErrorKind.InvalidInput => LocalizedStrings.SettingsResetValidationGeneric,
-                ApplicationDataResetErrorKind.Blocked => LocalizedStrings.SettingsResetBlocked,
-                ApplicationDataResetErrorKind.Cancelled => LocalizedStrings.CancelledGeneric,
-                ApplicationDataResetErrorKind.RollbackFailed => LocalizedStrings.ActionResetRollback,
-                _ => LocalizedStrings.ActionResetError,
-            };
-            ShowAdvancedError(message);
+            ShowAdvancedError(LocalizedStrings.CancelledGeneric);
         }
         catch (Exception exception)
         {
-            if (!IsConnectedPage)
+            if (!IsLoaded)
             {
                 return;
             }
 
-            // Only errors outside ApplicationDataResetException are logged here, as unexpected.
+            // Only errors other than the timeout are logged here, as unexpected.
             Log.Error(exception, "Application data reset encountered an unexpected error");
             ShowAdvancedError(LocalizedStrings.ActionResetError);
         }
         finally
         {
             cancellationSource.Dispose();
-            if (IsConnectedPage)
+            if (IsLoaded)
             {
                 AdvancedStatusInfoBar.IsClosable = true;
                 SetAdvancedResetBusy(false);
@@ -361,7 +261,20 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     private void ShowAdvancedError(string message)
     {
         AdvancedStatusInfoBar.Message = message;
+        AdvancedStatusInfoBar.Severity = InfoBarSeverity.Error;
         AdvancedStatusInfoBar.IsOpen = true;
+    }
+
+    private void ShowAdvancedStatus(string message, InfoBarSeverity severity)
+    {
+        AdvancedStatusInfoBar.Message = message;
+        AdvancedStatusInfoBar.Severity = severity;
+        AdvancedStatusInfoBar.IsOpen = true;
+    }
+
+    private void SetAdvancedResetBusy(bool busy)
+    {
+        ResetAppButton.IsEnabled = !busy;
     }
 
     public static Visibility BoolToVisibility(bool value)

@@ -6,17 +6,12 @@ using Windows.Storage.Pickers;
 using WinRT.Interop;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using BrivoTor.Utils;
 using Microsoft.UI.Xaml.Navigation;
 
 namespace BrivoTor.Pages;
 
 public sealed partial class SettingsPage : Page, System.ComponentModel.INotifyPropertyChanged
 {
-    public AppUpdateViewModel AppUpdate => AppState.Shared.AppUpdate;
-
-    public new event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
-
     // Row layout for one installation root: current marker, load button,
     // overflow menu (remove entries only for removable roots), path and elevation note.
     private static Border CreateInstallationRootRowView(InstallationRootRow row)

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using BrivoTor.Core;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Dispatching;
@@ -67,12 +66,14 @@ namespace BrivoTor.Pages
                     _locations.Remove(row);
                     _config.InstallationRoots.RemoveAll(item => item.Path.Equals(path, StringComparison.OrdinalIgnoreCase));
                     _config.EnsureActiveRoot();
-                    await _configService.SaveAsync(JavaMasterConstants.ConfigFileName, _config);
+                    await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
                     RebuildLocationRows();
                     ((App)Microsoft.UI.Xaml.Application.Current).MainWindow.NotifyJavaLocationsChanged();
                 }
             }
         }
+
+        private void ResetAppButton_Click(object sender, RoutedEventArgs e) => ResetAppAsync();
 
         private async void ResetAppAsync()
         {
@@ -113,10 +114,34 @@ namespace BrivoTor.Pages
             }
         }
 
+        private async void ExportDiagnosticsButton_Click(object sender, RoutedEventArgs e)
+        {
+            ExportDiagnosticsButton.IsEnabled = false;
+            try
+            {
+                // The archive is selected in Explorer, so it can be attached to a report at once.
+                var archivePath = await _diagnosticsExporter.ExportAsync();
+                var folder = await Windows.Storage.StorageFolder.GetFolderFromPathAsync(System.IO.Path.GetDirectoryName(archivePath));
+                var options = new Windows.System.FolderLauncherOptions();
+                options.ItemsToSelect.Add(await Windows.Storage.StorageFile.GetFileFromPathAsync(archivePath));
+                await Windows.System.Launcher.LaunchFolderAsync(folder, options);
+                ShowAdvancedStatus(L.Settings_Advanced_DiagnosticsExported(archivePath), InfoBarSeverity.Success);
+            }
+            catch (Exception ex)
+            {
+                Log.Warning(ex, "Settings: diagnostics export failed");
+                ShowAdvancedError(L.Settings_Advanced_DiagnosticsExportFailed);
+            }
+            finally
+            {
+                ExportDiagnosticsButton.IsEnabled = true;
+            }
+        }
+
         private async void GenerateGitHubTokenButton_Click(object sender, RoutedEventArgs e)
         {
             // A failed launch only shows a warning on the token status bar.
-            if (!await Windows.System.Launcher.LaunchUriAsync(new Uri(Constants.GitHubTokenUrl)))
+            if (!await Windows.System.Launcher.LaunchUriAsync(new Uri(TokenCreationUrl)))
             {
                 SetGitHubTokenStatus(L.Settings_Advanced_GitHubTokenOpenFailed, InfoBarSeverity.Warning);
             }
@@ -166,6 +191,22 @@ namespace BrivoTor.Pages
             await positioned.Task;
             await WaitForPresentedFrameAsync();
             await Task.Delay(InitialSettingsPresentationDelay);
+        }
+
+        private void ScrollSettingsToTop()
+        {
+            MainSettingsScrollViewer.ChangeView(0, 0, 1, disableAnimation: true);
+        }
+
+        /// <summary>
+        /// Brings the app update card into view; when a downloaded update waits for a restart,
+        /// focus moves to its restart button.
+        /// </summary>
+        private void CompleteRevealProactively(bool restartReady)
+        {
+            AppUpdateCard.StartBringIntoView(new() { AnimationDesired = false });
+            if (restartReady)
+                RestartUpdateButton.Focus(FocusState.Programmatic);
         }
 
         private async Task PresentWhenReadyAsync(bool presentSettingsFirst)

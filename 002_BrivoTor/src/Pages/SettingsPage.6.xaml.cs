@@ -60,12 +60,12 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         try
         {
-            _config = await _configService.LoadAsync(PathHelper.JavaManagerConfigFile, new JavaManagerConfig());
+            _config = await _configService.LoadAsync(AppConfigFiles.JavaManager, new JavaManagerConfig());
             // A true result means the loaded configuration was adjusted, so it is written back
             // before the rows are built from it.
             if (_config.EnsureActiveRoot())
             {
-                await _configService.SaveAsync(PathHelper.JavaManagerConfigFile, _config);
+                await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
             }
 
             RebuildLocationRows();
@@ -187,9 +187,12 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.Unknown);
         SetGitHubTokenStatus("/settings/validationChecking".Loc(), InfoBarSeverity.Informational);
 
+        // The test is capped at 20 seconds; when that expires it ends as a cancellation and is
+        // shown as unavailable.
+        using var cancellationSource = new CancellationTokenSource(TimeSpan.FromSeconds(20));
         try
         {
-            GitHubTokenValidationResult result = await _githubTokenValidationService.ValidateAsync();
+            GitHubTokenValidationResult result = await _githubTokenValidationService.ValidateAsync(cancellationSource.Token);
             switch (result.Status)
             {
                 case GitHubTokenValidationStatus.Valid:

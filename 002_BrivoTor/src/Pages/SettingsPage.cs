@@ -1,4 +1,3 @@
-using BrivoTor.Helpers;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Xaml;
@@ -32,10 +31,10 @@ namespace BrivoTor.Pages
                 return;
             }
 
-            var validation = await ValidateFolderAsync(folder.Path);
+            var validation = await GetAddPathValidation(folder.Path);
             if (!validation.IsEligible)
             {
-                await ShowFolderErrorAsync(validation);
+                await ConfirmAddPath(validation);
                 return;
             }
 
@@ -44,9 +43,11 @@ namespace BrivoTor.Pages
 
         private async Task AddValidatedLocationAsync(string path, InstallationRootValidationResult validation)
         {
+            // Path.GetFileName returns an empty string for a drive root such as "D:\", so the full
+            // path is used as the display name instead.
             var root = new InstallationRoot(
                 path,
-                Path.GetFileName(path),
+                Path.GetFileName(path) is { Length: > 0 } folderName ? folderName : path,
                 validation.RequiresElevationForWrites);
             _config.InstallationRoots.Add(root);
             var config = _config;

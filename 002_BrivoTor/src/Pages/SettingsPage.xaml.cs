@@ -24,6 +24,10 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     private const int MinDownloadSlots = 1, MaxDownloadSlots = 6;
     private const int MinUpdateSlots = 1, MaxUpdateSlots = 4;
     private const string SystemThemeSetting = "System";
+    private const string LightThemeSetting = "Light";
+    private const string DarkThemeSetting = "Dark";
+    private const string GitHubIconAsset = "ms-appx:///Assets/GitHub.svg";
+    private const string GitHubIconAssetDark = "ms-appx:///Assets/GitHub-Dark.svg";
     private const string SystemThemeDisplayName = "Use system setting";
 
     private readonly ObservableCollection<InstallationRootRow> _locations = [];
@@ -40,6 +44,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     private readonly IJavaOperationManager _operationManager;
     private readonly IGitHubTokenStore _githubTokenStore;
     private readonly IGitHubTokenValidationService _githubTokenValidationService;
+    private readonly IDiagnosticsExporter _diagnosticsExporter;
     private readonly AppUpdateViewModel _appUpdate;
     private JavaManagerConfig _config = new();
     private bool _isInitializing = true;
@@ -55,6 +60,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         _operationManager = services.GetRequiredService<IJavaOperationManager>();
         _githubTokenStore = services.GetRequiredService<IGitHubTokenStore>();
         _githubTokenValidationService = services.GetRequiredService<IGitHubTokenValidationService>();
+        _diagnosticsExporter = services.GetRequiredService<IDiagnosticsExporter>();
         _appUpdate = new AppUpdateViewModel(_appUpdateCoordinator, DispatcherQueue);
         InitializeComponent();
         UpdateGitHubTokenIcon();
@@ -62,35 +68,35 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         LocationList.ItemsSource = _locations;
 
         // Load theme
-        var theme = _settingsService.Get(SettingKeys.Theme, SettingKeys.ThemeSystem);
+        var theme = _settingsService.Get(SettingsKeys.Theme, SystemThemeSetting);
         SetThemeMenuSelection(theme);
 
         // Load automatic app update setting
-        AutomaticAppUpdatesToggle.IsOn = _settingsService.Get(SettingKeys.AutomaticallyCheckForAppUpdates, true);
+        AutomaticAppUpdatesToggle.IsOn = _settingsService.Get(SettingsKeys.CheckForAppUpdatesAutomatically, true);
         // Silent application downloads solely depend on automatic checks remaining enabled.
-        AutomaticAppUpdateDownloadsToggle.IsOn = AutomaticAppUpdatesToggle.IsOn && _settingsService.Get(SettingKeys.AutomaticallyDownloadAppUpdates, true);
+        AutomaticAppUpdateDownloadsToggle.IsOn = AutomaticAppUpdatesToggle.IsOn && _settingsService.Get(SettingsKeys.DownloadAppUpdatesAutomatically, true);
         // The downloads toggle can only be changed while automatic checks are on.
         AutomaticAppUpdateDownloadsToggle.IsEnabled = AutomaticAppUpdatesToggle.IsOn;
         // Persist normalized silent setting.
-        _settingsService.Set(SettingKeys.AutomaticallyDownloadAppUpdates, AutomaticAppUpdateDownloadsToggle.IsOn);
+        _settingsService.Set(SettingsKeys.DownloadAppUpdatesAutomatically, AutomaticAppUpdateDownloadsToggle.IsOn);
 
         // Load automatic Java update setting
-        AutomaticJavaUpdatesToggle.IsOn = _settingsService.Get(SettingKeys.AutomaticallyInstallJavaUpdates, true);
-        DeleteOldFoldersAfterMigrationToggle.IsOn = _settingsService.Get(SettingKeys.DeleteOldFoldersAfterMigration, true);
-        JavaDownloadNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.JavaDownloadNotificationsEnabled, true);
-        JavaUpdateNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.JavaUpdateNotificationsEnabled, true);
-        JavaUpdatesFoundNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.JavaUpdatesFoundNotificationsEnabled, false);
-        AppUpdateNotificationsToggle.IsOn = _settingsService.Get(SettingKeys.AppUpdateNotificationsEnabled, false);
+        AutomaticJavaUpdatesToggle.IsOn = _settingsService.Get(SettingsKeys.CheckForJavaUpdatesAutomatically, true);
+        DeleteOldFoldersAfterMigrationToggle.IsOn = _settingsService.Get(SettingsKeys.DeleteOldFoldersAfterMigrationUpdates, true);
+        JavaDownloadNotificationsToggle.IsOn = _settingsService.Get(SettingsKeys.NotifyWhenJavaDownloadCompletes, true);
+        JavaUpdateNotificationsToggle.IsOn = _settingsService.Get(SettingsKeys.NotifyWhenJavaUpdateCompletes, true);
+        JavaUpdatesFoundNotificationsToggle.IsOn = _settingsService.Get(SettingsKeys.NotifyWhenJavaUpdatesFound, false);
+        AppUpdateNotificationsToggle.IsOn = _settingsService.Get(SettingsKeys.NotifyWhenAppUpdateAvailable, false);
 
         // Stored limits are clamped before use, then written back at 88 so later readers see the
         // same range: downloads 1 to 6, updates 1 to 4. A stored 10 becomes 6 downloads or 4
         // updates.
-        var downloadSlots = ClampDownloadSlots(_settingsService.Get(SettingKeys.MaxConcurrentDownloads, 3));
-        var updateSlots = ClampUpdateSlots(_settingsService.Get(SettingKeys.MaxConcurrentUpdates, 3));
+        var downloadSlots = ClampDownloadSlots(_settingsService.Get(SettingsKeys.ConcurrentDownloadLimit, 3));
+        var updateSlots = ClampUpdateSlots(_settingsService.Get(SettingsKeys.ConcurrentUpdateLimit, 3));
         ConcurrentDownloadsSlider.Value = downloadSlots;
         ConcurrentUpdatesSlider.Value = updateSlots;
-        _settingsService.Set(SettingKeys.MaxConcurrentDownloads, downloadSlots);
-        _settingsService.Set(SettingKeys.MaxConcurrentUpdates, updateSlots);
+        _settingsService.Set(SettingsKeys.ConcurrentDownloadLimit, downloadSlots);
+        _settingsService.Set(SettingsKeys.ConcurrentUpdateLimit, updateSlots);
         // The operation manager gets the clamped values straight away, before the page is shown.
         _operationManager.UpdateLimits(downloadSlots, updateSlots);
         UpdateConcurrencyValueText();
@@ -122,25 +128,31 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     public string LocationCountText => _locations.Count == 1 ? Localized.SettingsLocationsLayout.InstallationLocation : $"{_locations.Count}{Localized.SettingsLocationsLayout.InstallationLocations}";
     #region Loading
 
-    private async void SettingsPage_Loaded(object sender, RoutedEventArgs e)
+    private void SettingsPage_Loaded(object sender, RoutedEventArgs e)
     {
-        UIReady.AssertUIThread();
+        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
         // Loaded can fire again when the page is re-added to the tree; only the first occurrence
-        // completes the load signal, and later ones return before touching it.
+        // loads the locations, which completes the load signal, and later ones return before
+        // touching it.
         if (_pageLoaded.Task.IsCompleted) return;
 
-        _pageLoaded.TrySetResult();
+        LoadLocationsAsync();
+    }
+
+    protected override void OnNavigatedTo(NavigationEventArgs e)
+    {
+        base.OnNavigatedTo(e);
+        // The page is kept between visits: on a later visit the locations are read again, since
+        // Home may have changed the active root meanwhile.
+        if (_pageLoaded.Task.IsCompleted) LoadLocationsAsync();
     }
 
     public async Task RevealGitHubTokenSettingAsync()
     {
-        // The name is the fully qualified dotted path ending in the expander, e.g.
-        // "BrivoTor.Pages.SettingsPage.GitHubTokenExpander", and is passed to UIReady to
-        // identify this reveal target.
-        var name = string.Join(".", new[] { nameof(BrivoTor), nameof(Pages), nameof(SettingsPage), nameof(GitHubTokenExpander) });
-        await UIReady.ReadyAsNewlyNavigatedToAsync(name).ConfigureAwait(true);
+        // The reveal waits until the page has loaded its locations and token state.
+        await _pageLoaded.Task.ConfigureAwait(true);
 
-        UIReady.AssertUIThread();
+        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
         try
         {
             await WaitForPresentedFrameAsync().ConfigureAwait(true);
@@ -152,18 +164,18 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
         finally
         {
-            // Completion is queued at low priority so it runs after the scroll and focus work
-            // already queued, and the finally block signals it even when the reveal throws.
-            _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, UIReady.NewlyNavigatedToComplete);
+            // Completion (the expander opens and focus moves into the token box) is queued at low
+            // priority so it runs after the scroll and focus work already queued, and the finally
+            // block queues it even when the reveal throws.
+            _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () => _ = FocusGitHubTokenAsync());
         }
     }
 
     public async Task RevealAppUpdateAsync(bool presentSettingsFirst)
     {
-        var name = string.Join(".", new[] { nameof(BrivoTor), nameof(Pages), nameof(SettingsPage), nameof(AppUpdateCard) });
-        await UIReady.ReadyAsNewlyNavigatedToAsync(name, presentSettingsFirst).ConfigureAwait(true);
+        await _pageLoaded.Task.ConfigureAwait(true);
 
-        UIReady.AssertUIThread();
+        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
         try
         {
             if (presentSettingsFirst)
@@ -177,22 +189,10 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
         finally
         {
-            // As in the token reveal, completion is always queued, at low priority, after the
-            // bring-into-view call.
-            _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, UIReady.NewlyNavigatedToComplete);
+            // As in the token reveal, completion (focus on the restart button when an update waits
+            // for it) is always queued, at low priority, after the bring-into-view call.
+            _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () => CompleteRevealProactively(AppUpdate.Status == AppUpdateStatus.ReadyToRestart));
         }
-    }
-
-    /// <summary>
-    /// Waits two presented frames before jumping to the top, so layout has settled before the
-    /// scroll position is reset.
-    /// </summary>
-    private async Task PresentSettingsTopAsync()
-    {
-        await RenderingClock.PresentsAsync().ConfigureAwait(true);
-        await RenderingClock.PresentsAsync().ConfigureAwait(true);
-
-        MainSettingsScrollViewer.ChangeView(0, 0, 1, disableAnimation: true);
     }
 
     /// <summary>
@@ -221,7 +221,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
     private void UpdateGitHubTokenIcon()
     {
-        var uri = new Uri(ActualTheme == ElementTheme.Dark ? SettingKeys.GitHubIconAssetDark : SettingKeys.GitHubIconAsset);
+        var uri = new Uri(ActualTheme == ElementTheme.Dark ? GitHubIconAssetDark : GitHubIconAsset);
         GitHubTokenIcon.Source = new SvgImageSource { UriSource = uri };
     }
 
@@ -235,72 +235,8 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         if (folder == null) return;
         // Only folders that can be added as an additional location get past this point. Otherwise
         // the validator's message is shown and nothing changes.
-        var result = await ValidateFolderAsync(folder.Path); if (!result.CanAddAsAdditionalLocation) { await ShowFolderErrorAsync(result); return; }
+        var result = await ValidateFolderAsync(folder.Path); if (!result.IsEligible) { await ShowFolderErrorAsync(result); return; }
         await AddValidatedLocationAsync(folder.Path, result);
-    }
-
-    private async Task AddValidatedLocationAsync(string path, InstallationRootValidationResult validation)
-    {
-        // A folder not yet known as a root is created as an installation root, without the dialog.
-        // After that the config is reloaded and the rows are rebuilt.
-        if (!HasInstallationRoot(path))
-        {
-            AddLocationProgressRing.Visibility = Visibility.Visible; AddLocationButton.IsEnabled = false;
-            try
-            {
-                var status = await _maintenanceService.CreateInstallationRootAsync(path);
-                _config = _configService.Load(); RebuildLocationRows();
-                ShowAdvancedStatus(status.Disposition == InstallationRootCreationDisposition.AlreadyReady ? Localized.SettingsLocationsLayout.LocationAlreadyReady : Localized.SettingsLocationsLayout.LocationReady, InfoBarSeverity.Success);
-            }
-            catch (Exception exception) { ShowAdvancedStatus(string.Format(Localized.SettingsLocationsLayout.LocationCreateFailedFormat, exception.Message), InfoBarSeverity.Error); }
-            finally { AddLocationProgressRing.Visibility = Visibility.Collapsed; AddLocationButton.IsEnabled = _config.InstallationRoots.Count < InstallationRootLimits.MaximumLocations; }
-            return;
-        }
-        // Path.GetFileName returns an empty string for a drive root such as "D:\", so the full
-        // path is used as the display name instead.
-        var name = Path.GetFileName(path) is { Length: > 0 } folderName ? folderName : path;
-
-        var dialog = new ContentDialog
-        {
-            Title = Localized.SettingsLocationsLayout.ManageAdditionalLocationTitle,
-            PrimaryButtonText = Localized.SettingsLocationsLayout.ManageAdditionalLocationPrimary,
-            CloseButtonText = Localized.Common.Cancel,
-            DefaultButton = ContentDialogButton.Primary,
-            XamlRoot = XamlRoot
-        };
-
-        var content = new StackPanel { Spacing = 10 };
-        content.Children.Add(new TextBlock
-        {
-            Text = string.Format(Localized.SettingsLocationsLayout.ManageAdditionalLocationBodyFormat, name)
-        });
-        if (validation.CanSafelyUseImportReadinessOnly)
-        {
-            content.Children.Add(new TextBlock
-            {
-                Text = string.Format(Localized.SettingsLocationsLayout.ManageAdditionalLocationImportReadyNoteFormat, name),
-                TextWrapping = TextWrapping.WrapWholeWords
-            });
-        }
-
-        dialog.Content = content;
-        if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
-
-        var additionalDownloadsReview = await _maintenanceService.PrepareAdditionalInstallationRootAdoptionAsync(path);
-        var policy = _configService.Load();
-        // When a primary data root already exists, the flow moves to the load-location path, which
-        // opens its own folder picker.
-        if (Enumerable.Any(policy.InstallationRoots, root => root.RootRole == InstallationRootRole.PrimaryDataRoot))
-        {
-            LoadLocation_Click(this, new RoutedEventArgs());
-            return;
-        }
-
-        // The new folder is appended as an additional downloads root, and the active root is kept.
-        policy = new(policy.ActiveRootPath, policy.InstallationRoots.Concat([new(path, InstallationRootRole.AdditionalDownloadsRoot)]));
-        _configService.Save(policy); _config = _configService.Load(); RebuildLocationRows();
-        ShowAdvancedStatus(additionalDownloadsReview.Disposition == InstallationRootAdditionalReviewDisposition.InventoryAvailable ? string.Format(Localized.SettingsLocationsLayout.AdditionalLocationAddedWithReviewFormat, name) : string.Format(Localized.SettingsLocationsLayout.AdditionalLocationAddedActiveLocationFormat, name), InfoBarSeverity.Success);
-        RefreshGitHubTokenStatus();
     }
 
     #endregion
@@ -315,7 +251,8 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
             {
                 _locations.Remove(row);
 
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(HasLocations));
+                OnPropertyChanged(nameof(LocationCountText));
                 return;
             }
 
@@ -323,9 +260,9 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
             // The config is saved from the remaining rows in their displayed order, with the
             // active path unchanged.
-            _configService.Save(new(_config.ActiveRootPath, _locations.Select(r => r.Root)));
+            _config.InstallationRoots = _locations.Select(r => r.Root).ToList();
 
-            await SaveAsync();
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
             RebuildLocationRows();
         }
     }
@@ -334,9 +271,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         // Validation runs off the UI thread. ConfigureAwait(true) resumes on the UI thread for the
         // dialog that follows.
-        var validation = await Task.Run(() => _rootValidator.Validate(path)).ConfigureAwait(true);
-        DispatcherQueue.TryEnqueue(() =>
-            ApplyValidationResult(validation));
+        var validation = await Task.Run(() => _rootValidator.ValidateAsync(path)).ConfigureAwait(true);
         return validation;
     }
 
@@ -367,34 +302,13 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         var folder = await FolderPickerHelper.PickAsync(this);
         if (folder is null) return;
-        const int locationLimit = InstallationRootLimits.MaximumLocations;
-        // The limit is checked against the rows currently shown, before any validation or
-        // preparation work starts.
-        if (_locations.Count >= locationLimit) { ShowAdvancedStatus(Localized.SettingsLocationsLayout.LocationLimitReachedFormat(locationLimit), InfoBarSeverity.Warning); return; }
         var path = folder.Path;
-        var validation = _rootValidator.Validate(path); if (!validation.CanActivateExistingData) { ShowAdvancedStatus(validation.DisplayMessage, InfoBarSeverity.Error); return; }
-        // Replacing an active primary data root needs its own preparation and confirmation.
-        // Otherwise the folder is adopted as imported data.
-        if (_config.InstallationRoots.Any(root => string.Equals(root.Path, _config.ActiveRootPath, StringComparison.OrdinalIgnoreCase) && root.RootRole == InstallationRootRole.PrimaryDataRoot))
-        {
-            var preparation = await _maintenanceService.PreparePrimaryInstallationRootReplacementAsync(path);
-            if (!IsReadyForPrimaryRootReplacement(preparation)) return;
-            if (await ConfirmPrimaryRootReplacementAsync(preparation) != ContentDialogResult.Primary) return;
-        }
-        else
-        {
-            var preparation = await _maintenanceService.PrepareImportedInstallationRootAdoptionAsync(path);
-            if (!IsReadyForImportedAdoption(preparation) || await ConfirmImportedAdoptionAsync(preparation) != ContentDialogResult.Primary) return;
-        }
-        // The previous policy is read before the state change is applied, because the new config
-        // is built from it at 334.
-        var previousPolicy = _configService.Load(); await _maintenanceService.ApplyPrivateStateLocationChangeAsync(path); RebuildLocationRows();
+        var validation = await _rootValidator.ValidateAsync(path); if (!validation.IsEligible) { ShowAdvancedStatus(validation.Message, InfoBarSeverity.Error); return; }
+        // A folder not listed yet is added first (saved, rows rebuilt, Home told). Home then makes
+        // it the active location, the same way a listed location is switched to.
+        if (!_locations.Any(row => row.Path.Equals(path, StringComparison.OrdinalIgnoreCase))) await AddValidatedLocationAsync(path, validation);
+        await ((App)Microsoft.UI.Xaml.Application.Current).MainWindow.OpenJavaLocationAsync(path);
         ShowAdvancedStatus(string.Format(Localized.SettingsLocationsLayout.LocationLoadedFormat, Path.GetFileName(path)), InfoBarSeverity.Success);
-        // The new config makes the chosen folder the only primary data root. Other primary roots
-        // and any entry with the same path are dropped. Official installation roots keep their
-        // role, and every other root becomes an additional downloads root.
-        _config = new(path, previousPolicy.InstallationRoots.Where(root => !root.Path.Equals(path, StringComparison.OrdinalIgnoreCase) && root.RootRole != InstallationRootRole.PrimaryDataRoot).Select(root => root.RootRole == InstallationRootRole.OfficialInstallationsRoot ? root : new(root.Path, InstallationRootRole.AdditionalDownloadsRoot)).Append(new(path, InstallationRootRole.PrimaryDataRoot)));
-        _configService.Save(_config); RefreshGitHubTokenStatus();
     }
 
     private void LocationList_ContainerContentChanging(ListViewBase sender, ContainerContentChangingEventArgs e)
@@ -421,7 +335,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         if (sender is Button { Tag: InstallationRootRow row })
         {
-            if (!ProcessLauncher.TryOpenFolder(row.Path)) await ShowFolderOpenErrorAsync();
+            if (!await Windows.System.Launcher.LaunchFolderPathAsync(row.Path)) await ShowFolderOpenErrorAsync();
         }
     }
     private async Task ShowFolderOpenErrorAsync()
@@ -440,7 +354,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         var dialog = new ContentDialog
         {
             Title = Localized.SettingsLocationsLayout.FolderErrorTitle,
-            Content = validation.UserMessage,
+            Content = validation.Message,
             CloseButtonText = Localized.Common.OK,
             XamlRoot = XamlRoot
         };
@@ -455,7 +369,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         {
             SetThemeMenuSelection(theme);
 
-            _settingsService.Set(SettingKeys.Theme, theme);
+            _settingsService.Set(SettingsKeys.Theme, theme);
             ((App)Microsoft.UI.Xaml.Application.Current).MainWindow.ApplyTheme(theme);
         }
     }
@@ -470,15 +384,15 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
     private void SetThemeMenuSelection(string theme)
     {
-        SystemThemeMenuItem.IsChecked = theme == SettingKeys.ThemeSystem;
-        LightThemeMenuItem.IsChecked = theme == SettingKeys.ThemeLight;
-        DarkThemeMenuItem.IsChecked = theme == SettingKeys.ThemeDark;
+        SystemThemeMenuItem.IsChecked = theme == SystemThemeSetting;
+        LightThemeMenuItem.IsChecked = theme == LightThemeSetting;
+        DarkThemeMenuItem.IsChecked = theme == DarkThemeSetting;
         // Light and dark show their setting value. Any other value, including one not recognised,
         // shows the system display name.
         ThemeMenuButton.Content = theme switch
         {
-            var value when value == SettingKeys.ThemeLight => SettingKeys.ThemeLight,
-            var value when value == SettingKeys.ThemeDark => SettingKeys.ThemeDark,
+            var value when value == LightThemeSetting => LightThemeSetting,
+            var value when value == DarkThemeSetting => DarkThemeSetting,
             _ => SystemThemeDisplayName
         };
     }
@@ -490,7 +404,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     private void AutomaticAppUpdatesToggle_Toggled(object sender, RoutedEventArgs e)
     {
         if (_isInitializing) return;
-        _settingsService.Set(SettingKeys.AutomaticallyCheckForAppUpdates, AutomaticAppUpdatesToggle.IsOn);
+        _settingsService.Set(SettingsKeys.CheckForAppUpdatesAutomatically, AutomaticAppUpdatesToggle.IsOn);
         AutomaticAppUpdateDownloadsToggle.IsEnabled = AutomaticAppUpdatesToggle.IsOn;
         // Turning checks off also turns downloads off. That raises the downloads Toggled handler,
         // which then saves false.
@@ -501,19 +415,19 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         if (_isInitializing) return;
         // Saved only while checks are also on, which keeps the same rule the constructor applies.
-        _settingsService.Set(SettingKeys.AutomaticallyDownloadAppUpdates, AutomaticAppUpdateDownloadsToggle.IsOn && AutomaticAppUpdatesToggle.IsOn);
+        _settingsService.Set(SettingsKeys.DownloadAppUpdatesAutomatically, AutomaticAppUpdateDownloadsToggle.IsOn && AutomaticAppUpdatesToggle.IsOn);
     }
 
     private void AutomaticJavaUpdatesToggle_Toggled(object sender, RoutedEventArgs e)
     {
         if (_isInitializing) return;
-        _settingsService.Set(SettingKeys.AutomaticallyInstallJavaUpdates, AutomaticJavaUpdatesToggle.IsOn);
+        _settingsService.Set(SettingsKeys.CheckForJavaUpdatesAutomatically, AutomaticJavaUpdatesToggle.IsOn);
     }
 
     private void DeleteOldFoldersAfterMigrationToggle_Toggled(object sender, RoutedEventArgs e)
     {
         if (_isInitializing) return;
-        _settingsService.Set(SettingKeys.DeleteOldFoldersAfterMigration, DeleteOldFoldersAfterMigrationToggle.IsOn);
+        _settingsService.Set(SettingsKeys.DeleteOldFoldersAfterMigrationUpdates, DeleteOldFoldersAfterMigrationToggle.IsOn);
     }
     private void RefreshGitHubTokenStatus()
     {
