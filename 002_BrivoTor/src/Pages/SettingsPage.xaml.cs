@@ -1,6 +1,6 @@
 using BrivoTor.Controls;
 using BrivoTor.Models;
-using BrivoTor.Resources;
+using BrivoTor.Localization;
 using BrivoTor.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Dispatching;
