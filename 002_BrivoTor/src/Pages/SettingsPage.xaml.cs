@@ -24,10 +24,8 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     private const int MinDownloadSlots = 1, MaxDownloadSlots = 6;
     private const int MinUpdateSlots = 1, MaxUpdateSlots = 4;
     private const string SystemThemeSetting = "System";
-    private const string LightThemeSetting = "Light";
-    private const string DarkThemeSetting = "Dark";
-    private const string GitHubIconAsset = "ms-appx:///Assets/GitHub.svg";
-    private const string GitHubIconAssetDark = "ms-appx:///Assets/GitHub-Dark.svg";
+    private const string GitHubIconAsset = "ms-appx:///Assets/github-mark.svg";
+    private const string GitHubIconAssetDark = "ms-appx:///Assets/github-mark-white.svg";
     private const string SystemThemeDisplayName = "Use system setting";
 
     private readonly ObservableCollection<InstallationRootRow> _locations = [];
@@ -68,7 +66,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         LocationList.ItemsSource = _locations;
 
         // Load theme
-        var theme = _settingsService.Get(SettingsKeys.Theme, SystemThemeSetting);
+        var theme = _settingsService.Get(SettingsKeys.Theme, AppTheme.System);
         SetThemeMenuSelection(theme);
 
         // Load automatic app update setting
@@ -384,15 +382,15 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
     private void SetThemeMenuSelection(string theme)
     {
-        SystemThemeMenuItem.IsChecked = theme == SystemThemeSetting;
-        LightThemeMenuItem.IsChecked = theme == LightThemeSetting;
-        DarkThemeMenuItem.IsChecked = theme == DarkThemeSetting;
+        SystemThemeMenuItem.IsChecked = theme == AppTheme.System;
+        LightThemeMenuItem.IsChecked = theme == AppTheme.Light;
+        DarkThemeMenuItem.IsChecked = theme == AppTheme.Dark;
         // Light and dark show their setting value. Any other value, including one not recognised,
         // shows the system display name.
         ThemeMenuButton.Content = theme switch
         {
-            var value when value == LightThemeSetting => LightThemeSetting,
-            var value when value == DarkThemeSetting => DarkThemeSetting,
+            var value when value == AppTheme.Light => AppTheme.Light,
+            var value when value == AppTheme.Dark => AppTheme.Dark,
             _ => SystemThemeDisplayName
         };
     }
