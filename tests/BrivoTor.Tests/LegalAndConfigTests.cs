@@ -7,6 +7,9 @@ using System.Text.RegularExpressions;
 using BrivoTor.Models;
 using BrivoTor.Services;
 
+// Several tests point the process-wide BRIVOTOR_APPDATA at their own folder: run tests one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrivoTor.Tests;
 
 public class LegalAndConfigTests
