@@ -152,14 +152,14 @@ public sealed partial class OracleGraalVmProvider : IOracleGraalVmProvider
         JavaVersion version,
         string oracleArchitecture)
     {
-        // A zero minor version takes the per-major mirror path, with the plain version in the file
+        // A zero minor version takes the per-major archive path, with the plain version in the file
         // name.
         var isLongTermSupport = version.Minor == 0;
         if (isLongTermSupport)
         {
             var downloadFileName =
-                $"graalvm-community-jdk-{FormatArchiveVersion(version)}_windows-{oracleArchitecture}_bin.zip";
-            return (new Uri($"{OracleGraalVmMirrorPrefix}{version.Major}/{downloadFileName}"), downloadFileName);
+                $"graalvm-jdk-{FormatArchiveVersion(version)}_windows-{oracleArchitecture}_bin.zip";
+            return (new Uri($"{OracleGraalVmMirrorPrefix}{version.Major}/archive/{downloadFileName}"), downloadFileName);
         }
 
         // Otherwise the file name keeps "major.minor" as the feature version and repeats the build
@@ -168,7 +168,7 @@ public sealed partial class OracleGraalVmProvider : IOracleGraalVmProvider
         var featureVersion = $"{version.Major}.{version.Minor}";
         var archiveVersion = new JavaVersion(version.Major, 0, version.Security, version.Patch, 0, 0);
         var downloadOracleFileName =
-            $"graalvm-community-jdk-{featureVersion}{ArchiveBuildSeparator}{FormatArchiveVersion(archiveVersion)}_windows-{oracleArchitecture}_bin.zip";
+            $"graalvm-jdk-{featureVersion}{ArchiveBuildSeparator}{FormatArchiveVersion(archiveVersion)}_windows-{oracleArchitecture}_bin.zip";
         return (
             new Uri(OracleGraalVmShortTermMirrorPrefix + featureVersion + "/" + downloadOracleFileName),
             downloadOracleFileName);
