@@ -311,7 +311,7 @@ public partial class App : Application
             if (result.Status == Models.AppUpdateStatus.ReadyToRestart && !MainWindow.IsForegroundWindow)
                 notificationService.TryShow(
                     UserNotificationTrigger.AppUpdateReadyToRestart,
-                    UserNotificationFactory.CreateAppUpdateReadyToRestart(result.AvailableVersion));
+                    UserNotificationFactory.CreateAppUpdateReadyToRestart(result.AvailableVersion ?? string.Empty));
         }
         catch (Exception exception)
         {

@@ -42,9 +42,6 @@ internal static class CoreText
 /// </summary>
 internal static class Res
 {
-    public static string UserNotification_Action_DownloadAppUpdate => Get(nameof(UserNotification_Action_DownloadAppUpdate));
-    public static string UserNotification_Action_OpenOverview => Get(nameof(UserNotification_Action_OpenOverview));
-    public static string UserNotification_Action_RestartToUpdate => Get(nameof(UserNotification_Action_RestartToUpdate));
     public static string UserNotification_Error_BatchItemsEmpty => Get(nameof(UserNotification_Error_BatchItemsEmpty));
     public static string UserNotification_Error_BatchItemsMixed => Get(nameof(UserNotification_Error_BatchItemsMixed));
     public static string UserNotification_Message_AppUpdatePrepared => Get(nameof(UserNotification_Message_AppUpdatePrepared));

@@ -52,7 +52,7 @@ public static class UserNotificationFactory
                 return new UserNotification(
                     Res.UserNotification_Title_JavaUpgraded,
                     CreateSingleUpdateMessage(item),
-                    Res.UserNotification_Action_OpenOverview,
+                    NotificationActions.ShowHome,
                     item.InstalledPath,
                     TargetTabTag: null,
                     Tag: tag,
@@ -63,7 +63,7 @@ public static class UserNotificationFactory
             return new UserNotification(
                 Res.UserNotification_Title_JavaDownloaded,
                 $"{FormatIdentity(item)} {Res.UserNotification_Message_DownloadCompletionSuffix}",
-                Res.UserNotification_Action_OpenOverview,
+                NotificationActions.ShowHome,
                 item.InstalledPath,
                 TargetTabTag: null,
                 Tag: tag,
@@ -80,7 +80,7 @@ public static class UserNotificationFactory
             FormatIdentityList(items) + " " + (isDownload
                 ? Res.UserNotification_Message_NeedUsageDecision
                 : Res.UserNotification_Message_ReviewBeforeRestart) + Res.UserNotification_Message_ListSuffix,
-            Res.UserNotification_Action_OpenOverview,
+            NotificationActions.ShowHome,
             TargetPath: null,
             TargetTabTag: null,
             Tag: tag,
@@ -92,7 +92,7 @@ public static class UserNotificationFactory
         => new(
             title,
             message,
-            Res.UserNotification_Action_OpenOverview,
+            NotificationActions.ShowHome,
             TargetPath: null,
             TargetTabTag: null,
             Tag: "java-updates-found",
@@ -103,7 +103,7 @@ public static class UserNotificationFactory
         => new(
             Res.UserNotification_Title_AppUpdateAvailable,
             message,
-            Res.UserNotification_Action_DownloadAppUpdate,
+            NotificationActions.ShowSettings,
             TargetPath: null,
             TargetTabTag: null,
             Tag: "app-update",
@@ -116,7 +116,7 @@ public static class UserNotificationFactory
             string.IsNullOrWhiteSpace(version)
                 ? Res.UserNotification_Message_AppUpdatePrepared
                 : string.Format(Res.UserNotification_Message_AppUpdatePreparedWithVersion, version),
-            Res.UserNotification_Action_RestartToUpdate,
+            NotificationActions.ShowAppUpdateRestart,
             TargetPath: null,
             TargetTabTag: null,
             Tag: "app-update",

@@ -27,4 +27,9 @@ public static class NotificationActions
     /// </summary>
     public const string Argument = "action";
     public const string TargetPathArgument = "targetPath";
+
+    /// <summary>
+    /// The action assumed for a notification that carries none.
+    /// </summary>
+    public const string Open = ShowHome;
 }

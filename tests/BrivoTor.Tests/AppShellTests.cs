@@ -1,0 +1,74 @@
+using System.Reflection;
+using BrivoTor.Controls;
+using BrivoTor.Models;
+using BrivoTor.Services;
+using Xunit;
+
+namespace BrivoTor.Tests;
+
+/// <summary>
+/// The start-up gate as App applies it, the toast actions MainWindow routes, and the text fronts
+/// of the shell.
+/// </summary>
+public class AppShellTests
+{
+    private static readonly string[] PrivacyScenario = ["--dev-legal-entry=update", "--dev-legal-documents=privacy"];
+
+    private static LegalGateDecision Decision(bool license, bool privacy) => new(
+        new LegalBundle(
+            new LicenseBundle(new LicenseDescriptor { DocumentRevision = "L1" }, "license"),
+            new PrivacyBundle(new PrivacyDescriptor { DocumentRevision = "P1" }, "privacy")),
+        requiresLicenseAcceptance: license,
+        requiresPrivacyAcknowledgement: privacy,
+        entryPoint: LegalGateEntryPoint.NewInstallation);
+
+    [Fact]
+    public void DevelopmentScenario_InDeveloperMode_ForcesTheReviewItNames()
+    {
+        var applied = DevelopmentLegalGateScenario.ApplyInDevelopmentMode(Decision(false, false), true, PrivacyScenario);
+
+        Assert.True(applied.RequiresAnyAcknowledgement);
+        Assert.True(applied.RequiresPrivacyAcknowledgement);
+        Assert.False(applied.RequiresLicenseAcceptance);
+        Assert.Equal(LegalGateEntryPoint.DocumentUpdate, applied.EntryPoint);
+    }
+
+    [Fact]
+    public void DevelopmentScenario_NeverLiftsADocumentTheGateStillRequires()
+    {
+        var applied = DevelopmentLegalGateScenario.ApplyInDevelopmentMode(Decision(true, true), true, PrivacyScenario);
+
+        Assert.True(applied.RequiresLicenseAcceptance);
+        Assert.True(applied.RequiresPrivacyAcknowledgement);
+    }
+
+    [Fact]
+    public void DevelopmentScenario_OutsideDeveloperMode_LeavesTheDecisionAsEvaluated()
+    {
+        var decision = Decision(true, false);
+
+        Assert.Same(decision, DevelopmentLegalGateScenario.ApplyInDevelopmentMode(decision, false, PrivacyScenario));
+    }
+
+    [Fact]
+    public void Toasts_CarryActionIdsTheWindowRoutes()
+    {
+        // MainWindow.HandleNotificationActivation dispatches on these ids; a label text would
+        // fall through to Home.
+        Assert.Equal(NotificationActions.ShowHome, UserNotificationFactory.CreateJavaUpdatesFound("t", "m").Action);
+        Assert.Equal(NotificationActions.ShowSettings, UserNotificationFactory.CreateAppUpdateAvailable("m").Action);
+        Assert.Equal(NotificationActions.ShowAppUpdateRestart, UserNotificationFactory.CreateAppUpdateReadyToRestart("1.2.0").Action);
+    }
+
+    [Fact]
+    public void TextFronts_FindEveryTextInTheStore()
+    {
+        // The store returns the key (Prefix_Name) for a text it lacks, so a misspelt key would show raw.
+        Type[] fronts = [typeof(Shell.LegalAcknowledgement), typeof(LegalText), typeof(Pages.Strings)];
+        foreach (var property in fronts.SelectMany(front => front.GetProperties(BindingFlags.Public | BindingFlags.Static)))
+        {
+            var text = (string)property.GetValue(null)!;
+            Assert.DoesNotContain("_" + property.Name, text);
+        }
+    }
+}
