@@ -73,14 +73,15 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
         ValidateRelease(release);
         string stagingToken = Guid.NewGuid().ToString("N");
         string stagingRoot = requiresElevation
-            ? Path.Combine(Path.GetTempPath(), "BrivoTor", "installs", stagingToken)
+            ? Path.Combine(AppDataPaths.RootDirectory, ".jdk", "jdk_extracted", stagingToken)
             : rootPath;
         Directory.CreateDirectory(stagingRoot);
 
         string target = Path.Combine(rootPath, release.FolderSlug);
         // In the direct path the work folder and archive sit inside the root as dot-prefixed,
         // per-run names, so the final Directory.Move stays on one volume and concurrent installs
-        // never collide; in the elevated path they live in a private temp folder that is removed
+        // never collide; in the elevated path they live in a per-run folder of the app's
+        // .jdk\jdk_extracted workspace (the only source the elevated helper accepts) that is removed
         // as a whole afterwards.
         string work = Path.Combine(stagingRoot, requiresElevation ? "extract" : string.Concat(".install-", stagingToken));
         string archive = Path.Combine(stagingRoot, requiresElevation ? "archive.download" : string.Concat(".install-", stagingToken, ".download"));
@@ -268,7 +269,9 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
         // Only HTTPS from these hosts is accepted, and the folder slug may contain only lowercase
         // letters, digits, dots and dashes, starting with a letter or digit, so it can never hold
         // separators or "..", and the target stays inside the root.
-        string[] officialHosts = ["download.oracle.com", "download.java.net", "api.adoptium.net", "static.adoptium.net", "github.com"];
+        // Zulu, Corretto, JetBrains Runtime and Microsoft packages come from their vendors' own
+        // download hosts, as Foojay's direct links and the JBR release notes give them.
+        string[] officialHosts = ["download.oracle.com", "download.java.net", "api.adoptium.net", "static.adoptium.net", "github.com", "cdn.azul.com", "corretto.aws", "cache-redirector.jetbrains.com", "aka.ms"];
         if (release.DownloadUri.Scheme != Uri.UriSchemeHttps
             || !officialHosts.Contains(release.DownloadUri.Host, StringComparer.OrdinalIgnoreCase)
             || !Regex.IsMatch(release.FolderSlug, @"^[a-z0-9][a-z0-9.\-]*$", RegexOptions.CultureInvariant))
