@@ -55,7 +55,9 @@ internal static class ElevatedProcessRunner
                 var result = File.Exists(resultPath)
                     ? JsonSerializer.Deserialize(await File.ReadAllBytesAsync(resultPath, CancellationToken.None).ConfigureAwait(false), ElevatedJsonContext.Default.OperationResult)
                     : null;
-                if (result is null || !string.Equals(result.RequestId, requestId, StringComparison.OrdinalIgnoreCase))
+                // A helper that failed before reading the request (not elevated, unreadable request)
+                // reports its error without a request id.
+                if (result is null || !string.Equals(result.RequestId ?? requestId, requestId, StringComparison.OrdinalIgnoreCase))
                 {
                     throw new InvalidOperationException("The elevated helper returned no result for this request.");
                 }
