@@ -19,7 +19,7 @@ public static class AppMetadata
     // Root of the support API; ends with "/" so endpoint names are appended directly.
     public const string ApiEndpoint = "https://api.app.example/" ;
     // Start argument that turns on developer mode (read by App, compared case-insensitively).
-    public const string StartDeveloperModeArgument = "--developer-mode" ;
+    public const string StartDeveloperModeArgument = "--developer-mode";
 
     #endregion
 
