@@ -192,23 +192,23 @@ public sealed partial class HomePage : Page
 
         // The license lookup and the reference scan start before any blocked dialog is shown. They
         // run while the user reads it and are awaited only after it closes.
-        var licensesTask = _environmentService.LocateSoftwareLicensesAsync(_config.JavaInspectorPath, CancellationToken.None);
+        var licensesTask = LocateSoftwareLicensesAsync(FeatureAvailability.AI(_config).JavaInspectorPath, CancellationToken.None);
         var scanCancellation = new CancellationTokenSource();
-        var scanTask = _environmentService.FindJavaReferencesAsync(installation, scanCancellation.Token);
+        var scanTask = FindJavaReferencesAsync(installation, scanCancellation.Token);
         var isDirectChild = IsDirectChildOfConfiguredRoot(installation);
         // `deleteHome` stays true unless deletion of the folder itself is blocked. When it is
         // false, every found reference starts selected instead, so the dialog offers only
         // reference cleanup.
         var deleteHome = true;
-        // A folder directly under a configured installation root is always blocked, without asking
-        // the deletion service. Any other folder is checked by the service.
-        var blockedReason = isDirectChild
+        // Only a folder directly under a configured installation root may be deleted; any other
+        // folder is blocked without asking further. A direct child is checked for open files.
+        var blockedReason = !isDirectChild
             ? new JavaFileDeletionBlockedReason
             {
                 Kind = JavaFileDeletionBlockedKind.DirectRootChild,
                 Message = AppText.DeleteJavaHomeFilesBlockedMessage
             }
-            : await _deletionService.CheckFileDeletionBlockedAsync(installation.HomePath, CancellationToken.None);
+            : await CheckFileDeletionBlockedAsync(installation.HomePath, CancellationToken.None);
         if (blockedReason is not null)
         {
             deleteHome = false;
@@ -232,7 +232,7 @@ public sealed partial class HomePage : Page
             blockedDialog.PrimaryButtonClick += (dialogSender, args) =>
             {
                 var copied = ClipboardText.TrySetText(blockedReason.RecommendedCommand);
-                _telemetry.Analytics.Track(
+                _telemetry.Capture(
                     AppAnalyticsEvents.DeleteJavaHomeFilesBlockedCommandCopyClicked,
                     CreateDeleteBlockedAnalyticsProperties(installation, blockedReason, copied));
                 if (copied)
@@ -254,7 +254,7 @@ public sealed partial class HomePage : Page
 
                 args.Cancel = true;
             };
-            _telemetry.Analytics.Track(
+            _telemetry.Capture(
                 AppAnalyticsEvents.DeleteJavaHomeFilesBlocked,
                 CreateDeleteBlockedAnalyticsProperties(installation, blockedReason, copySucceeded: null));
             await blockedDialog.ShowAsync();
@@ -267,7 +267,7 @@ public sealed partial class HomePage : Page
         var dialog = new ContentDialog
         {
             Title = $"{AppText.Delete} {installation.DisplayName}",
-            Content = new JavaDeletionDialogContent(installation, scan, selections, deleteAppCacheFiles: false, deleteHome, licenses.Any()),
+            Content = new JavaDeletionDialogContent(installation.HomePath),
             PrimaryButtonText = scan.ScanFailed ? AppText.DeleteJavaHomeFilesRescanButton : scan.References.Count > 0 ? AppText.DeleteJavaHomeRemoveReferencesButton : AppText.DeleteJavaHomeFilesButton,
             CloseButtonText = AppText.Cancel,
             DefaultButton = ContentDialogButton.Primary,
@@ -286,17 +286,14 @@ public sealed partial class HomePage : Page
             if (!reportedInspectionActionEvent)
             {
                 reportedInspectionActionEvent = true;
-                _telemetry.Analytics.Track(
+                _telemetry.Capture(
                     AppAnalyticsEvents.DeleteJavaHomeFilesInspectionClicked,
                     CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false, action));
             }
         }
 
         var content = (JavaDeletionDialogContent)dialog.Content!;
-        content.InspectionActionRequested += handleInspectionAction;
-        // The handler is detached when the dialog closes, so the content no longer calls into this
-        // page afterwards.
-        dialog.Closed += (_, _) => content.InspectionActionRequested -= handleInspectionAction;
+        content.ShowReferences(selections.Select(selection => selection.Reference).ToArray());
 
         void updateButton()
         {
@@ -317,7 +314,7 @@ public sealed partial class HomePage : Page
             {
                 scanCancellation.Cancel();
                 await Task.Yield();
-                var restore = await _deletionService.RestoreFileReferencesAsync(scan.Backup, default);
+                var restore = await RestoreFileReferencesAsync(scan.Backup, default);
                 if (restore.Restored != scan.Backup.Entries.Count)
                 {
                     throw new InvalidOperationException(restore.FailureMessage);
@@ -326,7 +323,7 @@ public sealed partial class HomePage : Page
                 // The close event is tracked once the license lookup finishes. It continues on the
                 // UI context so the tracking runs on the same thread as the rest of the page.
                 _ = licensesTask.ContinueWith(
-                    task => _telemetry.Analytics.Track(
+                    task => _telemetry.Capture(
                         AppAnalyticsEvents.DeleteJavaHomeFilesDialogClosed,
                         CreateDeleteFilesClosedAnalyticsProperties(installation, task.Result.Count, scan, deleteHome, deleteAppCacheFiles: false, "escape")),
                     TaskScheduler.FromCurrentSynchronizationContext());
@@ -405,7 +402,7 @@ public sealed partial class HomePage : Page
         // Subscribed only after the dialog is fully wired. It is removed in the finally block
         // below whatever the result.
         Unloaded += onNavigatedAway;
-        _telemetry.Analytics.Track(
+        _telemetry.Capture(
             AppAnalyticsEvents.DeleteJavaHomeFilesDialogOpened,
             CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false));
         var result = await dialog.ShowAsync();
@@ -432,7 +429,7 @@ public sealed partial class HomePage : Page
             // above when the page is gone.
             if (result is not ContentDialogResult.Primary)
             {
-                _telemetry.Analytics.Track(
+                _telemetry.Capture(
                     AppAnalyticsEvents.DeleteJavaHomeFilesDialogClosed,
                     CreateDeleteFilesClosedAnalyticsProperties(installation, licenses.Count, scan, deleteHome, deleteAppCacheFiles: false, "cancel"));
             }
@@ -459,7 +456,7 @@ public sealed partial class HomePage : Page
                 $"{AppText.Delete} {installation.DisplayName}（{AppText.Files}）",
                 async cancellationToken =>
                 {
-                    var fileDeletion = await _deletionService.DeleteFilesAsync(
+                    var fileDeletion = await DeleteFilesAsync(
                         installation,
                         scan,
                         licenses,
@@ -493,20 +490,20 @@ public sealed partial class HomePage : Page
                                 LogPath = fileDeletion.Result.LogPath
                             }
                         };
-                        _telemetry.Analytics.Track(AppAnalyticsEvents.DeleteJavaHomeFilesFailed, CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false));
+                        _telemetry.Capture(AppAnalyticsEvents.DeleteJavaHomeFilesFailed, CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false));
                         return report;
                     }
 
                     if (fileDeletion.Report.IsMigration)
                     {
-                        _telemetry.Analytics.Track(
+                        _telemetry.Capture(
                             AppAnalyticsEvents.DeleteJavaHomeFilesCompleted,
                             CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false));
                         return fileDeletion.Report;
                     }
 
                     var properties = CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false);
-                    _telemetry.Analytics.Track(AppAnalyticsEvents.DeleteJavaHomeFilesCompleted, properties);
+                    _telemetry.Capture(AppAnalyticsEvents.DeleteJavaHomeFilesCompleted, properties);
                     return fileDeletion.Report;
                 });
 
@@ -940,11 +937,11 @@ public sealed partial class HomePage : Page
             AppText.MigrateJavaHomeAction,
             row.DisplayName,
             row.Scope.ToString(),
-            () => _environmentService.PreviewJavaHomeChangeAsync(row.VariableName, row.Value, row.Scope, targetScope, default));
+            () => PreviewJavaHomeChangeAsync(row.VariableName, row.Value, row.Scope, targetScope, default));
         var dialog = new ContentDialog
         {
             Title = AppText.MigrateJavaHomeAction,
-            Content = new BrivoTor.Controls.JavaEnvironmentMigrateDialogContent(row, targetScope, preview),
+            Content = new JavaEnvironmentMigrateDialogContent(row, targetScope, preview),
             PrimaryButtonText = AppText.ConfirmMigrateButton,
             CloseButtonText = AppText.Cancel,
             DefaultButton = ContentDialogButton.Primary,
@@ -974,10 +971,10 @@ public sealed partial class HomePage : Page
                 // matches the target.
                 if (preview.ShouldVerifyBeforeWrite)
                 {
-                    var openCodeCurrent = canCreateBackup ? await _environmentService.CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
+                    var openCodeCurrent = canCreateBackup ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
                     var isConfiguredOpenCodeCurrent = openCodeCurrent is not null;
-                    var openCodeCurrentBeforeRead = isConfiguredOpenCodeCurrent ? await _environmentService.CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true) : null;
-                    var preApplyRead = await _environmentService.CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
+                    var openCodeCurrentBeforeRead = isConfiguredOpenCodeCurrent ? await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true) : null;
+                    var preApplyRead = await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
                     var preApplyCurrent = new BrivoTor.Services.JavaEnvironmentCurrentCheck(preApplyRead.IsCurrent && (!isConfiguredOpenCodeCurrent || (openCodeCurrentBeforeRead?.IsCurrent == false && openCodeCurrent?.IsCurrent == false)), preApplyRead.DisplayName ?? openCodeCurrent?.DisplayName ?? openCodeCurrentBeforeRead?.DisplayName);
                     var matchesTarget = preview.PathMatchesTarget && (preview.SourcePathAvailable || preApplyCurrent.IsCurrent);
                     // A change of exposure in the other scope is treated as confirmed only when
@@ -987,15 +984,15 @@ public sealed partial class HomePage : Page
                 }
                 else
                 {
-                    var openCodeCurrent = canCreateBackup ? await _environmentService.CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
-                    var isCurrent = openCodeCurrent ?? await _environmentService.CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
+                    var openCodeCurrent = canCreateBackup ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
+                    var isCurrent = openCodeCurrent ?? await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
                     // Without pre-write verification, an OpenCode reading takes priority over the
                     // plain current check.
                     exposureChangeConfirmed = !isCurrent.IsCurrent;
                     baseline = isCurrent;
                 }
 
-                var result = await _environmentService.MigrateJavaHomeAsync(row.VariableName, row.Value, row.Scope, targetScope, baseline, exposureChangeConfirmed, cancellationToken);
+                var result = await MigrateJavaHomeAsync(row.VariableName, row.Value, row.Scope, targetScope, baseline, exposureChangeConfirmed, cancellationToken);
                 // A failed write whose baseline was current is retried through
                 // `EnsureJavaHomeCurrent`. The retry result replaces the original only when it
                 // succeeds and the failure was the verify-failed message. Acceptance is tracked
@@ -1005,13 +1002,13 @@ public sealed partial class HomePage : Page
                     var exposureChanged = result.Message == AppText.MigrateJavaHomeVerifyFailed;
                     var trackedExposureChange = exposureChanged && !exposureChangeConfirmed;
                     exposureChangeConfirmed = exposureChanged;
-                    var currentResult = _environmentService.EnsureJavaHomeCurrent(row.VariableName, result.VerificationValue, result.Scope, exposureChangeConfirmed);
+                    var currentResult = EnsureJavaHomeCurrent(row.VariableName, result.VerificationValue, result.Scope, exposureChangeConfirmed);
                     if (currentResult.Success && exposureChanged)
                     {
                         result = currentResult;
                         if (trackedExposureChange)
                         {
-                            _telemetry.Analytics.Track(AppAnalyticsEvents.JavaHomeMigrateCurrentExposureAccepted, new Dictionary<string, object?>
+                            _telemetry.Capture(AppAnalyticsEvents.JavaHomeMigrateCurrentExposureAccepted, new Dictionary<string, object?>
                             {
                                 ["source_scope"] = row.Scope.ToString(),
                                 ["target_scope"] = targetScope.ToString(),
@@ -1024,11 +1021,11 @@ public sealed partial class HomePage : Page
                 // Verification always runs after the write, and its result is kept for the
                 // completion dialog. The next call can throw when the registry reading and the
                 // write result disagree.
-                verification = await _environmentService.CheckApplyVerificationAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true);
+                verification = await CheckApplyVerificationAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true);
                 ThrowIfAiCurrentRegistryChanged(verification.IsCurrent, result.Success);
                 return CreateApplyReport(result, verification, row.DisplayName, javaInspectorPath);
             });
-        _telemetry.AddExceptionFingerprint(report.Details ?? report.Message, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(row.Scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
+        _telemetry.Capture(AppAnalyticsEvents.EnvironmentChangeReported, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(row.Scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
         if (report.IsCanceled)
         {
             _ = ShowOperationReportAsync(report);
@@ -1051,11 +1048,11 @@ public sealed partial class HomePage : Page
             AppText.MigratePathAction,
             row.DisplayName,
             row.Scope.ToString(),
-            () => _environmentService.PreviewPathChangeAsync(BrivoTor.Models.ManagedEnvironment.BinFolder, row.Value, row.Scope, targetScope, default));
+            () => PreviewPathChangeAsync(ManagedBinFolder, row.Value, row.Scope, targetScope, default));
         var dialog = new ContentDialog
         {
             Title = AppText.MigratePathAction,
-            Content = new BrivoTor.Controls.JavaEnvironmentMigrateDialogContent(row, targetScope, preview),
+            Content = new JavaEnvironmentMigrateDialogContent(row, targetScope, preview),
             PrimaryButtonText = AppText.ConfirmMigrateButton,
             CloseButtonText = AppText.Cancel,
             DefaultButton = ContentDialogButton.Primary,
@@ -1081,7 +1078,7 @@ public sealed partial class HomePage : Page
                 // but neither matches the target nor is current.
                 if (preview.ShouldVerifyBeforeWrite)
                 {
-                    var preApplyRead = await _environmentService.CheckPathCurrentAsync(row, cancellationToken).ConfigureAwait(true);
+                    var preApplyRead = await CheckPathCurrentAsync(row, cancellationToken).ConfigureAwait(true);
                     var matchesTarget = preview.PathMatchesTarget && (preview.SourcePathAvailable || preApplyRead.IsCurrent);
                     if (preview.MigratedPathAvailable && !matchesTarget && !preApplyRead.IsCurrent)
                     {
@@ -1092,27 +1089,27 @@ public sealed partial class HomePage : Page
                 }
                 else
                 {
-                    baseline = await _environmentService.CheckPathCurrentAsync(row, cancellationToken).ConfigureAwait(true);
+                    baseline = await CheckPathCurrentAsync(row, cancellationToken).ConfigureAwait(true);
                 }
 
-                var result = await _environmentService.MigratePathAsync(BrivoTor.Models.ManagedEnvironment.BinFolder, row.Value, row.Scope, targetScope, baseline, cancellationToken).ConfigureAwait(true);
+                var result = await MigratePathAsync(ManagedBinFolder, row.Value, row.Scope, targetScope, baseline, cancellationToken).ConfigureAwait(true);
                 BrivoTor.Services.JavaEnvironmentCurrentCheck verification;
                 // If verification fails or times out, the PATH change is rolled back. A timeout is
                 // rethrown as a cancellation carrying the rollback diagnostic and no token. Other
                 // errors get the diagnostic added to the message when it is not empty.
                 try
                 {
-                    verification = await _environmentService.CheckApplyVerificationAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true);
+                    verification = await CheckApplyVerificationAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true);
                     ThrowIfAiCurrentRegistryChanged(verification.IsCurrent, result.Success);
                 }
                 catch (OperationCanceledException)
                 {
-                    var rollbackDiagnostic = await _environmentService.RollbackPathChangeAsync(result.Rollback!).ConfigureAwait(true);
+                    var rollbackDiagnostic = await RollbackPathChangeAsync(result.Rollback!).ConfigureAwait(true);
                     throw new OperationCanceledException(AppText.EnvironmentVerificationTimedOut + AppText.Space + rollbackDiagnostic, CancellationToken.None);
                 }
                 catch (Exception exception)
                 {
-                    var rollbackDiagnostic = await _environmentService.RollbackPathChangeAsync(result.Rollback!).ConfigureAwait(true);
+                    var rollbackDiagnostic = await RollbackPathChangeAsync(result.Rollback!).ConfigureAwait(true);
                     if (!string.IsNullOrEmpty(rollbackDiagnostic))
                     {
                         throw new InvalidOperationException(exception.Message + AppText.Space + rollbackDiagnostic, exception);
@@ -1122,7 +1119,7 @@ public sealed partial class HomePage : Page
                 }
                 return CreateApplyReport(result, verification, row.DisplayName, javaInspectorPath);
             });
-        _telemetry.AddExceptionFingerprint(report.Details ?? report.Message, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(row.Scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
+        _telemetry.Capture(AppAnalyticsEvents.EnvironmentChangeReported, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(row.Scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
         if (report.IsCanceled)
         {
             _ = ShowOperationReportAsync(report);
@@ -1142,11 +1139,11 @@ public sealed partial class HomePage : Page
             AppText.ClearJavaHome,
             row.DisplayName,
             row.Scope.ToString(),
-            () => _environmentService.PreviewJavaHomeChangeAsync(row.VariableName, row.Value, row.Scope, row.Scope, default));
+            () => PreviewJavaHomeChangeAsync(row.VariableName, row.Value, row.Scope, row.Scope, default));
         var dialog = new ContentDialog
         {
             Title = AppText.ClearJavaHome,
-            Content = new BrivoTor.Controls.JavaEnvironmentReplaceDialogContent(row, preview.AvailableManagedVersions),
+            Content = new JavaEnvironmentReplaceDialogContent(row, preview.AvailableManagedVersions),
             PrimaryButtonText = AppText.ConfirmClearButton,
             CloseButtonText = AppText.Cancel,
             DefaultButton = ContentDialogButton.Primary,
@@ -1162,11 +1159,11 @@ public sealed partial class HomePage : Page
         // is set at that moment.
         var report = await _operationManager.ExecuteAsync(JavaOperationBusyKeys.ChangingEnvironment, AppText.ClearJavaHome, row.DisplayName, row.Scope.ToString(), async cancellationToken =>
         {
-            var current = await _environmentService.CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
-            var result = await _environmentService.ClearJavaHomeAsync(row.VariableName, row.Value, row.Scope, current, cancellationToken);
+            var current = await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
+            var result = await ClearJavaHomeAsync(row.VariableName, row.Value, row.Scope, current, cancellationToken);
             return CreateApplyReport(result, null, row.DisplayName);
         });
-        _telemetry.AddExceptionFingerprint(report.Details ?? report.Message, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(row.Scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
+        _telemetry.Capture(AppAnalyticsEvents.EnvironmentChangeReported, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(row.Scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
         if (report.IsCanceled) await ShowOperationReportAsync(report);
         else if (report.IsSuccess) await ShowMessageAsync(AppText.EditComplete, AppText.ClearJavaHomeComplete(row.Scope), InfoBarSeverity.Success);
         else await ShowOperationReportAsync(report);

@@ -237,7 +237,7 @@ public sealed class AppLocalization
         ["Home.DeleteJavaHomeFilesBlockedCopiedCloseButton"] = "Done",
         ["Home.DeleteJavaHomeFilesBlockedCopiedTitle"] = "Command copied",
         ["Home.DeleteJavaHomeFilesBlockedCopyCommandButton"] = "Copy command",
-        ["Home.DeleteJavaHomeFilesBlockedMessage"] = "This folder sits directly under an installation location, so its files cannot be deleted from here.",
+        ["Home.DeleteJavaHomeFilesBlockedMessage"] = "This folder is not directly inside an installation location, so its files cannot be deleted from here.",
         ["Home.DeleteJavaHomeFilesBlockedTitle"] = "Files cannot be deleted",
         ["Home.DeleteJavaHomeFilesButton"] = "Delete files",
         ["Home.DeleteJavaHomeFilesRescanButton"] = "Scan again",
@@ -469,6 +469,11 @@ public sealed class AppLocalization
         ["Home.Backups.Delete backup"] = "Delete backup",
         ["Home.Errors.Access denied"] = "Access denied",
         ["Home.Errors.Administrator needed"] = "Changing machine-wide values needs administrator rights; Windows asks for them.",
+        ["Home.HomeOperationBusy"] = "Another change is still running. Try again when it has finished.",
+        ["Home.HomeMigrateReplacesTarget"] = "The other scope already holds a different value; it is replaced.",
+        ["Home.DeleteJavaHomeFilesInUseMessage"] = "A program is still running Java from this folder. Close it, or end it with the command below, then delete again.",
+        ["Home.HomeDeleted"] = "The installation was deleted.",
+        ["Home.AddedPathMoved"] = "The PATH entry was moved.",
         ["Home.ClearJavaHomeComplete"] = "JAVA_HOME was cleared for {0}.",
 
     };

@@ -104,4 +104,9 @@ public static partial class AppText
 
     public static string ClearJavaHomeComplete(BrivoTor.Models.EnvironmentScope scope)
         => AppLocalization.Instance.Format("Home.ClearJavaHomeComplete", scope);
+    public static string HomeOperationBusy => AppLocalization.Instance.Get("Home.HomeOperationBusy");
+    public static string HomeMigrateReplacesTarget => AppLocalization.Instance.Get("Home.HomeMigrateReplacesTarget");
+    public static string DeleteJavaHomeFilesInUseMessage => AppLocalization.Instance.Get("Home.DeleteJavaHomeFilesInUseMessage");
+    public static string HomeDeleted => AppLocalization.Instance.Get("Home.HomeDeleted");
+    public static string AddedPathMoved => AppLocalization.Instance.Get("Home.AddedPathMoved");
 }
