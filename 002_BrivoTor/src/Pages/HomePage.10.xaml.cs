@@ -375,7 +375,7 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        await RunSetJavaHomeFromPathDialogAsync(row.Scope);
+        await ShowSwitchSinglePathDialogAsync(row.Scope);
     }
 
     private async void EnvironmentMigrateButton_Click(object sender, RoutedEventArgs e)
@@ -391,10 +391,10 @@ public sealed partial class HomePage : Page
         switch (row.Kind)
         {
             case JavaEnvironmentKind.JavaHome:
-                await RunJavaHomeMigrateAsync(row, OppositeScope(row.Scope));
+                await ReassignScopeAsync(row, OppositeScope(row.Scope));
                 break;
             case JavaEnvironmentKind.Path:
-                await RunPathMigrateAsync(row, OppositeScope(row.Scope));
+                await ShowAddPathCleanupDialogAsync(row, OppositeScope(row.Scope));
                 break;
         }
     }
@@ -407,7 +407,7 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        await RunPathFromJavaHomeDialogAsync(row.Scope);
+        await ShowApplyPathOnlyDialogAsync(row.Scope);
     }
 
     private async void EnvironmentCleanupButton_Click(object sender, RoutedEventArgs e)
@@ -422,10 +422,10 @@ public sealed partial class HomePage : Page
         switch (row.Kind)
         {
             case JavaEnvironmentKind.JavaHome:
-                await RunClearJavaHomeAsync(row);
+                await ClearScopeAsync(row);
                 break;
             case JavaEnvironmentKind.Path:
-                await RunPathCleanupDialogAsync(
+                await CleanOldScopeAsync(
                     row.Scope,
                     row.JavaHomePath);
                 break;

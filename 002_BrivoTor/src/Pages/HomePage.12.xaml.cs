@@ -29,6 +29,7 @@ public sealed partial class HomePage : Page
         if (transitionVersion == _updateCheckStatusTransitionVersion && UpdateCheckStatusPanel.Opacity == 0)
         {
             UpdateCheckStatusPanel.Visibility = Visibility.Collapsed;
+            ShowCheckUpdatesButton();
         }
     }
 

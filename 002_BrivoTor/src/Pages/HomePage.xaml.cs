@@ -303,8 +303,8 @@ public sealed partial class HomePage : Page
         // This restores any reference files already changed by the scan's backup before closing.
         // All buttons are disabled first so nothing else can start meanwhile. The scan is
         // cancelled and the method yields once before restoring. A partial restore, where the
-        // restored count is below the backup's entry count, throws. Only cancellation is swallowed
-        // here.
+        // restored count is below the backup's entry count, is reported on the page; cancellation
+        // is swallowed.
         async void restoreAndCloseDialog()
         {
             dialog.IsPrimaryButtonEnabled = false;
@@ -331,6 +331,10 @@ public sealed partial class HomePage : Page
             }
             catch (OperationCanceledException)
             {
+            }
+            catch (InvalidOperationException exception)
+            {
+                ShowMessage(exception.Message, InfoBarSeverity.Error);
             }
         }
 
@@ -507,8 +511,14 @@ public sealed partial class HomePage : Page
                     return fileDeletion.Report;
                 });
 
-            // The entry leaves the list whenever the operation returns a report, canceled or not.
-            // Only an exception keeps it.
+            // A failed deletion keeps the entry and shows its report; otherwise the entry leaves
+            // the list, canceled or not.
+            if (report.IsFailure)
+            {
+                _ = ShowOperationReportAsync(report);
+                return;
+            }
+
             RemoveInstallationFromList(installation);
             if (report.IsCanceled)
             {
@@ -516,8 +526,7 @@ public sealed partial class HomePage : Page
             }
             else
             {
-                // Any report that is not canceled is shown as a completed-deletion toast, carrying
-                // the report's details.
+                // A successful report is shown as a completed-deletion toast, carrying its details.
                 ShowDeletionToast(new JavaDeleteResult
                 {
                     Status = JavaDeletionStatus.Completed,
@@ -608,7 +617,7 @@ public sealed partial class HomePage : Page
     {
         var home = NormalizePath(installation.HomePath);
         var parent = Directory.GetParent(home)?.FullName;
-        return parent is not null && _config.InstallationRoots.Any(root => string.Equals(NormalizePath(root.Path), parent, StringComparison.OrdinalIgnoreCase));
+        return parent is not null && _config.InstallationRoots.Any(root => string.Equals(NormalizePath(root.Path), NormalizePath(parent), StringComparison.OrdinalIgnoreCase));
     }
 
     private bool TryGetInstallation(object sender, out JavaInstallation installation)
