@@ -238,8 +238,8 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
             throw new ArgumentException("Paths must be fully qualified.");
         }
 
-        string root = Path.GetFullPath(rootPath).TrimEnd(Path.DirectorySeparatorChar);
-        string target = Path.GetFullPath(javaHome).TrimEnd(Path.DirectorySeparatorChar);
+        string root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(rootPath));
+        string target = Path.TrimEndingDirectorySeparator(Path.GetFullPath(javaHome));
         // The target must be a direct child of the root; grandchildren, the root itself and paths
         // elsewhere are all refused, compared case-insensitively as Windows paths are.
         if (!string.Equals(Directory.GetParent(target)?.FullName, root, StringComparison.OrdinalIgnoreCase))
