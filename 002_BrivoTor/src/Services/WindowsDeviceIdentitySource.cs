@@ -13,8 +13,10 @@ public sealed partial class WindowsDeviceIdentitySource : IDeviceIdentitySource
     public DeviceIdentitySignals Read()
     {
         var sid = WindowsIdentity.GetCurrent().User?.Value ?? throw new InvalidOperationException("current Windows SID is unavailable");
-        // Falls back to the registry machine GUID when no usable firmware UUID is found.
-        return new DeviceIdentitySignals(sid, ReadSystemUuid() ?? ReadMachineGuid());
+        // Falls back to the registry machine GUID when no usable firmware UUID is found; with
+        // neither there is no hardware id, and telemetry stays off rather than use a made-up one.
+        var hardwareId = ReadSystemUuid() ?? ReadMachineGuid() ?? throw new InvalidOperationException("device hardware id is unavailable");
+        return new DeviceIdentitySignals(sid, hardwareId);
     }
 
     private static unsafe string? ReadSystemUuid()
