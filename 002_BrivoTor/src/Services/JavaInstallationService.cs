@@ -143,8 +143,8 @@ public sealed class JavaInstallationService : IJavaInstallationService
         }
 
         var jbrVariant = distribution is JavaDistribution.JetBrainsRuntime ? GetJbrVariant(home, metadata) : null;
-        // The same path is passed as both home and root, so deletion validation treats the install
-        // folder itself as its root.
+        // The home folder is both the Id and the HomePath; RootPath is the configured root the kit
+        // was found under (or is), which deletion validation checks the home against.
         return new JavaInstallation(home, home, vendor, distribution, version, architecture, root, isManaged, jbrVariant);
     }
 
