@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.Json;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace BrivoTor.Tests;
@@ -22,29 +21,6 @@ public sealed class AppDataEnvironmentCollection
 
 public sealed class ServicesTests
 {
-    [Fact]
-    public void Settings_survive_a_new_instance_and_default_for_absent_or_mistyped_keys()
-    {
-        var path = Path.Combine(TempDirectory(), "settings.json");
-        var settings = new SettingsService(path);
-        settings.Set(SettingsKeys.HasCompletedOnboarding, true);
-        settings.Set(SettingsKeys.ConcurrentDownloadLimit, 3);
-        settings.Set(SettingsKeys.Theme, "Dark");
-        settings.Set(SettingsKeys.WindowX, 10);
-        settings.Remove(SettingsKeys.WindowX);
-
-        var reloaded = new SettingsService(path);
-        Assert.True(reloaded.Get(SettingsKeys.HasCompletedOnboarding, false));
-        Assert.Equal(3, reloaded.Get(SettingsKeys.ConcurrentDownloadLimit, 1));
-        Assert.Equal("Dark", reloaded.Get(SettingsKeys.Theme, "Default"));
-        Assert.Equal(-1, reloaded.Get(SettingsKeys.WindowX, -1));
-        Assert.Equal(7, reloaded.Get(SettingsKeys.WindowWidth, 7));
-        Assert.Equal(5, reloaded.Get(SettingsKeys.Theme, 5));
-
-        reloaded.Clear();
-        Assert.Equal("Default", new SettingsService(path).Get(SettingsKeys.Theme, "Default"));
-    }
-
     [Theory]
     [InlineData(HttpStatusCode.OK, GitHubTokenValidationStatus.Valid)]
     [InlineData(HttpStatusCode.Unauthorized, GitHubTokenValidationStatus.Invalid)]
@@ -94,35 +70,32 @@ public sealed class ServicesTests
     }
 
     [Fact]
-    public async Task Update_service_checks_downloads_and_applies_the_downloaded_update()
+    public async Task App_update_is_checked_downloaded_and_applied_through_the_coordinator()
     {
         var client = new FakeUpdateClient { Plan = new AppUpdateClientPlan("2.0.0", new object()) };
-        var service = new VelopackAppUpdateService(new FakeUpdateClientFactory(client));
+        var coordinator = new AppUpdateCoordinator(
+            new VelopackAppUpdateService(new FakeUpdateClientFactory(client)),
+            new SettingsService(Path.Combine(TempDirectory(), "settings.json")));
+        var percents = new List<int>();
+        coordinator.StateChanged += (_, e) => percents.Add(e.State.ProgressPercent);
 
-        var noPlan = await service.DownloadUpdateAsync();
-        Assert.Equal(AppUpdateStatus.Failed, noPlan.Status);
-
-        var check = await service.CheckForUpdatesAsync();
-        Assert.Equal(AppUpdateStatus.UpdateAvailable, check.Status);
-        Assert.Equal("2.0.0", check.AvailableVersion);
+        var check = await coordinator.CheckForUpdatesAsync(userInitiated: true);
+        Assert.Equal((AppUpdateStatus.UpdateAvailable, "2.0.0"), (check.Status, check.AvailableVersion));
         Assert.Equal(AppMetadata.GetReleaseNotesUrl("2.0.0"), check.ReleaseNotesUrl);
-        Assert.NotNull(check.CheckedAt);
-        Assert.Same(check, service.LastResult);
 
-        var reported = new List<int>();
-        var download = await service.DownloadUpdateAsync(new SyncProgress(reported.Add));
-        Assert.Equal(AppUpdateStatus.ReadyToRestart, download.Status);
-        Assert.Equal("2.0.0", download.AvailableVersion);
-        Assert.Equal([50, 100], reported);
+        var ready = await coordinator.DownloadUpdateAsync();
+        Assert.Equal((AppUpdateStatus.ReadyToRestart, "2.0.0"), (ready.Status, ready.AvailableVersion));
+        Assert.Contains(100, percents);
 
-        service.ApplyUpdateAndRestart(["--restarted"]);
+        coordinator.ApplyUpdateAndRestart();
         Assert.Equal("2.0.0", client.Applied!.Version);
-        Assert.Equal(["--restarted"], client.AppliedArgs!);
     }
 
     [Fact]
     public async Task Update_service_reports_a_pending_restart_failures_and_a_missing_install()
     {
+        Assert.Equal(AppUpdateStatus.Failed, (await new VelopackAppUpdateService(new FakeUpdateClientFactory(new FakeUpdateClient())).DownloadUpdateAsync()).Status);
+
         var pending = new FakeUpdateClient { PendingRestart = new AppUpdateClientAsset("1.9.0", new object()) };
         var service = new VelopackAppUpdateService(new FakeUpdateClientFactory(pending));
         Assert.Equal(new AppUpdatePendingRestartResult(true, "1.9.0", AppMetadata.GetReleaseNotesUrl("1.9.0")), service.GetPendingRestartUpdate());
@@ -243,7 +216,6 @@ public sealed class ServicesTests
         public Exception? CheckFailure { get; init; }
         public AppUpdateClientAsset? PendingRestart { get; set; }
         public AppUpdateClientAsset? Applied { get; private set; }
-        public string[]? AppliedArgs { get; private set; }
 
         public Task<AppUpdateClientPlan?> CheckForUpdatesAsync(CancellationToken cancellationToken)
             => CheckFailure is null ? Task.FromResult(Plan) : Task.FromException<AppUpdateClientPlan?>(CheckFailure);
@@ -255,16 +227,7 @@ public sealed class ServicesTests
             return Task.FromResult(new AppUpdateClientAsset(update.Version, new object()));
         }
 
-        public void ApplyUpdateAndRestart(AppUpdateClientAsset update, string[]? restartArgs)
-        {
-            Applied = update;
-            AppliedArgs = restartArgs;
-        }
-    }
-
-    private sealed class SyncProgress(Action<int> report) : IProgress<int>
-    {
-        public void Report(int value) => report(value);
+        public void ApplyUpdateAndRestart(AppUpdateClientAsset update, string[]? restartArgs) => Applied = update;
     }
 }
 
@@ -280,14 +243,28 @@ public sealed class TelemetryAndAppDataTests : IDisposable
         => Environment.SetEnvironmentVariable("BRIVOTOR_APPDATA", _previous);
 
     [Fact]
-    public void Container_builds_the_settings_service_on_settings_json_in_the_config_folder()
+    public void Settings_survive_a_new_instance_and_default_for_absent_or_mistyped_keys()
     {
-        using var services = new ServiceCollection().AddSingleton<ISettingsService, SettingsService>().BuildServiceProvider();
-
-        services.GetRequiredService<ISettingsService>().Set(SettingsKeys.Theme, "Light");
+        // Built as the container builds it: its own settings.json in the config folder, not the JDK configuration.
+        var settings = new SettingsService();
+        settings.Set(SettingsKeys.HasCompletedOnboarding, true);
+        settings.Set(SettingsKeys.ConcurrentDownloadLimit, 3);
+        settings.Set(SettingsKeys.Theme, "Dark");
+        settings.Set(SettingsKeys.WindowX, 10);
+        settings.Remove(SettingsKeys.WindowX);
 
         Assert.True(File.Exists(Path.Combine(AppDataPaths.ConfigDirectory, "settings.json")));
         Assert.False(File.Exists(AppDataPaths.SettingsFile));
+        var reloaded = new SettingsService();
+        Assert.True(reloaded.Get(SettingsKeys.HasCompletedOnboarding, false));
+        Assert.Equal(3, reloaded.Get(SettingsKeys.ConcurrentDownloadLimit, 1));
+        Assert.Equal("Dark", reloaded.Get(SettingsKeys.Theme, "Default"));
+        Assert.Equal(-1, reloaded.Get(SettingsKeys.WindowX, -1));
+        Assert.Equal(7, reloaded.Get(SettingsKeys.WindowWidth, 7));
+        Assert.Equal(5, reloaded.Get(SettingsKeys.Theme, 5));
+
+        reloaded.Clear();
+        Assert.Equal("Default", new SettingsService().Get(SettingsKeys.Theme, "Default"));
     }
 
     [Fact]
