@@ -23,30 +23,15 @@ public class AppShellTests
         entryPoint: LegalGateEntryPoint.NewInstallation);
 
     [Fact]
-    public void DevelopmentScenario_InDeveloperMode_ForcesTheReviewItNames()
+    public void DevelopmentScenario_AddsTheReviewItNamesOnlyInDeveloperModeAndNeverLiftsOne()
     {
         var applied = DevelopmentLegalGateScenario.ApplyInDevelopmentMode(Decision(false, false), true, PrivacyScenario);
+        Assert.Equal((false, true, LegalGateEntryPoint.DocumentUpdate), (applied.RequiresLicenseAcceptance, applied.RequiresPrivacyAcknowledgement, applied.EntryPoint));
 
-        Assert.True(applied.RequiresAnyAcknowledgement);
-        Assert.True(applied.RequiresPrivacyAcknowledgement);
-        Assert.False(applied.RequiresLicenseAcceptance);
-        Assert.Equal(LegalGateEntryPoint.DocumentUpdate, applied.EntryPoint);
-    }
+        applied = DevelopmentLegalGateScenario.ApplyInDevelopmentMode(Decision(true, true), true, PrivacyScenario);
+        Assert.True(applied.RequiresLicenseAcceptance && applied.RequiresPrivacyAcknowledgement);
 
-    [Fact]
-    public void DevelopmentScenario_NeverLiftsADocumentTheGateStillRequires()
-    {
-        var applied = DevelopmentLegalGateScenario.ApplyInDevelopmentMode(Decision(true, true), true, PrivacyScenario);
-
-        Assert.True(applied.RequiresLicenseAcceptance);
-        Assert.True(applied.RequiresPrivacyAcknowledgement);
-    }
-
-    [Fact]
-    public void DevelopmentScenario_OutsideDeveloperMode_LeavesTheDecisionAsEvaluated()
-    {
         var decision = Decision(true, false);
-
         Assert.Same(decision, DevelopmentLegalGateScenario.ApplyInDevelopmentMode(decision, false, PrivacyScenario));
     }
 

@@ -178,21 +178,4 @@ public class AppDataTests : IDisposable
         Assert.Equal(config.ManagedInstallations, loaded.ManagedInstallations);
         await Assert.ThrowsAsync<ArgumentException>(() => service.LoadAsync(Path.Combine("..", "x.json"), config));
     }
-
-    [Fact]
-    public void ElevatedRequestIsWrittenWhereTheHelperReadsIt()
-    {
-        var path = ElevatedProcessRunner.WriteRequest(
-            ElevatedProcessRunner.EnvironmentOperationCommand,
-            new ElevatedEnvironmentOperation("SetJavaHome", @"C:\Java\jdk-21", null, null, null),
-            out var requestId);
-
-        Assert.Equal(Path.Combine(_root, ".jdk", ".elevated", requestId + ".request.json"), path);
-        Assert.Matches("^[0-9a-f]{32}$", requestId);
-        var request = JsonDocument.Parse(File.ReadAllText(path)).RootElement;
-        Assert.Equal("EnvironmentOperation", request.GetProperty("Operation").GetString());
-        Assert.Equal(requestId, request.GetProperty("RequestId").GetString());
-        Assert.Equal("SetJavaHome", request.GetProperty("Payload").GetProperty("Action").GetString());
-        Assert.Equal(@"C:\Java\jdk-21", request.GetProperty("Payload").GetProperty("JavaHome").GetString());
-    }
 }

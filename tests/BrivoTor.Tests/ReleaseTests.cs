@@ -26,6 +26,7 @@ public sealed class ReleaseTests : IDisposable
 
     public void Dispose()
     {
+        Environment.SetEnvironmentVariable("BRIVOTOR_APPDATA", null);
         foreach (string path in new[] { _root, _root + "-appdata" })
         {
             if (Directory.Exists(path))
