@@ -173,6 +173,44 @@ public sealed class ServicesTests
         await Assert.ThrowsAsync<InvalidDataException>(() => new PrivacyBundleService(changed).LoadAsync());
     }
 
+    [Fact]
+    public void Java_completions_of_one_batch_share_one_toast_and_a_turned_off_kind_sends_none()
+    {
+        var sent = new List<UserNotification>();
+        var settings = new SettingsService(Path.Combine(TempDirectory(), "settings.json"));
+        var notifications = new UserNotificationService(settings, new FakeSender(sent));
+        var batch = Guid.NewGuid();
+        JavaOperationNotificationItem Item(string version) =>
+            new(batch, JavaOperationKind.Download, "Temurin", version, "x64", null, Path.Combine(TempDirectory(), "jdk-" + version));
+        var first = Item("21");
+        var second = Item("17");
+
+        Assert.True(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, first));
+        Assert.True(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, second));
+        Assert.False(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, second));
+        Assert.Equal(2, sent.Count);
+        Assert.Equal(sent[0].Tag, sent[1].Tag);
+        Assert.Equal((false, true), (sent[0].SuppressDisplay, sent[1].SuppressDisplay));
+
+        // Found updates and app updates are off until the user turns them on; downloads until turned off.
+        Assert.False(notifications.TryShow(UserNotificationTrigger.AppUpdateAvailable, UserNotificationFactory.CreateAppUpdateAvailable("m")));
+        settings.Set(SettingsKeys.NotifyWhenJavaDownloadCompletes, false);
+        Assert.False(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, first with { BatchId = Guid.NewGuid() }));
+        Assert.Equal(2, sent.Count);
+    }
+
+    [Fact]
+    public async Task Installation_root_check_accepts_a_writable_folder_and_refuses_a_missing_one()
+    {
+        var validator = new InstallationRootValidator();
+
+        Assert.Same(InstallationRootValidationResult.Eligible, await validator.ValidateAsync(TempDirectory()));
+        var missing = await validator.ValidateAsync(Path.Combine(TempDirectory(), "missing"));
+        Assert.False(missing.IsEligible || missing.RequiresElevationForWrites);
+        Assert.Equal(Localization.AppLocalization.Instance.Get("Validation_InvalidInstallation_Title"), missing.Title);
+        Assert.NotEqual("Validation_InvalidInstallation_Title", missing.Title);
+    }
+
     internal static string TempDirectory()
     {
         var path = Path.Combine(Path.GetTempPath(), "brivotor-tests", Guid.NewGuid().ToString("N"));
@@ -188,6 +226,15 @@ public sealed class ServicesTests
         {
             Calls++;
             return Task.FromResult(respond(request));
+        }
+    }
+
+    private sealed class FakeSender(List<UserNotification> sent) : IAppNotificationSender
+    {
+        public bool TryShow(UserNotification notification)
+        {
+            sent.Add(notification);
+            return true;
         }
     }
 
@@ -265,6 +312,22 @@ public sealed class TelemetryAndAppDataTests : IDisposable
 
         reloaded.Clear();
         Assert.Equal("Default", new SettingsService().Get(SettingsKeys.Theme, "Default"));
+    }
+
+    [Fact]
+    public async Task Diagnostics_export_zips_the_logs_with_a_manifest_of_the_pseudonymous_identity()
+    {
+        Directory.CreateDirectory(AppDataPaths.LogDirectory);
+        File.WriteAllText(Path.Combine(AppDataPaths.LogDirectory, "pulse-1.jsonl"), "{}");
+        var identities = new TelemetryIdentityStore(new FakeDeviceIdentity());
+        var exporter = new DiagnosticsExporter(identities, CreateTelemetry(identities, new ListLogger()));
+
+        using var archive = System.IO.Compression.ZipFile.OpenRead(await exporter.ExportAsync());
+
+        Assert.Equal(new[] { "logs/pulse-1.jsonl", "logs/manifest.json" }, archive.Entries.Select(entry => entry.FullName));
+        using var manifest = JsonDocument.Parse(archive.GetEntry("logs/manifest.json")!.Open());
+        Assert.Equal((await identities.GetOrCreateAsync()).InstallationId, manifest.RootElement.GetProperty("InstallationId").GetString());
+        Assert.DoesNotContain(FakeDeviceIdentity.HardwareId, manifest.RootElement.GetRawText());
     }
 
     [Fact]
