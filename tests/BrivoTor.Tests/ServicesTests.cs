@@ -238,7 +238,7 @@ public sealed class ServicesTests
         }
     }
 
-    private sealed class FakeTokenStore(string? token, bool fails = false) : IGitHubTokenStore
+    internal sealed class FakeTokenStore(string? token, bool fails = false) : IGitHubTokenStore
     {
         public event EventHandler? TokenChanged;
 
@@ -328,6 +328,24 @@ public sealed class TelemetryAndAppDataTests : IDisposable
         using var manifest = JsonDocument.Parse(archive.GetEntry("logs/manifest.json")!.Open());
         Assert.Equal((await identities.GetOrCreateAsync()).InstallationId, manifest.RootElement.GetProperty("InstallationId").GetString());
         Assert.DoesNotContain(FakeDeviceIdentity.HardwareId, manifest.RootElement.GetRawText());
+    }
+
+    [Fact]
+    public async Task Reset_removes_the_token_the_jdk_configuration_the_legal_records_and_the_settings()
+    {
+        var settings = new SettingsService();
+        settings.Set(SettingsKeys.HasCompletedOnboarding, true);
+        await new AppConfigService().SaveAsync(AppConfigFiles.JavaManager, new JavaManagerConfig());
+        File.WriteAllText(AppDataPaths.LegalAcceptancesFile, "{}");
+        var tokens = new ServicesTests.FakeTokenStore("ghp_stored");
+        var tokenRemoved = false;
+        tokens.TokenChanged += (_, _) => tokenRemoved = true;
+
+        await new ApplicationMaintenanceService(settings, tokens, new LegalAcceptanceStore()).ResetAsync();
+
+        Assert.True(tokenRemoved);
+        Assert.False(File.Exists(AppDataPaths.SettingsFile) || File.Exists(AppDataPaths.LegalAcceptancesFile));
+        Assert.False(new SettingsService().Get(SettingsKeys.HasCompletedOnboarding, false));
     }
 
     [Fact]
