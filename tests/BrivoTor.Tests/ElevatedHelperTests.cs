@@ -4,13 +4,8 @@ using BrivoTor.Services;
 
 namespace BrivoTor.Tests;
 
-[CollectionDefinition(nameof(ElevatedHelperTests), DisableParallelization = true)]
-public sealed class ElevatedHelperCollection;
-
 // The elevated helper's rules and file work, run through its own code. The administrator check,
 // the machine environment writes and the broadcast run only on Windows and are read through.
-// Not run in parallel: one test points BRIVOTOR_APPDATA at its own ...\BrivoTor folder.
-[Collection(nameof(ElevatedHelperTests))]
 public sealed class ElevatedHelperTests : IDisposable
 {
     private const string Slug = "jdk-21.0.5-temurin";

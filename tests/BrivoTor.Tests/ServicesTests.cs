@@ -9,16 +9,6 @@ using Microsoft.Extensions.Logging;
 
 namespace BrivoTor.Tests;
 
-/// <summary>
-/// Tests that point BRIVOTOR_APPDATA at a temp folder run in this collection, alone, so no other
-/// test sees the variable change under it.
-/// </summary>
-[CollectionDefinition(Name, DisableParallelization = true)]
-public sealed class AppDataEnvironmentCollection
-{
-    public const string Name = "BRIVOTOR_APPDATA";
-}
-
 public sealed class ServicesTests
 {
     [Theory]
@@ -278,7 +268,6 @@ public sealed class ServicesTests
     }
 }
 
-[Collection(AppDataEnvironmentCollection.Name)]
 public sealed class TelemetryAndAppDataTests : IDisposable
 {
     private readonly string? _previous = Environment.GetEnvironmentVariable("BRIVOTOR_APPDATA");
