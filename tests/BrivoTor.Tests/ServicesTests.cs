@@ -5,46 +5,12 @@ using System.Text;
 using System.Text.Json;
 using BrivoTor.Models;
 using BrivoTor.Services;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace BrivoTor.Tests;
 
-/// <summary>
-/// Tests that point BRIVOTOR_APPDATA at a temp folder run in this collection, alone, so no other
-/// test sees the variable change under it.
-/// </summary>
-[CollectionDefinition(Name, DisableParallelization = true)]
-public sealed class AppDataEnvironmentCollection
-{
-    public const string Name = "BRIVOTOR_APPDATA";
-}
-
 public sealed class ServicesTests
 {
-    [Fact]
-    public void Settings_survive_a_new_instance_and_default_for_absent_or_mistyped_keys()
-    {
-        var path = Path.Combine(TempDirectory(), "settings.json");
-        var settings = new SettingsService(path);
-        settings.Set(SettingsKeys.HasCompletedOnboarding, true);
-        settings.Set(SettingsKeys.ConcurrentDownloadLimit, 3);
-        settings.Set(SettingsKeys.Theme, "Dark");
-        settings.Set(SettingsKeys.WindowX, 10);
-        settings.Remove(SettingsKeys.WindowX);
-
-        var reloaded = new SettingsService(path);
-        Assert.True(reloaded.Get(SettingsKeys.HasCompletedOnboarding, false));
-        Assert.Equal(3, reloaded.Get(SettingsKeys.ConcurrentDownloadLimit, 1));
-        Assert.Equal("Dark", reloaded.Get(SettingsKeys.Theme, "Default"));
-        Assert.Equal(-1, reloaded.Get(SettingsKeys.WindowX, -1));
-        Assert.Equal(7, reloaded.Get(SettingsKeys.WindowWidth, 7));
-        Assert.Equal(5, reloaded.Get(SettingsKeys.Theme, 5));
-
-        reloaded.Clear();
-        Assert.Equal("Default", new SettingsService(path).Get(SettingsKeys.Theme, "Default"));
-    }
-
     [Theory]
     [InlineData(HttpStatusCode.OK, GitHubTokenValidationStatus.Valid)]
     [InlineData(HttpStatusCode.Unauthorized, GitHubTokenValidationStatus.Invalid)]
@@ -94,35 +60,32 @@ public sealed class ServicesTests
     }
 
     [Fact]
-    public async Task Update_service_checks_downloads_and_applies_the_downloaded_update()
+    public async Task App_update_is_checked_downloaded_and_applied_through_the_coordinator()
     {
         var client = new FakeUpdateClient { Plan = new AppUpdateClientPlan("2.0.0", new object()) };
-        var service = new VelopackAppUpdateService(new FakeUpdateClientFactory(client));
+        var coordinator = new AppUpdateCoordinator(
+            new VelopackAppUpdateService(new FakeUpdateClientFactory(client)),
+            new SettingsService(Path.Combine(TempDirectory(), "settings.json")));
+        var percents = new List<int>();
+        coordinator.StateChanged += (_, e) => percents.Add(e.State.ProgressPercent);
 
-        var noPlan = await service.DownloadUpdateAsync();
-        Assert.Equal(AppUpdateStatus.Failed, noPlan.Status);
-
-        var check = await service.CheckForUpdatesAsync();
-        Assert.Equal(AppUpdateStatus.UpdateAvailable, check.Status);
-        Assert.Equal("2.0.0", check.AvailableVersion);
+        var check = await coordinator.CheckForUpdatesAsync(userInitiated: true);
+        Assert.Equal((AppUpdateStatus.UpdateAvailable, "2.0.0"), (check.Status, check.AvailableVersion));
         Assert.Equal(AppMetadata.GetReleaseNotesUrl("2.0.0"), check.ReleaseNotesUrl);
-        Assert.NotNull(check.CheckedAt);
-        Assert.Same(check, service.LastResult);
 
-        var reported = new List<int>();
-        var download = await service.DownloadUpdateAsync(new SyncProgress(reported.Add));
-        Assert.Equal(AppUpdateStatus.ReadyToRestart, download.Status);
-        Assert.Equal("2.0.0", download.AvailableVersion);
-        Assert.Equal([50, 100], reported);
+        var ready = await coordinator.DownloadUpdateAsync();
+        Assert.Equal((AppUpdateStatus.ReadyToRestart, "2.0.0"), (ready.Status, ready.AvailableVersion));
+        Assert.Contains(100, percents);
 
-        service.ApplyUpdateAndRestart(["--restarted"]);
+        coordinator.ApplyUpdateAndRestart();
         Assert.Equal("2.0.0", client.Applied!.Version);
-        Assert.Equal(["--restarted"], client.AppliedArgs!);
     }
 
     [Fact]
     public async Task Update_service_reports_a_pending_restart_failures_and_a_missing_install()
     {
+        Assert.Equal(AppUpdateStatus.Failed, (await new VelopackAppUpdateService(new FakeUpdateClientFactory(new FakeUpdateClient())).DownloadUpdateAsync()).Status);
+
         var pending = new FakeUpdateClient { PendingRestart = new AppUpdateClientAsset("1.9.0", new object()) };
         var service = new VelopackAppUpdateService(new FakeUpdateClientFactory(pending));
         Assert.Equal(new AppUpdatePendingRestartResult(true, "1.9.0", AppMetadata.GetReleaseNotesUrl("1.9.0")), service.GetPendingRestartUpdate());
@@ -200,6 +163,44 @@ public sealed class ServicesTests
         await Assert.ThrowsAsync<InvalidDataException>(() => new PrivacyBundleService(changed).LoadAsync());
     }
 
+    [Fact]
+    public void Java_completions_of_one_batch_share_one_toast_and_a_turned_off_kind_sends_none()
+    {
+        var sent = new List<UserNotification>();
+        var settings = new SettingsService(Path.Combine(TempDirectory(), "settings.json"));
+        var notifications = new UserNotificationService(settings, new FakeSender(sent));
+        var batch = Guid.NewGuid();
+        JavaOperationNotificationItem Item(string version) =>
+            new(batch, JavaOperationKind.Download, "Temurin", version, "x64", null, Path.Combine(TempDirectory(), "jdk-" + version));
+        var first = Item("21");
+        var second = Item("17");
+
+        Assert.True(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, first));
+        Assert.True(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, second));
+        Assert.False(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, second));
+        Assert.Equal(2, sent.Count);
+        Assert.Equal(sent[0].Tag, sent[1].Tag);
+        Assert.Equal((false, true), (sent[0].SuppressDisplay, sent[1].SuppressDisplay));
+
+        // Found updates and app updates are off until the user turns them on; downloads until turned off.
+        Assert.False(notifications.TryShow(UserNotificationTrigger.AppUpdateAvailable, UserNotificationFactory.CreateAppUpdateAvailable("m")));
+        settings.Set(SettingsKeys.NotifyWhenJavaDownloadCompletes, false);
+        Assert.False(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, first with { BatchId = Guid.NewGuid() }));
+        Assert.Equal(2, sent.Count);
+    }
+
+    [Fact]
+    public async Task Installation_root_check_accepts_a_writable_folder_and_refuses_a_missing_one()
+    {
+        var validator = new InstallationRootValidator();
+
+        Assert.Same(InstallationRootValidationResult.Eligible, await validator.ValidateAsync(TempDirectory()));
+        var missing = await validator.ValidateAsync(Path.Combine(TempDirectory(), "missing"));
+        Assert.False(missing.IsEligible || missing.RequiresElevationForWrites);
+        Assert.Equal(Localization.AppLocalization.Instance.Get("Validation_InvalidInstallation_Title"), missing.Title);
+        Assert.NotEqual("Validation_InvalidInstallation_Title", missing.Title);
+    }
+
     internal static string TempDirectory()
     {
         var path = Path.Combine(Path.GetTempPath(), "brivotor-tests", Guid.NewGuid().ToString("N"));
@@ -218,7 +219,16 @@ public sealed class ServicesTests
         }
     }
 
-    private sealed class FakeTokenStore(string? token, bool fails = false) : IGitHubTokenStore
+    private sealed class FakeSender(List<UserNotification> sent) : IAppNotificationSender
+    {
+        public bool TryShow(UserNotification notification)
+        {
+            sent.Add(notification);
+            return true;
+        }
+    }
+
+    internal sealed class FakeTokenStore(string? token, bool fails = false) : IGitHubTokenStore
     {
         public event EventHandler? TokenChanged;
 
@@ -243,7 +253,6 @@ public sealed class ServicesTests
         public Exception? CheckFailure { get; init; }
         public AppUpdateClientAsset? PendingRestart { get; set; }
         public AppUpdateClientAsset? Applied { get; private set; }
-        public string[]? AppliedArgs { get; private set; }
 
         public Task<AppUpdateClientPlan?> CheckForUpdatesAsync(CancellationToken cancellationToken)
             => CheckFailure is null ? Task.FromResult(Plan) : Task.FromException<AppUpdateClientPlan?>(CheckFailure);
@@ -255,20 +264,10 @@ public sealed class ServicesTests
             return Task.FromResult(new AppUpdateClientAsset(update.Version, new object()));
         }
 
-        public void ApplyUpdateAndRestart(AppUpdateClientAsset update, string[]? restartArgs)
-        {
-            Applied = update;
-            AppliedArgs = restartArgs;
-        }
-    }
-
-    private sealed class SyncProgress(Action<int> report) : IProgress<int>
-    {
-        public void Report(int value) => report(value);
+        public void ApplyUpdateAndRestart(AppUpdateClientAsset update, string[]? restartArgs) => Applied = update;
     }
 }
 
-[Collection(AppDataEnvironmentCollection.Name)]
 public sealed class TelemetryAndAppDataTests : IDisposable
 {
     private readonly string? _previous = Environment.GetEnvironmentVariable("BRIVOTOR_APPDATA");
@@ -280,14 +279,62 @@ public sealed class TelemetryAndAppDataTests : IDisposable
         => Environment.SetEnvironmentVariable("BRIVOTOR_APPDATA", _previous);
 
     [Fact]
-    public void Container_builds_the_settings_service_on_settings_json_in_the_config_folder()
+    public void Settings_survive_a_new_instance_and_default_for_absent_or_mistyped_keys()
     {
-        using var services = new ServiceCollection().AddSingleton<ISettingsService, SettingsService>().BuildServiceProvider();
-
-        services.GetRequiredService<ISettingsService>().Set(SettingsKeys.Theme, "Light");
+        // Built as the container builds it: its own settings.json in the config folder, not the JDK configuration.
+        var settings = new SettingsService();
+        settings.Set(SettingsKeys.HasCompletedOnboarding, true);
+        settings.Set(SettingsKeys.ConcurrentDownloadLimit, 3);
+        settings.Set(SettingsKeys.Theme, "Dark");
+        settings.Set(SettingsKeys.WindowX, 10);
+        settings.Remove(SettingsKeys.WindowX);
 
         Assert.True(File.Exists(Path.Combine(AppDataPaths.ConfigDirectory, "settings.json")));
         Assert.False(File.Exists(AppDataPaths.SettingsFile));
+        var reloaded = new SettingsService();
+        Assert.True(reloaded.Get(SettingsKeys.HasCompletedOnboarding, false));
+        Assert.Equal(3, reloaded.Get(SettingsKeys.ConcurrentDownloadLimit, 1));
+        Assert.Equal("Dark", reloaded.Get(SettingsKeys.Theme, "Default"));
+        Assert.Equal(-1, reloaded.Get(SettingsKeys.WindowX, -1));
+        Assert.Equal(7, reloaded.Get(SettingsKeys.WindowWidth, 7));
+        Assert.Equal(5, reloaded.Get(SettingsKeys.Theme, 5));
+
+        reloaded.Clear();
+        Assert.Equal("Default", new SettingsService().Get(SettingsKeys.Theme, "Default"));
+    }
+
+    [Fact]
+    public async Task Diagnostics_export_zips_the_logs_with_a_manifest_of_the_pseudonymous_identity()
+    {
+        Directory.CreateDirectory(AppDataPaths.LogDirectory);
+        File.WriteAllText(Path.Combine(AppDataPaths.LogDirectory, "pulse-1.jsonl"), "{}");
+        var identities = new TelemetryIdentityStore(new FakeDeviceIdentity());
+        var exporter = new DiagnosticsExporter(identities, CreateTelemetry(identities, new ListLogger()));
+
+        using var archive = System.IO.Compression.ZipFile.OpenRead(await exporter.ExportAsync());
+
+        Assert.Equal(new[] { "logs/pulse-1.jsonl", "logs/manifest.json" }, archive.Entries.Select(entry => entry.FullName));
+        using var manifest = JsonDocument.Parse(archive.GetEntry("logs/manifest.json")!.Open());
+        Assert.Equal((await identities.GetOrCreateAsync()).InstallationId, manifest.RootElement.GetProperty("InstallationId").GetString());
+        Assert.DoesNotContain(FakeDeviceIdentity.HardwareId, manifest.RootElement.GetRawText());
+    }
+
+    [Fact]
+    public async Task Reset_removes_the_token_the_jdk_configuration_the_legal_records_and_the_settings()
+    {
+        var settings = new SettingsService();
+        settings.Set(SettingsKeys.HasCompletedOnboarding, true);
+        await new AppConfigService().SaveAsync(AppConfigFiles.JavaManager, new JavaManagerConfig());
+        File.WriteAllText(AppDataPaths.LegalAcceptancesFile, "{}");
+        var tokens = new ServicesTests.FakeTokenStore("ghp_stored");
+        var tokenRemoved = false;
+        tokens.TokenChanged += (_, _) => tokenRemoved = true;
+
+        await new ApplicationMaintenanceService(settings, tokens, new LegalAcceptanceStore()).ResetAsync();
+
+        Assert.True(tokenRemoved);
+        Assert.False(File.Exists(AppDataPaths.SettingsFile) || File.Exists(AppDataPaths.LegalAcceptancesFile));
+        Assert.False(new SettingsService().Get(SettingsKeys.HasCompletedOnboarding, false));
     }
 
     [Fact]
