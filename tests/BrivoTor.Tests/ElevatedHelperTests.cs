@@ -4,6 +4,9 @@ using BrivoTor.Services;
 
 namespace BrivoTor.Tests;
 
+// The app's XAML-generated BrivoTor.Program would hide the helper's.
+using Program = BrivoTor.ElevatedHelper.Program;
+
 // The elevated helper's rules and file work, run through its own code. The administrator check,
 // the machine environment writes and the broadcast run only on Windows and are read through.
 public sealed class ElevatedHelperTests : IDisposable
