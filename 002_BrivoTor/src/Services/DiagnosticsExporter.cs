@@ -51,10 +51,13 @@ public sealed class DiagnosticsExporter : IDiagnosticsExporter
             // Cancellation is checked between files, so a request stops the export after the
             // current file and leaves a partial archive on disk.
             cancellationToken.ThrowIfCancellationRequested();
-            archive.CreateEntryFromFile(
-                path,
+            // The log sink keeps the current file open for writing, which CreateEntryFromFile's
+            // read-only sharing refuses, so the file is opened to share with that writer.
+            await using var source = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+            await using var entryStream = archive.CreateEntry(
                 $"{L10n.DiagnosticsExportLogEntryPrefix}{Path.GetFileName(path)}",
-                CompressionLevel.Optimal);
+                CompressionLevel.Optimal).Open();
+            await source.CopyToAsync(entryStream);
         }
 
         // The manifest sits under the same entry prefix as the logs, so the bundle unpacks into
