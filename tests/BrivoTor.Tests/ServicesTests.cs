@@ -332,6 +332,25 @@ public sealed class TelemetryAndAppDataTests : IDisposable
         Assert.DoesNotContain(FakeDeviceIdentity.HardwareId, identityJson);
     }
 
+    [Fact]
+    public async Task Diagnostics_export_zips_the_logs_while_the_log_sink_holds_its_file_open()
+    {
+        Directory.CreateDirectory(AppDataPaths.LogDirectory);
+        // The app's file sink (shared: true) keeps today's log open for writing all session.
+        await using var log = new FileStream(Path.Combine(AppDataPaths.LogDirectory, "pulse-20260101.jsonl"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+        log.Write("{\"@m\":\"started\"}\n"u8);
+        log.Flush();
+        var identities = new TelemetryIdentityStore(new FakeDeviceIdentity());
+
+        var archivePath = await new DiagnosticsExporter(identities, CreateTelemetry(identities, new ListLogger())).ExportAsync();
+
+        using var archive = System.IO.Compression.ZipFile.OpenRead(archivePath);
+        var entry = Assert.Single(archive.Entries, e => e.Name == "pulse-20260101.jsonl");
+        using var reader = new StreamReader(entry.Open());
+        Assert.Contains("started", reader.ReadToEnd());
+        Assert.Equal(2, archive.Entries.Count);
+    }
+
     private static DesktopTelemetry CreateTelemetry(ITelemetryIdentityStore identities, ListLogger logger)
         => new(
             new TelemetryConfiguration(),
