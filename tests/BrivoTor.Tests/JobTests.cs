@@ -353,19 +353,11 @@ public sealed class JobTests : IDisposable
         return home;
     }
 
-    private static byte[] JdkArchive()
+    private byte[] JdkArchive()
     {
-        using var buffer = new MemoryStream();
-        using (var zip = new ZipArchive(buffer, ZipArchiveMode.Create))
-        {
-            foreach (var name in new[] { "jdk/bin/java.exe", "jdk/release" })
-            {
-                using var writer = new StreamWriter(zip.CreateEntry(name).Open());
-                writer.Write("JAVA_VERSION=\"21.0.5\"");
-            }
-        }
-
-        return buffer.ToArray();
+        var archive = Path.Combine(_temp, "jdk.zip");
+        ZipFile.CreateFromDirectory(Path.GetDirectoryName(LayOutKit(Path.Combine(_temp, "archive"), "jdk"))!, archive);
+        return File.ReadAllBytes(archive);
     }
 
     private static async Task WaitFor(Func<bool> condition)
