@@ -1,5 +1,6 @@
 using System.Reflection;
 using BrivoTor.Controls;
+using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Xunit;
@@ -48,12 +49,25 @@ public class AppShellTests
     [Fact]
     public void TextFronts_FindEveryTextInTheStore()
     {
-        // The store returns the key (Prefix_Name) for a text it lacks, so a misspelt key would show raw.
-        Type[] fronts = [typeof(Shell.LegalAcknowledgement), typeof(LegalText), typeof(Pages.Strings)];
-        foreach (var property in fronts.SelectMany(front => front.GetProperties(BindingFlags.Public | BindingFlags.Static)))
+        // The store returns the key (Prefix_Name, or Home.… for the home page) for a text it
+        // lacks, so a misspelt key would show raw.
+        Type[] fronts =
+        [
+            typeof(Shell.LegalAcknowledgement), typeof(LegalText), typeof(Pages.Strings), typeof(AppText), typeof(Text),
+            typeof(SR), typeof(AppResources.HomePage), typeof(AppResources.Common), typeof(LocalizationCatalog),
+            typeof(EnvironmentVariables)
+        ];
+        foreach (var property in fronts.SelectMany(front => front.GetProperties(BindingFlags.Public | BindingFlags.Static))
+                     .Where(property => property.PropertyType == typeof(string)))
         {
             var text = (string)property.GetValue(null)!;
             Assert.DoesNotContain("_" + property.Name, text);
+            Assert.False(text.StartsWith("Home.", StringComparison.Ordinal), property.Name);
+        }
+
+        foreach (var key in typeof(AppStringKeys).GetFields(BindingFlags.Public | BindingFlags.Static).Select(field => (string)field.GetValue(null)!))
+        {
+            Assert.NotEqual(key, AppLocalization.Instance.Get(key));
         }
     }
 }

@@ -85,8 +85,11 @@ public sealed class JobTests : IDisposable
     public async Task Diagnostics_export_zips_the_logs_and_a_manifest_with_the_identity()
     {
         Directory.CreateDirectory(AppDataPaths.LogDirectory);
-        File.WriteAllText(Path.Combine(AppDataPaths.LogDirectory, "b.log"), "second");
         File.WriteAllText(Path.Combine(AppDataPaths.LogDirectory, "A.log"), "first");
+        // The app's file sink (shared: true) keeps today's log open for writing all session.
+        using var open = new FileStream(Path.Combine(AppDataPaths.LogDirectory, "b.log"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+        open.Write("second"u8);
+        open.Flush();
 
         var path = await Get<IDiagnosticsExporter>().ExportAsync();
 

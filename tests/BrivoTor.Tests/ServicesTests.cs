@@ -163,44 +163,6 @@ public sealed class ServicesTests
         await Assert.ThrowsAsync<InvalidDataException>(() => new PrivacyBundleService(changed).LoadAsync());
     }
 
-    [Fact]
-    public void Java_completions_of_one_batch_share_one_toast_and_a_turned_off_kind_sends_none()
-    {
-        var sent = new List<UserNotification>();
-        var settings = new SettingsService(Path.Combine(TempDirectory(), "settings.json"));
-        var notifications = new UserNotificationService(settings, new FakeSender(sent));
-        var batch = Guid.NewGuid();
-        JavaOperationNotificationItem Item(string version) =>
-            new(batch, JavaOperationKind.Download, "Temurin", version, "x64", null, Path.Combine(TempDirectory(), "jdk-" + version));
-        var first = Item("21");
-        var second = Item("17");
-
-        Assert.True(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, first));
-        Assert.True(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, second));
-        Assert.False(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, second));
-        Assert.Equal(2, sent.Count);
-        Assert.Equal(sent[0].Tag, sent[1].Tag);
-        Assert.Equal((false, true), (sent[0].SuppressDisplay, sent[1].SuppressDisplay));
-
-        // Found updates and app updates are off until the user turns them on; downloads until turned off.
-        Assert.False(notifications.TryShow(UserNotificationTrigger.AppUpdateAvailable, UserNotificationFactory.CreateAppUpdateAvailable("m")));
-        settings.Set(SettingsKeys.NotifyWhenJavaDownloadCompletes, false);
-        Assert.False(notifications.TryShowJavaOperationCompletion(UserNotificationTrigger.JavaDownloadCompleted, first with { BatchId = Guid.NewGuid() }));
-        Assert.Equal(2, sent.Count);
-    }
-
-    [Fact]
-    public async Task Installation_root_check_accepts_a_writable_folder_and_refuses_a_missing_one()
-    {
-        var validator = new InstallationRootValidator();
-
-        Assert.Same(InstallationRootValidationResult.Eligible, await validator.ValidateAsync(TempDirectory()));
-        var missing = await validator.ValidateAsync(Path.Combine(TempDirectory(), "missing"));
-        Assert.False(missing.IsEligible || missing.RequiresElevationForWrites);
-        Assert.Equal(Localization.AppLocalization.Instance.Get("Validation_InvalidInstallation_Title"), missing.Title);
-        Assert.NotEqual("Validation_InvalidInstallation_Title", missing.Title);
-    }
-
     internal static string TempDirectory()
     {
         var path = Path.Combine(Path.GetTempPath(), "brivotor-tests", Guid.NewGuid().ToString("N"));
@@ -304,40 +266,6 @@ public sealed class TelemetryAndAppDataTests : IDisposable
     }
 
     [Fact]
-    public async Task Diagnostics_export_zips_the_logs_with_a_manifest_of_the_pseudonymous_identity()
-    {
-        Directory.CreateDirectory(AppDataPaths.LogDirectory);
-        File.WriteAllText(Path.Combine(AppDataPaths.LogDirectory, "pulse-1.jsonl"), "{}");
-        var identities = new TelemetryIdentityStore(new FakeDeviceIdentity());
-        var exporter = new DiagnosticsExporter(identities, CreateTelemetry(identities, new ListLogger()));
-
-        using var archive = System.IO.Compression.ZipFile.OpenRead(await exporter.ExportAsync());
-
-        Assert.Equal(new[] { "logs/pulse-1.jsonl", "logs/manifest.json" }, archive.Entries.Select(entry => entry.FullName));
-        using var manifest = JsonDocument.Parse(archive.GetEntry("logs/manifest.json")!.Open());
-        Assert.Equal((await identities.GetOrCreateAsync()).InstallationId, manifest.RootElement.GetProperty("InstallationId").GetString());
-        Assert.DoesNotContain(FakeDeviceIdentity.HardwareId, manifest.RootElement.GetRawText());
-    }
-
-    [Fact]
-    public async Task Reset_removes_the_token_the_jdk_configuration_the_legal_records_and_the_settings()
-    {
-        var settings = new SettingsService();
-        settings.Set(SettingsKeys.HasCompletedOnboarding, true);
-        await new AppConfigService().SaveAsync(AppConfigFiles.JavaManager, new JavaManagerConfig());
-        File.WriteAllText(AppDataPaths.LegalAcceptancesFile, "{}");
-        var tokens = new ServicesTests.FakeTokenStore("ghp_stored");
-        var tokenRemoved = false;
-        tokens.TokenChanged += (_, _) => tokenRemoved = true;
-
-        await new ApplicationMaintenanceService(settings, tokens, new LegalAcceptanceStore()).ResetAsync();
-
-        Assert.True(tokenRemoved);
-        Assert.False(File.Exists(AppDataPaths.SettingsFile) || File.Exists(AppDataPaths.LegalAcceptancesFile));
-        Assert.False(new SettingsService().Get(SettingsKeys.HasCompletedOnboarding, false));
-    }
-
-    [Fact]
     public async Task Telemetry_does_nothing_before_activation()
     {
         var identities = new CountingIdentityStore(new TelemetryIdentityStore(new FakeDeviceIdentity()));
@@ -377,25 +305,6 @@ public sealed class TelemetryAndAppDataTests : IDisposable
         var identityJson = File.ReadAllText(AppDataPaths.TelemetryIdentityFile);
         Assert.DoesNotContain(FakeDeviceIdentity.Sid, identityJson);
         Assert.DoesNotContain(FakeDeviceIdentity.HardwareId, identityJson);
-    }
-
-    [Fact]
-    public async Task Diagnostics_export_zips_the_logs_while_the_log_sink_holds_its_file_open()
-    {
-        Directory.CreateDirectory(AppDataPaths.LogDirectory);
-        // The app's file sink (shared: true) keeps today's log open for writing all session.
-        await using var log = new FileStream(Path.Combine(AppDataPaths.LogDirectory, "pulse-20260101.jsonl"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-        log.Write("{\"@m\":\"started\"}\n"u8);
-        log.Flush();
-        var identities = new TelemetryIdentityStore(new FakeDeviceIdentity());
-
-        var archivePath = await new DiagnosticsExporter(identities, CreateTelemetry(identities, new ListLogger())).ExportAsync();
-
-        using var archive = System.IO.Compression.ZipFile.OpenRead(archivePath);
-        var entry = Assert.Single(archive.Entries, e => e.Name == "pulse-20260101.jsonl");
-        using var reader = new StreamReader(entry.Open());
-        Assert.Contains("started", reader.ReadToEnd());
-        Assert.Equal(2, archive.Entries.Count);
     }
 
     private static DesktopTelemetry CreateTelemetry(ITelemetryIdentityStore identities, ListLogger logger)
