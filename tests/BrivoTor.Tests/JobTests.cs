@@ -139,6 +139,10 @@ public sealed class JobTests : IDisposable
         await Assert.ThrowsAsync<InvalidOperationException>(() => deletion.DeleteAsync(Kit(nested, Root), user));
         await Assert.ThrowsAsync<InvalidDataException>(() => deletion.DeleteAsync(Kit(Path.Combine(Root, "notes"), Root), user));
         await Assert.ThrowsAsync<InvalidDataException>(() => deletion.DeleteAsync(Kit(Path.Combine(Root, "jdk-link"), Root), user));
+        // A drive root keeps its separator: a folder directly in it is inside the root, and only the
+        // missing kit layout refuses it.
+        var driveRoot = Path.GetPathRoot(Root)!;
+        await Assert.ThrowsAsync<InvalidDataException>(() => deletion.DeleteAsync(Kit(Path.Combine(driveRoot, "brivotor-no-jdk"), driveRoot), user));
 
         Assert.Empty(_environment.Removed);
         Assert.True(File.Exists(Path.Combine(nested, "bin", "java.exe")));

@@ -73,29 +73,6 @@ public class ModelsTests
     }
 
     [Fact]
-    public async Task DeletionRemovesOnlyAKitDirectlyInItsRoot()
-    {
-        var root = Directory.CreateTempSubdirectory("brivotor-delete-").FullName;
-        var home = LayOutKit(root, "jdk-21.0.5+11", "JAVA_VERSION=\"21.0.5\"");
-        var nested = LayOutKit(Path.Combine(root, "vendor"), "jdk-17", "JAVA_VERSION=\"17\"");
-        var tools = Directory.CreateDirectory(Path.Combine(root, "tools")).FullName;
-        var deletion = new JavaDeletionService(new EnvironmentService(), new JavaInstallerService(new HttpClient()));
-        JavaInstallation Kit(string path, string kitRoot) => new(path, path, "v", JavaDistribution.Temurin, default, "x64", kitRoot, true);
-
-        var analysis = await deletion.AnalyzeAsync(home);
-        await deletion.DeleteAsync(Kit(home, root), analysis.EnvironmentReferences);
-
-        Assert.False(Directory.Exists(home));
-        await Assert.ThrowsAsync<InvalidOperationException>(() => deletion.DeleteAsync(Kit(nested, root), []));
-        await Assert.ThrowsAsync<InvalidDataException>(() => deletion.DeleteAsync(Kit(tools, root), []));
-        Assert.True(Directory.Exists(nested) && Directory.Exists(tools));
-        // A drive root keeps its separator: a folder directly in it is inside the root, and only the
-        // missing kit layout refuses it.
-        var driveRoot = Path.GetPathRoot(root)!;
-        await Assert.ThrowsAsync<InvalidDataException>(() => deletion.DeleteAsync(Kit(Path.Combine(driveRoot, "brivotor-no-jdk"), driveRoot), []));
-    }
-
-    [Fact]
     public void OnlyAMigratedUpdateDeletesTheOldFolder()
     {
         var root = Path.Combine(Path.GetTempPath(), "root");
