@@ -4,6 +4,7 @@ using System.Text.Json;
 using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 
@@ -39,11 +40,17 @@ public sealed partial class HomePage
     /// </summary>
     private sealed record EnvironmentBackup(EnvironmentScope Scope, string Variable, string Value, DateTimeOffset CreatedAt);
 
-    private sealed class EnvironmentBackupItem(EnvironmentBackup backup)
+    /// <summary>
+    /// Observable so the list's check boxes follow "select all" and the clearing after a restore
+    /// or delete.
+    /// </summary>
+    private sealed class EnvironmentBackupItem(EnvironmentBackup backup) : ObservableObject
     {
+        private bool _isSelected;
+
         public EnvironmentBackup Backup { get; } = backup;
         public bool HasChanges => !string.IsNullOrEmpty(Backup.Value);
-        public bool IsSelected { get; set; }
+        public bool IsSelected { get => _isSelected; set => SetProperty(ref _isSelected, value); }
     }
 
     private sealed record EnvironmentTempCleanupState(
