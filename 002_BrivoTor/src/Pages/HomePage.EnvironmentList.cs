@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Security.Principal;
 using System.Text.Json;
 using BrivoTor.Localization;
 using BrivoTor.Models;
@@ -141,14 +140,7 @@ public sealed partial class HomePage
 
     private static class EnvironmentPrivilege
     {
-        public static bool IsElevatedForMachineTarget
-        {
-            get
-            {
-                using var identity = WindowsIdentity.GetCurrent();
-                return new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
-            }
-        }
+        public static bool IsElevatedForMachineTarget => EnvironmentService.IsAdministrator();
     }
 
     private static string L(string section, string text) => AppLocalization.Instance.Get($"Home.{section}.{text}");

@@ -278,7 +278,7 @@ public sealed class EnvironmentService : IEnvironmentService
         Environment.SetEnvironmentVariable("Path", updatedPath, ToTarget(scope));
     }
 
-    private static bool IsAdministrator()
+    internal static bool IsAdministrator()
     {
         using var identity = WindowsIdentity.GetCurrent();
         return new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
