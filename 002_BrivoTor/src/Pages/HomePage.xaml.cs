@@ -484,6 +484,7 @@ public sealed partial class HomePage : Page
                             },
                             _ => new JavaOperationReport
                             {
+                                IsFailure = true,
                                 Title = AppText.ConfirmDeleteTitle,
                                 Message = fileDeletion.Result.FailureMessage ?? AppText.JavaHomeFilesReplaced,
                                 Details = fileDeletion.Result.RestoreStatus == JavaDeletionRestoreStatus.Failed
