@@ -502,6 +502,20 @@ namespace BrivoTor.Pages
                 _environmentService.FindJavaPathEntries(row.Scope, null, _allInstallations.Select(item => item.HomePath)).Any(item => PathsEqual(item.Entry, row.Value)),
                 row.DisplayName), cancellationToken);
 
+        private Task<BrivoTor.Services.JavaEnvironmentCurrentCheck> CheckPathTargetCurrentAsync(string home, EnvironmentScope scope)
+            => Task.Run(() => new BrivoTor.Services.JavaEnvironmentCurrentCheck(
+                _environmentService.FindJavaPathEntries(scope, null, [home]).Any(item => PathsEqual(item.HomePath, home)),
+                home));
+
+        /// <summary>
+        /// Puts the home's bin first in the scope's PATH and removes the ";"-joined entries.
+        /// </summary>
+        private async Task<JavaEnvironmentApplyResult> ApplyPathReplacementWithMigrationAsync(string home, EnvironmentScope scope, string requestedPathValue, BrivoTor.Services.JavaEnvironmentCurrentCheck current, CancellationToken cancellationToken)
+        {
+            await _environmentService.AddToPathAsync(home, scope, requestedPathValue.Split(';', StringSplitOptions.RemoveEmptyEntries), cancellationToken);
+            return new JavaEnvironmentApplyResult(true, AppText.PathTargetComplete(scope, requestedPathValue.Length > 0), Path.Combine(home, ManagedBinFolder), scope);
+        }
+
         /// <summary>
         /// After a move the value is current when either scope now holds it.
         /// </summary>

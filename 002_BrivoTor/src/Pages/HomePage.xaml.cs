@@ -1181,8 +1181,37 @@ public sealed partial class HomePage : Page
 
     private async Task ApplyPathTargetAsync(string home, EnvironmentScope scope, IReadOnlyCollection<string> cleanupEntries)
     {
+        // Entries to remove are joined with ";", the PATH separator. An empty selection gives an
+        // empty string.
+        var requestedPathValue = string.Join(";", cleanupEntries);
+        // The snapshot is taken before the busy operation and passed in as the state to compare
+        // against. What the change replaces is remembered for UndoPath_Click.
+        var currentSnapshot = await CheckPathTargetCurrentAsync(home, scope).ConfigureAwait(true);
         RememberPathChange(home, scope);
-        await AddToPathAsync(home, scope, cleanupEntries);
+        var report = await _operationManager.ExecuteAsync(
+            JavaOperationBusyKeys.ChangingEnvironment,
+            AppText.ChangeJavaHome,
+            home,
+            scope.ToString(),
+            async cancellationToken =>
+            {
+                var result = await ApplyPathReplacementWithMigrationAsync(home, scope, requestedPathValue, currentSnapshot, cancellationToken);
+                return CreateApplyReport(result, null, home);
+            });
+        _telemetry.Capture(AppAnalyticsEvents.EnvironmentChangeReported, CreateEnvironmentAnalyticsProperties(AppTelemetry.GetEnvironmentScopeCategory(scope), report.Message, 0, 0, 0, 0, environmentResult: report.PresentationKind.ToString()));
+        RefreshStatus();
+        if (report.IsCanceled)
+        {
+            _ = ShowOperationReportAsync(report);
+            return;
+        }
+        if (!report.IsSuccess)
+        {
+            _ = ShowOperationReportAsync(report);
+            return;
+        }
+        // The success message differs depending on whether any entries were removed.
+        await ShowMessageAsync(AppText.EditComplete, AppText.PathTargetComplete(scope, cleanupEntries.Count > 0), InfoBarSeverity.Success);
     }
 
     private async Task RunPathCleanupDialogAsync(EnvironmentScope scope, string excludedHome)

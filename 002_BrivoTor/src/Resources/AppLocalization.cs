@@ -475,6 +475,9 @@ public sealed class AppLocalization
         ["Home.HomeDeleted"] = "The installation was deleted.",
         ["Home.AddedPathMoved"] = "The PATH entry was moved.",
         ["Home.ClearJavaHomeComplete"] = "JAVA_HOME was cleared for {0}.",
+        ["Home.ChangeJavaHome"] = "Change Java in PATH",
+        ["Home.PathTargetComplete"] = "PATH for {0} now starts with the chosen Java.",
+        ["Home.PathTargetCompleteCleaned"] = "PATH for {0} now starts with the chosen Java; the selected old entries were removed.",
 
     };
 

@@ -104,6 +104,9 @@ public static partial class AppText
 
     public static string ClearJavaHomeComplete(BrivoTor.Models.EnvironmentScope scope)
         => AppLocalization.Instance.Format("Home.ClearJavaHomeComplete", scope);
+    public static string ChangeJavaHome => AppLocalization.Instance.Get("Home.ChangeJavaHome");
+    public static string PathTargetComplete(BrivoTor.Models.EnvironmentScope scope, bool cleaned)
+        => AppLocalization.Instance.Format(cleaned ? "Home.PathTargetCompleteCleaned" : "Home.PathTargetComplete", scope);
     public static string HomeOperationBusy => AppLocalization.Instance.Get("Home.HomeOperationBusy");
     public static string HomeMigrateReplacesTarget => AppLocalization.Instance.Get("Home.HomeMigrateReplacesTarget");
     public static string DeleteJavaHomeFilesInUseMessage => AppLocalization.Instance.Get("Home.DeleteJavaHomeFilesInUseMessage");
