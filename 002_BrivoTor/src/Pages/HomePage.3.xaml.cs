@@ -21,7 +21,8 @@ namespace BrivoTor.Pages;
 public sealed partial class HomePage : Page
 {
     /// <summary>
-    /// Managed installations are revealed in the list. Any other home opens in Explorer.
+    /// Managed installations are revealed in the list. Any other home opens in the installation
+    /// list of its parent folder when that is a configured location, else in Explorer.
     /// </summary>
     private async Task OpenEnvironmentTargetAsync(string homePath)
     {
@@ -32,7 +33,10 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        await OpenHomeFolderAsync(homePath);
+        if (await SetActiveRootAsync(Path.GetDirectoryName(homePath) ?? homePath))
+            RevealInstallation(homePath);
+        else
+            await OpenHomeFolderAsync(homePath);
     }
 
     private Task RevealInstallationAsync(string homePath) => FlashLocationAsync(homePath);
