@@ -353,13 +353,13 @@ public sealed partial class HomePage : Page
                 await RunSetJavaHomeDialogAsync(
                     row.JavaHomePath,
                     row.Scope,
-                    "EnvironmentJavaHomeRow");
+                    AppLocalization.Instance.Get("Home.EnvironmentJavaHomeRow"));
                 break;
             case JavaEnvironmentKind.Path:
                 await RunPathTargetDialogAsync(
                     row.JavaHomePath,
                     row.Scope,
-                    "EnvironmentPathRow");
+                    AppLocalization.Instance.Get("Home.EnvironmentPathRow"));
                 break;
             case JavaEnvironmentKind.TempCleanup:
                 await RunTempCleanupRecoveryAsync();

@@ -118,5 +118,14 @@ public sealed partial class HomePage : Page
         public string? ExpandedPath { get; init; }
         public bool HasRecoveryActions => Kind == JavaEnvironmentKind.TempCleanup
             || State is JavaEnvironmentState.Mismatch or JavaEnvironmentState.Broken;
+
+        // Each kind shows its own recovery button (when it has recovery actions) and the actions
+        // its handlers take: the from-PATH / to-PATH pair per kind, move and cleanup for variables.
+        public Visibility JavaHomeRecoveryVisibility => BoolToVisibility(Kind == JavaEnvironmentKind.JavaHome && HasRecoveryActions);
+        public Visibility PathRecoveryVisibility => BoolToVisibility(Kind == JavaEnvironmentKind.Path && HasRecoveryActions);
+        public Visibility TempCleanupRecoveryVisibility => BoolToVisibility(Kind == JavaEnvironmentKind.TempCleanup && HasRecoveryActions);
+        public Visibility JavaHomeVisibility => BoolToVisibility(Kind == JavaEnvironmentKind.JavaHome);
+        public Visibility PathVisibility => BoolToVisibility(Kind == JavaEnvironmentKind.Path);
+        public Visibility VariableVisibility => BoolToVisibility(Kind != JavaEnvironmentKind.TempCleanup);
     }
 }

@@ -407,6 +407,8 @@ public sealed class AppLocalization
         ["Home.VersionUnavailable"] = "This version is not available.",
         ["Home.Java11OrLaterHomeHint"] = "Set JAVA_HOME",
         ["Home.PathTargetHint"] = "Write PATH",
+        ["Home.EnvironmentJavaHomeRow"] = "Repair JAVA_HOME",
+        ["Home.EnvironmentPathRow"] = "Repair PATH",
         ["Home.AddDialog_Distribution_Title"] = "Vendor",
         ["Home.AddDialog_Install"] = "Install",
         ["Home.AddDialog_License_ConsentAutomation"] = "Accept the licence",
