@@ -147,7 +147,19 @@ namespace BrivoTor.Pages
                 return;
             }
 
-            await OpenHomeFolderAsync(tag);
+            try
+            {
+                var folder = await StorageFolder.GetFolderFromPathAsync(tag);
+                bool launched = await Launcher.LaunchFolderAsync(folder);
+                if (!launched)
+                {
+                    ShowMessage(AppText.HomeUnableToOpenFolder, InfoBarSeverity.Error);
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowMessage(AppText.HomeOpenFolderFailed + ex.Message, InfoBarSeverity.Error);
+            }
         }
 
         private async Task<bool> SetActiveRootAsync(string rootPath)
