@@ -74,3 +74,11 @@ public sealed record InstallationRoot(
             : folderName;
     }
 }
+
+/// <summary>
+/// How many installation roots the Settings location list holds at most.
+/// </summary>
+public static class InstallationRootLimits
+{
+    public const int MaximumLocations = 10;
+}

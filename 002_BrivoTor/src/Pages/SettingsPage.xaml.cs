@@ -300,6 +300,10 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         var folder = await FolderPickerHelper.PickAsync(this);
         if (folder is null) return;
+        const int locationLimit = InstallationRootLimits.MaximumLocations;
+        // The limit is checked against the rows currently shown, before any validation or
+        // preparation work starts.
+        if (_locations.Count >= locationLimit) { ShowAdvancedStatus(Localized.SettingsLocationsLayout.LocationLimitReachedFormat(locationLimit), InfoBarSeverity.Warning); return; }
         var path = folder.Path;
         var validation = await _rootValidator.ValidateAsync(path); if (!validation.IsEligible) { ShowAdvancedStatus(validation.Message, InfoBarSeverity.Error); return; }
         // A folder not listed yet is added first (saved, rows rebuilt, Home told). Home then makes

@@ -18,6 +18,7 @@ internal static class Localized
         public static string InstallationLocation => AppLocalization.Instance.Get("Settings.Locations.InstallationLocation");
         public static string InstallationLocations => AppLocalization.Instance.Get("Settings.Locations.InstallationLocations");
         public static string LocationLoadedFormat => AppLocalization.Instance.Get("Settings.Locations.LocationLoadedFormat");
+        public static string LocationLimitReachedFormat(int limit) => AppLocalization.Instance.Format("Settings.Locations.LocationLimitReachedFormat", limit);
         public static string FolderOpenFailedTitle => AppLocalization.Instance.Get("Settings.Locations.FolderOpenFailedTitle");
         public static string FolderOpenFailedBody => AppLocalization.Instance.Get("Settings.Locations.FolderOpenFailedBody");
         public static string FolderErrorTitle => AppLocalization.Instance.Get("Settings.Locations.FolderErrorTitle");

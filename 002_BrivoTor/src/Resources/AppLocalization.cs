@@ -168,6 +168,7 @@ public sealed class AppLocalization
         ["Settings.Locations.InstallationLocation"] = "1 installation location",
         ["Settings.Locations.InstallationLocations"] = " installation locations",
         ["Settings.Locations.LocationLoadedFormat"] = "{0} is now the active location.",
+        ["Settings.Locations.LocationLimitReachedFormat"] = "BrivoTor manages up to {0} locations. Remove one before loading another.",
         ["Settings.Locations.FolderOpenFailedTitle"] = "Couldn't open the folder",
         ["Settings.Locations.FolderOpenFailedBody"] = "The folder may have been moved or deleted, or you may not have access to it.",
         ["Settings.Locations.FolderErrorTitle"] = "This folder can't be used",
