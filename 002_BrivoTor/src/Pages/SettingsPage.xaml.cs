@@ -270,7 +270,17 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         // Validation runs off the UI thread. ConfigureAwait(true) resumes on the UI thread for the
         // dialog that follows.
         var validation = await Task.Run(() => _rootValidator.ValidateAsync(path)).ConfigureAwait(true);
+        DispatcherQueue.TryEnqueue(() =>
+            ApplyValidationResult(validation));
         return validation;
+    }
+
+    private void ApplyValidationResult(InstallationRootValidationResult validation)
+    {
+        // An eligible folder can still carry the validator's note that writes there need
+        // administrator rights; it goes to the status bar. An ineligible folder's message is
+        // shown by the caller's error dialog.
+        if (validation.IsEligible && validation.RequiresElevationForWrites) ShowAdvancedStatus(validation.Message, InfoBarSeverity.Informational);
     }
 
     #region Helper Methods (locations)
