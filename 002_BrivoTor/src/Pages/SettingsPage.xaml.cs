@@ -128,10 +128,9 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
     private void SettingsPage_Loaded(object sender, RoutedEventArgs e)
     {
-        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
+        UIReady.AssertUIThread();
         // Loaded can fire again when the page is re-added to the tree; only the first occurrence
-        // loads the locations, which completes the load signal, and later ones return before
-        // touching it.
+        // completes the load signal, and later ones return before touching it.
         if (_pageLoaded.Task.IsCompleted) return;
 
         LoadLocationsAsync();
@@ -150,7 +149,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         // The reveal waits until the page has loaded its locations and token state.
         await _pageLoaded.Task.ConfigureAwait(true);
 
-        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
+        UIReady.AssertUIThread();
         try
         {
             await WaitForPresentedFrameAsync().ConfigureAwait(true);
@@ -173,7 +172,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         await _pageLoaded.Task.ConfigureAwait(true);
 
-        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
+        UIReady.AssertUIThread();
         try
         {
             if (presentSettingsFirst)
