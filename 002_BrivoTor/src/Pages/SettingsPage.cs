@@ -1,3 +1,4 @@
+using BrivoTor.Helpers;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Microsoft.UI.Xaml;
