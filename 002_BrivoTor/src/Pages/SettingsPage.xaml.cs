@@ -161,9 +161,9 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
         finally
         {
-            // Completion (the expander opens and focus moves into the token box) is queued at low
-            // priority so it runs after the scroll and focus work already queued, and the finally
-            // block queues it even when the reveal throws.
+            // Completion is queued at low priority so it runs after the scroll and focus work
+            // already queued, and the finally block signals it even when the reveal throws.
+            // Completion opens the expander and moves focus into the token box.
             _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () => _ = FocusGitHubTokenAsync());
         }
     }
@@ -186,8 +186,9 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
         finally
         {
-            // As in the token reveal, completion (focus on the restart button when an update waits
-            // for it) is always queued, at low priority, after the bring-into-view call.
+            // As in the token reveal, completion is always queued, at low priority, after the
+            // bring-into-view call.
+            // Completion focuses the restart button when an update waits for it.
             _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () => CompleteRevealProactively(AppUpdate.Status == AppUpdateStatus.ReadyToRestart));
         }
     }
