@@ -128,10 +128,9 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
 
     private void SettingsPage_Loaded(object sender, RoutedEventArgs e)
     {
-        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
+        UIReady.AssertUIThread();
         // Loaded can fire again when the page is re-added to the tree; only the first occurrence
-        // loads the locations, which completes the load signal, and later ones return before
-        // touching it.
+        // completes the load signal, and later ones return before touching it.
         if (_pageLoaded.Task.IsCompleted) return;
 
         LoadLocationsAsync();
@@ -150,7 +149,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         // The reveal waits until the page has loaded its locations and token state.
         await _pageLoaded.Task.ConfigureAwait(true);
 
-        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
+        UIReady.AssertUIThread();
         try
         {
             await WaitForPresentedFrameAsync().ConfigureAwait(true);
@@ -162,9 +161,9 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
         finally
         {
-            // Completion (the expander opens and focus moves into the token box) is queued at low
-            // priority so it runs after the scroll and focus work already queued, and the finally
-            // block queues it even when the reveal throws.
+            // Completion is queued at low priority so it runs after the scroll and focus work
+            // already queued, and the finally block signals it even when the reveal throws.
+            // Completion opens the expander and moves focus into the token box.
             _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () => _ = FocusGitHubTokenAsync());
         }
     }
@@ -173,7 +172,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         await _pageLoaded.Task.ConfigureAwait(true);
 
-        System.Diagnostics.Debug.Assert(DispatcherQueue.HasThreadAccess);
+        UIReady.AssertUIThread();
         try
         {
             if (presentSettingsFirst)
@@ -187,8 +186,9 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
         finally
         {
-            // As in the token reveal, completion (focus on the restart button when an update waits
-            // for it) is always queued, at low priority, after the bring-into-view call.
+            // As in the token reveal, completion is always queued, at low priority, after the
+            // bring-into-view call.
+            // Completion focuses the restart button when an update waits for it.
             _ = DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () => CompleteRevealProactively(AppUpdate.Status == AppUpdateStatus.ReadyToRestart));
         }
     }
@@ -270,7 +270,17 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         // Validation runs off the UI thread. ConfigureAwait(true) resumes on the UI thread for the
         // dialog that follows.
         var validation = await Task.Run(() => _rootValidator.ValidateAsync(path)).ConfigureAwait(true);
+        DispatcherQueue.TryEnqueue(() =>
+            ApplyValidationResult(validation));
         return validation;
+    }
+
+    private void ApplyValidationResult(InstallationRootValidationResult validation)
+    {
+        // An eligible folder can still carry the validator's note that writes there need
+        // administrator rights; it goes to the status bar. An ineligible folder's message is
+        // shown by the caller's error dialog.
+        if (validation.IsEligible && validation.RequiresElevationForWrites) ShowAdvancedStatus(validation.Message, InfoBarSeverity.Informational);
     }
 
     #region Helper Methods (locations)
@@ -300,6 +310,10 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         var folder = await FolderPickerHelper.PickAsync(this);
         if (folder is null) return;
+        const int locationLimit = InstallationRootLimits.MaximumLocations;
+        // The limit is checked against the rows currently shown, before any validation or
+        // preparation work starts.
+        if (_locations.Count >= locationLimit) { ShowAdvancedStatus(Localized.SettingsLocationsLayout.LocationLimitReachedFormat(locationLimit), InfoBarSeverity.Warning); return; }
         var path = folder.Path;
         var validation = await _rootValidator.ValidateAsync(path); if (!validation.IsEligible) { ShowAdvancedStatus(validation.Message, InfoBarSeverity.Error); return; }
         // A folder not listed yet is added first (saved, rows rebuilt, Home told). Home then makes
