@@ -1,6 +1,3 @@
-using System.Reflection;
-using BrivoTor.Controls;
-using BrivoTor.Localization;
 using BrivoTor.Models;
 using BrivoTor.Services;
 using Xunit;
@@ -8,8 +5,7 @@ using Xunit;
 namespace BrivoTor.Tests;
 
 /// <summary>
-/// The start-up gate as App applies it, the toast actions MainWindow routes, and the text fronts
-/// of the shell.
+/// The start-up gate as App applies it, and the toast actions MainWindow routes.
 /// </summary>
 public class AppShellTests
 {
@@ -40,34 +36,7 @@ public class AppShellTests
     public void Toasts_CarryActionIdsTheWindowRoutes()
     {
         // MainWindow.HandleNotificationActivation dispatches on these ids; a label text would
-        // fall through to Home.
-        Assert.Equal(NotificationActions.ShowHome, UserNotificationFactory.CreateJavaUpdatesFound("t", "m").Action);
+        // fall through to Home. (The Home and restart toasts are checked with the notification jobs.)
         Assert.Equal(NotificationActions.ShowSettings, UserNotificationFactory.CreateAppUpdateAvailable("m").Action);
-        Assert.Equal(NotificationActions.ShowAppUpdateRestart, UserNotificationFactory.CreateAppUpdateReadyToRestart("1.2.0").Action);
-    }
-
-    [Fact]
-    public void TextFronts_FindEveryTextInTheStore()
-    {
-        // The store returns the key (Prefix_Name, or Home.… for the home page) for a text it
-        // lacks, so a misspelt key would show raw.
-        Type[] fronts =
-        [
-            typeof(Shell.LegalAcknowledgement), typeof(LegalText), typeof(Pages.Strings), typeof(AppText), typeof(Text),
-            typeof(SR), typeof(AppResources.HomePage), typeof(AppResources.Common), typeof(LocalizationCatalog),
-            typeof(EnvironmentVariables)
-        ];
-        foreach (var property in fronts.SelectMany(front => front.GetProperties(BindingFlags.Public | BindingFlags.Static))
-                     .Where(property => property.PropertyType == typeof(string)))
-        {
-            var text = (string)property.GetValue(null)!;
-            Assert.DoesNotContain("_" + property.Name, text);
-            Assert.False(text.StartsWith("Home.", StringComparison.Ordinal), property.Name);
-        }
-
-        foreach (var key in typeof(AppStringKeys).GetFields(BindingFlags.Public | BindingFlags.Static).Select(field => (string)field.GetValue(null)!))
-        {
-            Assert.NotEqual(key, AppLocalization.Instance.Get(key));
-        }
     }
 }

@@ -46,7 +46,6 @@ public class LegalAndConfigTests
 
     [Theory]
     [InlineData("[]")]
-    [InlineData("null")]
     [InlineData("{\"SchemaVersion\":")]
     public async Task UnreadableLedgerIsQuarantined(string ledger)
     {

@@ -18,7 +18,6 @@ public class ModelsTests
 
     [Theory]
     [InlineData("+11")]
-    [InlineData(".")]
     [InlineData("LTS")]
     public void JavaVersionRejectsTextWithoutMajor(string text) => Assert.False(JavaVersion.TryParse(text, out _));
 

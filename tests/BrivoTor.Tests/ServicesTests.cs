@@ -181,15 +181,6 @@ public sealed class ServicesTests
         }
     }
 
-    private sealed class FakeSender(List<UserNotification> sent) : IAppNotificationSender
-    {
-        public bool TryShow(UserNotification notification)
-        {
-            sent.Add(notification);
-            return true;
-        }
-    }
-
     internal sealed class FakeTokenStore(string? token, bool fails = false) : IGitHubTokenStore
     {
         public event EventHandler? TokenChanged;
