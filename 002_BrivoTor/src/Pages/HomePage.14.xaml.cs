@@ -63,6 +63,9 @@ public sealed partial class HomePage : Page
 
             SetLoadingStage(AppText.HomeLoadingScanning, AppText.HomeLoadingScanningDetail);
             var installations = await _installationService.DiscoverAsync(_config, refreshCancellationToken);
+            // Checked once more after discovery so a superseded refresh does not re-render
+            // the list with stale data.
+            refreshCancellationToken.ThrowIfCancellationRequested();
             SetLoadingStage(AppText.HomeLoadingUpdates, AppText.HomeLoadingUpdatesDetail);
 
             // Update metadata found by an earlier check is carried over onto the freshly
