@@ -177,7 +177,8 @@ public sealed partial class HomePage : Page
 
         CancellationTokenSource metadataCancellation = new();
         JavaRelease? selectedRelease = null;
-        // The status line is shown only in development mode.
+        // The status line is shown only in development mode, but an unexpected exception turns it
+        // on for the rest of this dialog.
         bool showMetadataStatus = ((App)Application.Current).IsDevelopmentMode;
 
         void showMetadataProgress(string text)
@@ -250,6 +251,15 @@ public sealed partial class HomePage : Page
                 else
                 {
                     metadataStatus.Visibility = Visibility.Collapsed;
+                    if (showMetadataStatus)
+                    {
+                        metadataStatus.Text = string.Format(
+                            CultureInfo.CurrentCulture,
+                            Strings.AddDialog_MetadataReadyFormat,
+                            release.Major,
+                            release.Variant);
+                        metadataStatus.Visibility = Visibility.Visible;
+                    }
                     // A licence carried by the release wins; otherwise it is looked up from
                     // the catalogue by distribution and version.
                     JavaLicense currentLicense = release.License ?? JavaLicenseCatalog.Get(release.Distribution, release.Version);
@@ -284,6 +294,8 @@ public sealed partial class HomePage : Page
             }
             catch (Exception ex)
             {
+                // Forces the status line on for later loads so the failure context stays visible.
+                showMetadataStatus = true;
                 disableDownloadButton();
                 metadataError.Message = ex.Message;
                 metadataError.IsOpen = true;
@@ -350,6 +362,8 @@ public sealed partial class HomePage : Page
             }
             catch (Exception ex)
             {
+                // Forces the status line on for later loads so the failure context stays visible.
+                showMetadataStatus = true;
                 disableDownloadButton();
                 metadataStatus.Text = LocalizationCatalog.MetadataRefreshFailed;
                 metadataStatus.Visibility = showMetadataStatus ? Visibility.Visible : Visibility.Collapsed;

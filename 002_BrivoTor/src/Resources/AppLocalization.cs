@@ -418,6 +418,7 @@ public sealed class AppLocalization
         ["Home.AddDialog_LoadingDetails"] = "Loading release details…",
         ["Home.AddDialog_LoadingDetailsAutomation"] = "Loading release details",
         ["Home.AddDialog_Major_Title"] = "Version",
+        ["Home.AddDialog_MetadataReadyFormat"] = "Release details loaded: Java {0} {1}",
         ["Home.AddDialog_NoEffectiveConsent"] = "Accept the licence to install this release.",
         ["Home.AddDialog_Title"] = "Download a JDK",
         ["Home.AddDialog_Variant_Title"] = "Variant",

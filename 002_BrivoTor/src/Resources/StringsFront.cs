@@ -18,6 +18,7 @@ public static class Strings
     public static string AddDialog_LoadingDetails => AppLocalization.Instance.Get("Home.AddDialog_LoadingDetails");
     public static string AddDialog_LoadingDetailsAutomation => AppLocalization.Instance.Get("Home.AddDialog_LoadingDetailsAutomation");
     public static string AddDialog_Major_Title => AppLocalization.Instance.Get("Home.AddDialog_Major_Title");
+    public static string AddDialog_MetadataReadyFormat => AppLocalization.Instance.Get("Home.AddDialog_MetadataReadyFormat");
     public static string AddDialog_NoEffectiveConsent => AppLocalization.Instance.Get("Home.AddDialog_NoEffectiveConsent");
     public static string AddDialog_Title => AppLocalization.Instance.Get("Home.AddDialog_Title");
     public static string AddDialog_Variant_Title => AppLocalization.Instance.Get("Home.AddDialog_Variant_Title");
