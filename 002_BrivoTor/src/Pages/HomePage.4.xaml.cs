@@ -360,6 +360,7 @@ public sealed partial class HomePage : Page
 
     private async Task ShowUpdateCheckStatusPanelAsync(CancellationToken cancellationToken)
     {
+        CancelUpdateCheckStatusTransitions();
         // Captures the transition version so a hide that starts during the entrance animation
         // wins. HideUpdateCheckStatusPanel increments the version.
         var transitionVersion = _updateCheckStatusTransitionVersion;
@@ -376,6 +377,20 @@ public sealed partial class HomePage : Page
             || transitionVersion != _updateCheckStatusTransitionVersion)
         {
             return;
+        }
+    }
+
+    /// <summary>
+    /// Drops a fade-out still waiting to collapse the panel, and fades a panel that is still
+    /// visible back in, so a check started right after the last one ended keeps its panel.
+    /// </summary>
+    private void CancelUpdateCheckStatusTransitions()
+    {
+        ++_updateCheckStatusTransitionVersion;
+        if (UpdateCheckStatusPanel.Visibility == Visibility.Visible)
+        {
+            UpdateCheckStatusPanel.IsHitTestVisible = true;
+            UpdateCheckStatusPanel.Opacity = 1;
         }
     }
 
