@@ -188,6 +188,12 @@ public sealed partial class HomePage : Page
             detailsLoadingSection.Opacity = 1;
             licenseSection.Visibility = Visibility.Collapsed;
             licenseSection.Opacity = 0;
+
+            if (showMetadataStatus)
+            {
+                metadataStatus.Text = Strings.AddDialog_LoadingMetadataStatus;
+                metadataStatus.Visibility = Visibility.Visible;
+            }
         }
 
         // Install needs both a loaded release and an explicit tick of the licence consent.

@@ -17,6 +17,7 @@ public static class Strings
     public static string AddDialog_License_WarningTitle => AppLocalization.Instance.Get("Home.AddDialog_License_WarningTitle");
     public static string AddDialog_LoadingDetails => AppLocalization.Instance.Get("Home.AddDialog_LoadingDetails");
     public static string AddDialog_LoadingDetailsAutomation => AppLocalization.Instance.Get("Home.AddDialog_LoadingDetailsAutomation");
+    public static string AddDialog_LoadingMetadataStatus => AppLocalization.Instance.Get("Home.AddDialog_LoadingDetails");
     public static string AddDialog_Major_Title => AppLocalization.Instance.Get("Home.AddDialog_Major_Title");
     public static string AddDialog_MetadataReadyFormat => AppLocalization.Instance.Get("Home.AddDialog_MetadataReadyFormat");
     public static string AddDialog_NoEffectiveConsent => AppLocalization.Instance.Get("Home.AddDialog_NoEffectiveConsent");
