@@ -393,9 +393,10 @@ public sealed class JobTests : IDisposable
         }
     }
 
-    /// <summary>The registry is Windows-only: references are given by the test, removals recorded.</summary>
-    private sealed class RecordingEnvironment : IEnvironmentService
+    /// <summary>The registry is Windows-only: references are given by the test, removals and migrations recorded.</summary>
+    internal sealed class RecordingEnvironment : IEnvironmentService
     {
+        public List<(string OldHome, string NewHome)> Migrations { get; } = [];
         public IReadOnlyList<EnvironmentReference> References { get; set; } = [];
         public List<string> Lookups { get; } = [];
         public List<IReadOnlyCollection<EnvironmentReference>> Removed { get; } = [];
@@ -414,7 +415,12 @@ public sealed class JobTests : IDisposable
             return Task.CompletedTask;
         }
 
-        public Task MigrateReferencesAsync(string oldHome, string newHome, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task MigrateReferencesAsync(string oldHome, string newHome, CancellationToken cancellationToken = default)
+        {
+            Migrations.Add((oldHome, newHome));
+            return Task.CompletedTask;
+        }
+
         public IReadOnlyList<JavaPathEntryCandidate> FindJavaPathEntries(EnvironmentScope scope, string? excludedJavaHome = null, IEnumerable<string>? knownJavaHomes = null) => throw new NotSupportedException();
         public string? GetVariable(string name, EnvironmentScope scope) => throw new NotSupportedException();
         public Task ClearJavaHomeAsync(EnvironmentScope scope, CancellationToken cancellationToken = default) => throw new NotSupportedException();

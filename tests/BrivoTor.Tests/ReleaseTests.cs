@@ -22,7 +22,7 @@ public sealed class ReleaseTests : IDisposable
     private readonly string _root = Path.Combine(Path.GetTempPath(), "brivotor-releases-" + Guid.NewGuid().ToString("N"));
     private readonly FakeHandler _handler = new();
     private readonly FakeTokenStore _tokens = new();
-    private readonly FakeEnvironment _environment = new();
+    private readonly JobTests.RecordingEnvironment _environment = new();
 
     public void Dispose()
     {
@@ -299,29 +299,6 @@ public sealed class ReleaseTests : IDisposable
         public void Set<T>(string key, T value) { }
         public void Remove(string key) { }
         public void Clear() { }
-    }
-
-    /// <summary>
-    /// The environment service writes the Windows registry; here only the migration is recorded.
-    /// </summary>
-    private sealed class FakeEnvironment : IEnvironmentService
-    {
-        public List<(string OldHome, string NewHome)> Migrations { get; } = [];
-
-        public Task MigrateReferencesAsync(string oldHome, string newHome, CancellationToken cancellationToken = default)
-        {
-            Migrations.Add((oldHome, newHome));
-            return Task.CompletedTask;
-        }
-
-        public IReadOnlyList<EnvironmentReference> FindReferences(string javaHome) => throw new NotSupportedException();
-        public IReadOnlyList<JavaPathEntryCandidate> FindJavaPathEntries(EnvironmentScope scope, string? excludedJavaHome = null, IEnumerable<string>? knownJavaHomes = null) => throw new NotSupportedException();
-        public string? GetVariable(string name, EnvironmentScope scope) => throw new NotSupportedException();
-        public Task ClearJavaHomeAsync(EnvironmentScope scope, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task SetJavaHomeAsync(string javaHome, EnvironmentScope scope, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task AddToPathAsync(string javaHome, EnvironmentScope scope, IReadOnlyCollection<string>? removePathEntries = null, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task CleanPathAsync(EnvironmentScope scope, IReadOnlyCollection<string> removePathEntries, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task RemoveReferencesAsync(string javaHome, IReadOnlyCollection<EnvironmentReference> references, CancellationToken cancellationToken = default) => throw new NotSupportedException();
     }
 
     private sealed class SynchronousProgress<T>(Action<T> report) : IProgress<T>
