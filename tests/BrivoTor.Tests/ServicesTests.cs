@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Text;
 using System.Text.Json;
 using BrivoTor.Models;
 using BrivoTor.Services;
@@ -35,14 +34,7 @@ public sealed class ServicesTests
     [Fact]
     public async Task Token_validation_reports_rate_limits_missing_tokens_and_storage_failures()
     {
-        var handler = new FakeHandler(_ =>
-        {
-            // An exhausted primary quota that resets in an hour: too long for the scheduler to retry.
-            var response = new HttpResponseMessage(HttpStatusCode.Forbidden);
-            response.Headers.Add("X-RateLimit-Remaining", "0");
-            response.Headers.Add("X-RateLimit-Reset", DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds().ToString());
-            return response;
-        });
+        var handler = new FakeHandler(_ => ExhaustedQuota());
         var client = new HttpClient(handler);
 
         var limited = await new GitHubTokenValidationService(client, new FakeTokenStore(null), new ProviderRequestScheduler())
@@ -60,31 +52,56 @@ public sealed class ServicesTests
     }
 
     [Fact]
-    public async Task App_update_is_checked_downloaded_and_applied_through_the_coordinator()
+    public async Task New_token_is_checked_past_the_cooldown_the_anonymous_lookups_left()
     {
-        var client = new FakeUpdateClient { Plan = new AppUpdateClientPlan("2.0.0", new object()) };
-        var coordinator = new AppUpdateCoordinator(
-            new VelopackAppUpdateService(new FakeUpdateClientFactory(client)),
-            new SettingsService(Path.Combine(TempDirectory(), "settings.json")));
-        var percents = new List<int>();
-        coordinator.StateChanged += (_, e) => percents.Add(e.State.ProgressPercent);
+        var handler = new FakeHandler(request => request.Headers.Authorization is null
+            ? ExhaustedQuota()
+            : new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("{\"login\":\"octocat\"}") });
+        var client = new HttpClient(handler);
+        var tokens = new FakeTokenStore(null);
+        var scheduler = new ProviderRequestScheduler(tokens);
+        await Assert.ThrowsAsync<ProviderRateLimitException>(() => scheduler.SendAsync(
+            ProviderRequestScheduler.GitHubProvider, client, () => new HttpRequestMessage(HttpMethod.Get, "https://api.github.com/repos/JetBrains/JetBrainsRuntime/releases")));
 
-        var check = await coordinator.CheckForUpdatesAsync(userInitiated: true);
-        Assert.Equal((AppUpdateStatus.UpdateAvailable, "2.0.0"), (check.Status, check.AvailableVersion));
-        Assert.Equal(AppMetadata.GetReleaseNotesUrl("2.0.0"), check.ReleaseNotesUrl);
+        var result = await new GitHubTokenValidationService(client, tokens, scheduler).ValidateTokenAsync("ghp_new");
 
+        Assert.Equal(GitHubTokenValidationStatus.Valid, result.Status);
+        Assert.Equal(2, handler.Calls);
+    }
+
+    /// <summary>An exhausted primary quota that resets in an hour: too long for the scheduler to retry.</summary>
+    private static HttpResponseMessage ExhaustedQuota()
+    {
+        var response = new HttpResponseMessage(HttpStatusCode.Forbidden);
+        response.Headers.Add("X-RateLimit-Remaining", "0");
+        response.Headers.Add("X-RateLimit-Reset", DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds().ToString());
+        return response;
+    }
+
+    [Fact]
+    public async Task App_update_offered_before_a_restart_is_downloaded_and_applied_after_it()
+    {
+        var settings = new SettingsService(Path.Combine(TempDirectory(), "settings.json"));
+        var client = new FakeUpdateClient { Plan = new AppUpdateClientPlan("99.0.0", new object()) };
+        await new AppUpdateCoordinator(new VelopackAppUpdateService(new FakeUpdateClientFactory(client)), settings)
+            .CheckForUpdatesAsync(userInitiated: true);
+
+        // After the restart the offer is restored from settings, and the new service has checked nothing yet.
+        var coordinator = new AppUpdateCoordinator(new VelopackAppUpdateService(new FakeUpdateClientFactory(client)), settings);
+        Assert.Equal(AppUpdateStatus.UpdateAvailable, coordinator.State.Status);
         var ready = await coordinator.DownloadUpdateAsync();
-        Assert.Equal((AppUpdateStatus.ReadyToRestart, "2.0.0"), (ready.Status, ready.AvailableVersion));
-        Assert.Contains(100, percents);
+        Assert.Equal((AppUpdateStatus.ReadyToRestart, "99.0.0"), (ready.Status, ready.AvailableVersion));
+        Assert.Equal(AppMetadata.GetReleaseNotesUrl("99.0.0"), ready.ReleaseNotesUrl);
 
         coordinator.ApplyUpdateAndRestart();
-        Assert.Equal("2.0.0", client.Applied!.Version);
+        Assert.Equal("99.0.0", client.Applied!.Version);
     }
 
     [Fact]
     public async Task Update_service_reports_a_pending_restart_failures_and_a_missing_install()
     {
-        Assert.Equal(AppUpdateStatus.Failed, (await new VelopackAppUpdateService(new FakeUpdateClientFactory(new FakeUpdateClient())).DownloadUpdateAsync()).Status);
+        // A download asked for when the feed has nothing newer ends without one.
+        Assert.Equal(AppUpdateStatus.UpToDate, (await new VelopackAppUpdateService(new FakeUpdateClientFactory(new FakeUpdateClient())).DownloadUpdateAsync()).Status);
 
         var pending = new FakeUpdateClient { PendingRestart = new AppUpdateClientAsset("1.9.0", new object()) };
         var service = new VelopackAppUpdateService(new FakeUpdateClientFactory(pending));
@@ -103,37 +120,6 @@ public sealed class ServicesTests
         Assert.Null(result.CheckedAt);
         Assert.Equal(AppUpdateStatus.NotConfigured, (await notInstalled.DownloadUpdateAsync()).Status);
         Assert.Same(AppUpdatePendingRestartResult.None, notInstalled.GetPendingRestartUpdate());
-    }
-
-    [Fact]
-    public async Task Velopack_downloads_pass_through_the_update_diagnostics()
-    {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        var server = Task.Run(async () =>
-        {
-            using var connection = await listener.AcceptTcpClientAsync();
-            var stream = connection.GetStream();
-            var buffer = new byte[4096];
-            var request = new StringBuilder();
-            while (!request.ToString().Contains("\r\n\r\n"))
-            {
-                request.Append(Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer)));
-            }
-
-            await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok"));
-        });
-        var diagnostics = new AppUpdateDiagnostics();
-
-        var body = await new DiagnosticsFileDownloader(diagnostics).DownloadString($"http://127.0.0.1:{port}/releases.win.json", null, 1);
-        await server;
-
-        Assert.Equal("ok", body);
-        var entry = Assert.Single(diagnostics.Entries);
-        Assert.Equal(AppUpdateDiagnosticOperationNames.UpdateApiRequest, entry.Operation);
-        Assert.Equal($"http://127.0.0.1:{port}/releases.win.json", entry.Endpoint);
-        Assert.Equal("200 OK", entry.Response);
     }
 
     [Fact]

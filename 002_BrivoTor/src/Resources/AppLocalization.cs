@@ -90,7 +90,6 @@ public sealed class AppLocalization
         ["/update/readyToRestart"] = "The update is downloaded and is installed when BrivoTor restarts.",
         ["/update/checkFailed"] = "Could not check for updates.",
         ["/update/downloadFailed"] = "Could not download the update.",
-        ["/update/reasonNoPlan"] = "Check for updates before downloading.",
         ["/update/reasonNothingToApply"] = "No downloaded update is waiting to be installed.",
         ["/update/reasonNetwork"] = "The update server could not be reached. Check your network connection.",
         ["/update/reasonTls"] = "The secure connection to the update server failed.",

@@ -64,12 +64,19 @@ public sealed class GitHubTokenValidationService(
             return new GitHubTokenValidationResult(GitHubTokenValidationStatus.SecureStorageUnavailable);
         }
 
-        return await ValidateTokenAsync(token ?? string.Empty, cancellationToken).ConfigureAwait(false);
+        return await CheckTokenAsync(token ?? string.Empty, cancellationToken).ConfigureAwait(false);
     }
 
-    public async Task<GitHubTokenValidationResult> ValidateTokenAsync(
+    public Task<GitHubTokenValidationResult> ValidateTokenAsync(
         string token,
         CancellationToken cancellationToken = default)
+    {
+        // A new token is not held back by the GitHub cooldown that requests without it left behind.
+        scheduler.ResetCooldown(ProviderRequestScheduler.GitHubProvider);
+        return CheckTokenAsync(token, cancellationToken);
+    }
+
+    private async Task<GitHubTokenValidationResult> CheckTokenAsync(string token, CancellationToken cancellationToken)
     {
         if (string.IsNullOrWhiteSpace(token))
         {

@@ -131,16 +131,16 @@ public sealed class VelopackAppUpdateService : IAppUpdateService
             plan = _plan;
         }
 
-        if (plan is null)
-        {
-            return new AppUpdateDownloadResult(
-                AppUpdateStatus.Failed,
-                Text("/update/downloadFailed"),
-                DiagnosticReason: Text("/update/reasonNoPlan"));
-        }
-
         try
         {
+            // No plan is held after a restart restored the offer without a check: the feed gives one
+            // first, and a feed with nothing newer ends without a download.
+            plan ??= await client.CheckForUpdatesAsync(cancellationToken).ConfigureAwait(false);
+            if (plan is null)
+            {
+                return new AppUpdateDownloadResult(AppUpdateStatus.UpToDate, Text("/update/upToDate"));
+            }
+
             var asset = await client.DownloadUpdateAsync(plan, p => progress?.Report(p), cancellationToken).ConfigureAwait(false);
             lock (_syncRoot)
             {
@@ -163,7 +163,7 @@ public sealed class VelopackAppUpdateService : IAppUpdateService
             return new AppUpdateDownloadResult(
                 AppUpdateStatus.Failed,
                 Text("/update/downloadFailed"),
-                plan.Version,
+                plan?.Version,
                 DiagnosticReason: Classify(exception));
         }
     }
