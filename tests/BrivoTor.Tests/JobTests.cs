@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Net;
+using System.Reflection;
 using System.Text.Json;
 using BrivoTor.Models;
 using BrivoTor.Services;
@@ -160,6 +161,25 @@ public sealed class JobTests : IDisposable
 
         Assert.Equal("1 user-scoped Java reference was removed, but installation deletion was cancelled.", error.Message);
         Assert.True(Directory.Exists(home));
+    }
+
+    [Fact]
+    public void Environment_backup_saves_only_the_variables_its_restore_writes_back()
+    {
+        foreach (var scope in new[] { EnvironmentScope.User, EnvironmentScope.Machine })
+        {
+            foreach (var name in new[] { "JAVA_HOME", "JDK_HOME", "Path" })
+            {
+                _environment.Variables[(name, scope)] = Path.Combine(Root, name);
+            }
+        }
+
+        // The Home page's backup store is private to the page, which needs WinUI; it is built here as the page builds it.
+        var store = Activator.CreateInstance(typeof(Pages.HomePage).GetNestedType("EnvironmentTempCleanup", BindingFlags.NonPublic)!, _environment)!;
+        store.GetType().GetMethod("Backup")!.Invoke(store, null);
+
+        var saved = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppDataPaths.ConfigDirectory, "environment-backup.json"))).RootElement;
+        Assert.Equal(["JAVA_HOME", "Path", "JAVA_HOME", "Path"], saved.EnumerateArray().Select(backup => backup.GetProperty("Variable").GetString()));
     }
 
     [Fact]
@@ -401,6 +421,7 @@ public sealed class JobTests : IDisposable
         public List<string> Lookups { get; } = [];
         public List<IReadOnlyCollection<EnvironmentReference>> Removed { get; } = [];
         public Action? OnRemove { get; set; }
+        public Dictionary<(string Name, EnvironmentScope Scope), string> Variables { get; } = [];
 
         public IReadOnlyList<EnvironmentReference> FindReferences(string javaHome)
         {
@@ -422,7 +443,7 @@ public sealed class JobTests : IDisposable
         }
 
         public IReadOnlyList<JavaPathEntryCandidate> FindJavaPathEntries(EnvironmentScope scope, string? excludedJavaHome = null, IEnumerable<string>? knownJavaHomes = null) => throw new NotSupportedException();
-        public string? GetVariable(string name, EnvironmentScope scope) => throw new NotSupportedException();
+        public string? GetVariable(string name, EnvironmentScope scope) => Variables.GetValueOrDefault((name, scope));
         public Task ClearJavaHomeAsync(EnvironmentScope scope, CancellationToken cancellationToken = default) => throw new NotSupportedException();
         public Task SetJavaHomeAsync(string javaHome, EnvironmentScope scope, CancellationToken cancellationToken = default) => throw new NotSupportedException();
         public Task AddToPathAsync(string javaHome, EnvironmentScope scope, IReadOnlyCollection<string>? removePathEntries = null, CancellationToken cancellationToken = default) => throw new NotSupportedException();

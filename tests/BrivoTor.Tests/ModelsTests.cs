@@ -89,7 +89,7 @@ public class ModelsTests
     }
 
     [Fact]
-    public void DownloadProgressIsIndeterminateOnlyWithoutATotal()
+    public void DownloadProgressIsIndeterminateOnlyWithoutATotalAndItsCardFollowsTheOperation()
     {
         var reports = new List<InstallationProgress>();
         var sink = new SyncProgress(reports.Add);
@@ -100,9 +100,18 @@ public class ModelsTests
         Assert.All(reports, report => Assert.True(report.CanCancel && report.UpdatedFields == TransferProgressFields.All));
         var operation = new JavaOperation(JavaOperationKind.Download, new JavaRelease(JavaDistribution.Temurin, "v", 21, default, "x64",
             new Uri("https://github.com/x.zip"), "x.zip", "jdk-21"), Path.GetTempPath());
+        using var card = new JavaInstallationCard(operation);
+        var raised = new List<string?>();
+        card.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
         operation.Start();
         operation.Report(reports[0]);
         Assert.Equal((JavaOperationState.Downloading, 1d, false), (operation.State, operation.ProgressValue, operation.IsIndeterminate));
+        Assert.True(card.HasTransferTotal && raised.Contains(nameof(card.HasTransferTotal)));
+
+        // HomePage.xaml hides the progress row beside the error only when the card says so.
+        operation.Fail(new IOException("disk full"));
+        Assert.False(card.ShowOperationProgress);
+        Assert.Contains(nameof(card.ShowOperationProgress), raised);
     }
 
     private static string LayOutKit(string root, string folder, params string[] releaseLines)

@@ -119,12 +119,18 @@ public sealed class JavaInstallationCard : ObservableObject, IDisposable
         {
             OnPropertyChanged(nameof(DisplayName));
         }
+        if (e.PropertyName == nameof(JavaOperation.IsFailed))
+        {
+            OnPropertyChanged(nameof(ShowOperationProgress));
+            OnPropertyChanged(nameof(ShowUpdateProgress));
+        }
         // Total and rate are re-raised only alongside the received text, so their bindings refresh
         // whenever it changes.
         if (e.PropertyName == nameof(JavaOperation.TransferReceivedText))
         {
             OnPropertyChanged(nameof(TransferReceivedText));
             OnPropertyChanged(nameof(TransferTotalText));
+            OnPropertyChanged(nameof(HasTransferTotal));
             OnPropertyChanged(nameof(TransferRateText));
             OnPropertyChanged(nameof(HasTransferRate));
         }

@@ -66,7 +66,7 @@ public sealed partial class HomePage
     /// </summary>
     private sealed class EnvironmentTempCleanup(IEnvironmentService environmentService)
     {
-        private static readonly string[] Variables = [JavaHomeVariableName, JdkHomeVariableName, "Path"];
+        private static readonly string[] Variables = [JavaHomeVariableName, "Path"];
 
         private static string FilePath => Path.Combine(AppDataPaths.ConfigDirectory, EnvironmentBackupFileName);
 
