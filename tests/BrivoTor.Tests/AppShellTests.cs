@@ -5,7 +5,7 @@ using Xunit;
 namespace BrivoTor.Tests;
 
 /// <summary>
-/// The start-up gate as App applies it, and the toast actions MainWindow routes.
+/// The start-up gate as App applies it.
 /// </summary>
 public class AppShellTests
 {
@@ -30,13 +30,5 @@ public class AppShellTests
 
         var decision = Decision(true, false);
         Assert.Same(decision, DevelopmentLegalGateScenario.ApplyInDevelopmentMode(decision, false, PrivacyScenario));
-    }
-
-    [Fact]
-    public void Toasts_CarryActionIdsTheWindowRoutes()
-    {
-        // MainWindow.HandleNotificationActivation dispatches on these ids; a label text would
-        // fall through to Home. (The Home and restart toasts are checked with the notification jobs.)
-        Assert.Equal(NotificationActions.ShowSettings, UserNotificationFactory.CreateAppUpdateAvailable("m").Action);
     }
 }

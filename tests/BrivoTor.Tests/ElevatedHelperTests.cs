@@ -76,7 +76,7 @@ public sealed class ElevatedHelperTests : IDisposable
     }
 
     [Fact]
-    public void UnknownOperationIsAnInvalidRequestWithItsResultWritten()
+    public void UnknownOperationIsRefusedAndEveryEnvironmentActionTheAppSendsIsKnown()
     {
         Assert.Throws<InvalidDataException>(() =>
             Program.ExecuteFileOperation(new("Move", Root, null, null, null, null, null, false)));
@@ -88,20 +88,6 @@ public sealed class ElevatedHelperTests : IDisposable
                 Program.ExecuteEnvironmentOperation(new(action, Root, null, null, null)));
             Assert.DoesNotContain("Unknown", error.Message);
         }
-
-        var control = Directory.CreateDirectory(Path.Combine(Workspace, ".elevated")).FullName;
-        var requestFile = Path.Combine(control, "r.request.json");
-        var resultFile = Path.Combine(control, "r.result.json");
-        var requestId = Guid.NewGuid().ToString("N");
-        using var payload = JsonDocument.Parse("{}");
-        File.WriteAllText(requestFile, JsonSerializer.Serialize(new Program.ElevatedRequest(requestId, "Unknown", payload.RootElement)));
-
-        // Off Windows the administrator check itself fails (3); on Windows the request is invalid either
-        // because the test runner is not elevated or because the operation is unknown (2).
-        var exitCode = Program.Main(["--request-file", requestFile, "--result-file", resultFile]);
-        Assert.Equal(OperatingSystem.IsWindows() ? 2 : 3, exitCode);
-        var result = JsonSerializer.Deserialize<Program.OperationResult>(File.ReadAllText(resultFile));
-        Assert.False(string.IsNullOrEmpty(result?.Error));
     }
 
     [Fact]

@@ -9,7 +9,9 @@ using Windows.ApplicationModel.DataTransfer;
 namespace BrivoTor.Pages;
 
 /// <summary>
-/// Small page members the joined parts call but none of them defined.
+/// The page's dialog automation ids, clipboard and automation helpers, the current JAVA_HOME and
+/// PATH kits, applying a JAVA_HOME target, the empty state, the info bar's undo action and config
+/// copies.
 /// </summary>
 public sealed partial class HomePage
 {
