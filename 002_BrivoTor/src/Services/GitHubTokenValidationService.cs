@@ -42,7 +42,8 @@ public interface IGitHubTokenValidationService
 
 /// <summary>
 /// Tests a token with GET /user on the GitHub API, sent through the scheduler's GitHub slot so the
-/// check shares the GitHub quota and cooldown with the release lookups.
+/// check shares the GitHub quota and cooldown with the release lookups; only a new token's check
+/// clears that cooldown first.
 /// </summary>
 public sealed class GitHubTokenValidationService(
     HttpClient httpClient,
