@@ -100,7 +100,7 @@ public sealed class ElevatedHelperTests : IDisposable
             // Staged where JavaInstallerService stages an elevated install.
             var source = MakeRuntime(Path.Combine(AppDataPaths.RootDirectory, ".jdk", "jdk_extracted", "t", "extract", "jdk-21"));
             var install = new ElevatedFileOperation(ElevatedFileOperation.ReplaceOperation, Root, null, source, Slug, null, null, false);
-            var request = Program.ReadRequest(ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.InternalModeArgument, install, out var id));
+            var request = Program.ReadRequest(ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.InternalModeArgument, install, out var id, out var sha256), sha256);
             Assert.Equal((id, "FileOperation"), (request.RequestId, request.Operation));
             var fileOperation = request.Payload.Deserialize<Program.FileOperation>()!;
             Assert.Equivalent(install, fileOperation, strict: true);
@@ -108,9 +108,14 @@ public sealed class ElevatedHelperTests : IDisposable
             Assert.True(File.Exists(Path.Combine(Root, Slug, "bin", "java.exe")));
 
             var environment = new ElevatedEnvironmentOperation("RemoveReferences", null, source, [source], ["NEW_JAVA_HOME"]);
-            request = Program.ReadRequest(ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.EnvironmentOperationCommand, environment, out id));
+            var requestPath = ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.EnvironmentOperationCommand, environment, out id, out sha256);
+            request = Program.ReadRequest(requestPath, sha256);
             Assert.Equal((id, "EnvironmentOperation"), (request.RequestId, request.Operation));
             Assert.Equivalent(environment, request.Payload.Deserialize<Program.EnvironmentOperation>(), strict: true);
+
+            // A request changed after the app wrote it no longer matches the digest the app passes.
+            File.WriteAllText(requestPath, File.ReadAllText(requestPath).Replace("RemoveReferences", "MigrateReferences"));
+            Assert.Throws<InvalidDataException>(() => Program.ReadRequest(requestPath, sha256));
         }
         finally
         {

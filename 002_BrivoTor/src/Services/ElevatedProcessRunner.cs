@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Security.Cryptography;
 using System.Text.Json;
 
 namespace BrivoTor.Services;
@@ -7,7 +8,7 @@ namespace BrivoTor.Services;
 /// <summary>
 /// Runs one operation in BrivoTor.ElevatedHelper.exe behind a UAC prompt. The request and the
 /// result travel as JSON files in the app's .jdk\.elevated folder, the only place the helper
-/// reads and writes them.
+/// reads and writes them; the request's SHA-256 travels on the helper's command line.
 /// </summary>
 internal static class ElevatedProcessRunner
 {
@@ -23,7 +24,7 @@ internal static class ElevatedProcessRunner
 
     public static async Task RunAsync(string operation, object payload, CancellationToken cancellationToken)
     {
-        var requestPath = WriteRequest(operation, payload, out var requestId);
+        var requestPath = WriteRequest(operation, payload, out var requestId, out var requestSha256);
         var resultPath = Path.Combine(RequestDirectory, requestId + ".result.json");
         try
         {
@@ -35,6 +36,8 @@ internal static class ElevatedProcessRunner
             };
             startInfo.ArgumentList.Add("--request-file");
             startInfo.ArgumentList.Add(requestPath);
+            startInfo.ArgumentList.Add("--request-sha256");
+            startInfo.ArgumentList.Add(requestSha256);
             startInfo.ArgumentList.Add("--result-file");
             startInfo.ArgumentList.Add(resultPath);
 
@@ -76,9 +79,10 @@ internal static class ElevatedProcessRunner
     }
 
     /// <summary>
-    /// Writes &lt;id&gt;.request.json for the operation and returns its path.
+    /// Writes &lt;id&gt;.request.json for the operation and returns its path and the SHA-256 of
+    /// its bytes.
     /// </summary>
-    internal static string WriteRequest(string operation, object payload, out string requestId)
+    internal static string WriteRequest(string operation, object payload, out string requestId, out string requestSha256)
     {
         requestId = Guid.NewGuid().ToString("N");
         var request = new ElevatedRequest(
@@ -87,7 +91,9 @@ internal static class ElevatedProcessRunner
             JsonSerializer.SerializeToElement(payload, payload.GetType(), ElevatedJsonContext.Default));
         Directory.CreateDirectory(RequestDirectory);
         var requestPath = Path.Combine(RequestDirectory, requestId + ".request.json");
-        File.WriteAllBytes(requestPath, JsonSerializer.SerializeToUtf8Bytes(request, ElevatedJsonContext.Default.ElevatedRequest));
+        var bytes = JsonSerializer.SerializeToUtf8Bytes(request, ElevatedJsonContext.Default.ElevatedRequest);
+        File.WriteAllBytes(requestPath, bytes);
+        requestSha256 = Convert.ToHexString(SHA256.HashData(bytes));
         return requestPath;
     }
 

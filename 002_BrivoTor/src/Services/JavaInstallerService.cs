@@ -148,16 +148,12 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
                         Directory.Move(target, backup);
                     }
 
-                    // On any failure the half-moved target is removed and the previous
+                    // If the move fails, the half-moved target is removed and the previous
                     // installation is moved back, so the root holds either the old or the new kit,
                     // then the original error is rethrown.
                     try
                     {
                         Directory.Move(javaHome, target);
-                        if (Directory.Exists(backup))
-                        {
-                            Directory.Delete(backup, true);
-                        }
                     }
                     catch
                     {
@@ -172,6 +168,13 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
                         }
 
                         throw;
+                    }
+
+                    // The new kit is in place: a backup that cannot be deleted fails the install
+                    // but is not restored over it, and the next install of this folder deletes it.
+                    if (Directory.Exists(backup))
+                    {
+                        Directory.Delete(backup, true);
                     }
                 });
             }

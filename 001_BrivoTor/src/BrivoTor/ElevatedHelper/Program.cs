@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -19,7 +20,7 @@ internal static partial class Program
         try
         {
             EnsureAdministrator();
-            var request = ReadRequest(ReadArgument(args, "--request-file"));
+            var request = ReadRequest(ReadArgument(args, "--request-file"), ReadArgument(args, "--request-sha256"));
             requestId = request.RequestId;
 
             switch (request.Operation)
@@ -135,10 +136,6 @@ internal static partial class Program
             try
             {
                 Directory.Move(stagingPath, targetPath);
-                if (Directory.Exists(backupPath))
-                {
-                    Directory.Delete(backupPath, recursive: true);
-                }
             }
             catch
             {
@@ -153,6 +150,13 @@ internal static partial class Program
                 }
 
                 throw;
+            }
+
+            // The new runtime is in place: a backup that cannot be deleted fails the request but
+            // is not restored over it, and the next install of this folder deletes it first.
+            if (Directory.Exists(backupPath))
+            {
+                Directory.Delete(backupPath, recursive: true);
             }
         }
         finally
@@ -299,9 +303,13 @@ internal static partial class Program
 
     private static void CopyDirectory(string source, string destination)
     {
+        // Each folder and file is checked again as it is copied, so a link made in the staged tree
+        // after EnsureTreeContainsNoReparsePoints ran is refused, not followed.
+        EnsureNotReparsePoint(source);
         Directory.CreateDirectory(destination);
         foreach (var filePath in Directory.EnumerateFiles(source))
         {
+            EnsureNotReparsePoint(filePath);
             File.Copy(filePath, Path.Combine(destination, Path.GetFileName(filePath)), overwrite: false);
         }
 
@@ -321,6 +329,14 @@ internal static partial class Program
             {
                 throw new InvalidDataException("Symbolic links or reparse points are not allowed in a staged JDK.");
             }
+        }
+    }
+
+    private static void EnsureNotReparsePoint(string path)
+    {
+        if ((File.GetAttributes(path) & FileAttributes.ReparsePoint) != 0)
+        {
+            throw new InvalidDataException("Symbolic links or reparse points are not allowed in a staged JDK.");
         }
     }
 
@@ -414,7 +430,11 @@ internal static partial class Program
                ?? throw new InvalidDataException("Invalid operation payload.");
     }
 
-    internal static ElevatedRequest ReadRequest(string? path)
+    /// <summary>
+    /// The request is signed by its SHA-256 on the helper's command line, which only the app that
+    /// asked for elevation sets: a request file changed after the app wrote it is refused.
+    /// </summary>
+    internal static ElevatedRequest ReadRequest(string? path, string? sha256)
     {
         var normalized = NormalizeAbsolutePath(path);
         EnsureAppWorkingPath(normalized, ".elevated", allowDescendants: false);
@@ -435,7 +455,13 @@ internal static partial class Program
 
         try
         {
-            var request = JsonSerializer.Deserialize<ElevatedRequest>(File.ReadAllText(normalized));
+            var bytes = File.ReadAllBytes(normalized);
+            if (!string.Equals(Convert.ToHexString(SHA256.HashData(bytes)), sha256, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new InvalidDataException("The signed operation request is invalid.");
+            }
+
+            var request = JsonSerializer.Deserialize<ElevatedRequest>(bytes);
             if (request is null || !Regex.IsMatch(request.RequestId, "^[0-9a-fA-F]{32}$", RegexOptions.CultureInvariant, RegexTimeout))
             {
                 throw new InvalidDataException("The signed operation request is invalid.");
