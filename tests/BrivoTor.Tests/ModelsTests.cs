@@ -25,6 +25,7 @@ public class ModelsTests
     [InlineData(JavaDistribution.Temurin, "21.0.5", "OpenJDK21U-jdk_x64_windows_hotspot_21.0.5_11.zip", "21.0.5+11")]
     [InlineData(JavaDistribution.Temurin, "8", "OpenJDK8U-jdk_x64_windows_hotspot_8u392b08.zip", "8.0.392+8")]
     [InlineData(JavaDistribution.Corretto, "21.0.5", "amazon-corretto-21.0.5.11.1-windows-x64-jdk.zip", "21.0.5+11.1")]
+    [InlineData(JavaDistribution.Corretto, "21.0.5", "java-21-amazon-corretto-jdk_21.0.5.1.11-1_amd64.deb", "21.0.5.1+11.1")]
     [InlineData(JavaDistribution.JetBrainsRuntime, "21.0.5", "jbrsdk-17.0.9.1-windows-x64-b1087.7.zip", "17.0.9.1+1087.7")]
     public void ProviderPackagesKeepTheirBuild(JavaDistribution distribution, string javaVersion, string fileName, string expected)
     {
@@ -107,6 +108,7 @@ public class ModelsTests
         operation.Report(reports[0]);
         Assert.Equal((JavaOperationState.Downloading, 1d, false), (operation.State, operation.ProgressValue, operation.IsIndeterminate));
         Assert.True(card.HasTransferTotal && raised.Contains(nameof(card.HasTransferTotal)));
+        Assert.True(card.HasTransferSize && raised.Contains(nameof(card.HasTransferSize)));
 
         // HomePage.xaml hides the progress row beside the error only when the card says so.
         operation.Fail(new IOException("disk full"));

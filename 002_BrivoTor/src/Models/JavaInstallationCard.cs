@@ -124,11 +124,12 @@ public sealed class JavaInstallationCard : ObservableObject, IDisposable
             OnPropertyChanged(nameof(ShowOperationProgress));
             OnPropertyChanged(nameof(ShowUpdateProgress));
         }
-        // Total and rate are re-raised only alongside the received text, so their bindings refresh
-        // whenever it changes.
+        // Size, total and rate are re-raised only alongside the received text, so their bindings
+        // refresh whenever it changes.
         if (e.PropertyName == nameof(JavaOperation.TransferReceivedText))
         {
             OnPropertyChanged(nameof(TransferReceivedText));
+            OnPropertyChanged(nameof(HasTransferSize));
             OnPropertyChanged(nameof(TransferTotalText));
             OnPropertyChanged(nameof(HasTransferTotal));
             OnPropertyChanged(nameof(TransferRateText));

@@ -460,7 +460,8 @@ internal static partial class JavaProviderVersionParser
     /// <summary>
     /// The four Corretto patterns are tried from most to least specific because the five-number
     /// archive pattern also matches the leading part of a six-number name; testing it first would
-    /// read the patch as the build.
+    /// read the patch as the build. For the same reason the archive pattern does not end before a
+    /// dash and a number, the revision of the five-number package form tried after it.
     /// </summary>
     [GeneratedRegex(
         @"(?<!\d)(?:amazon-corretto-|corretto-)?(?<major>\d+)\.(?<minor>\d+)\.(?<security>\d+)\.(?<patch>\d+)\.(?<build>\d+)\.(?<revision>\d+)(?!\d)",
@@ -468,7 +469,7 @@ internal static partial class JavaProviderVersionParser
     private static partial Regex CorrettoArchiveWithPatchRegex();
 
     [GeneratedRegex(
-        @"(?<!\d)(?:amazon-corretto-|corretto-)?(?<major>\d+)\.(?<minor>\d+)\.(?<security>\d+)\.(?<build>\d+)\.(?<revision>\d+)(?!\d)",
+        @"(?<!\d)(?:amazon-corretto-|corretto-)?(?<major>\d+)\.(?<minor>\d+)\.(?<security>\d+)\.(?<build>\d+)\.(?<revision>\d+)(?!\d|-\d)",
         RegexOptions.CultureInvariant | RegexOptions.IgnoreCase)]
     private static partial Regex CorrettoArchiveRegex();
 
