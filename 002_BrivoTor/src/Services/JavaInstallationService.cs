@@ -105,12 +105,20 @@ public sealed class JavaInstallationService : IJavaInstallationService
         }
 
         // Lines are split at the first '=' only, so values may contain '='. Lines without '=' are
-        // dropped, and surrounding quotes are stripped. A key repeated with different casing makes
-        // ToDictionary throw.
-        var metadata = File.ReadLines(releaseFile)
-            .Select(line => line.Split('=', 2))
-            .Where(parts => parts.Length == 2)
-            .ToDictionary(parts => parts[0], parts => parts[1].Trim().Trim('"'), StringComparer.OrdinalIgnoreCase);
+        // dropped, and surrounding quotes are stripped. A release file that cannot be read, or that
+        // repeats a key in any casing (ToDictionary throws), skips the folder.
+        Dictionary<string, string> metadata;
+        try
+        {
+            metadata = File.ReadLines(releaseFile)
+                .Select(line => line.Split('=', 2))
+                .Where(parts => parts.Length == 2)
+                .ToDictionary(parts => parts[0], parts => parts[1].Trim().Trim('"'), StringComparer.OrdinalIgnoreCase);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or ArgumentException)
+        {
+            return null;
+        }
         var vendor = metadata.GetValueOrDefault(JavaManagerDefaults.ImplementorMetadataKey, string.Empty);
         // The distribution is computed from the raw vendor string before any fallback replaces it,
         // so a placeholder vendor still leaves the path and implementation text to classify by.

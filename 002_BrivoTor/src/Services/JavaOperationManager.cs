@@ -283,6 +283,14 @@ public sealed class JavaOperationManager : IJavaOperationManager
         // any installer work begins. Without this, code before the first real await would run
         // while the lock is still held.
         await Task.Yield();
+        // This run's task, taken under the lock StartAvailable holds while it stores the task, so
+        // the finally block below clears the task of this run and not of a retry started since.
+        Task? executionTask;
+        lock (_gate)
+        {
+            executionTask = operation.ExecutionTask;
+        }
+
         var stopwatch = Stopwatch.StartNew();
         using var operationActivity = _telemetry?.StartOperation(
             "java." + operation.Kind.ToString().ToLowerInvariant(),
@@ -380,7 +388,8 @@ public sealed class JavaOperationManager : IJavaOperationManager
                 else
                     _runningUpdates--;
 
-                operation.ExecutionTask = null;
+                if (operation.ExecutionTask == executionTask)
+                    operation.ExecutionTask = null;
                 // During shutdown no new work starts, because ShutdownAsync has already captured
                 // the tasks it waits on.
                 if (!_isShuttingDown)
