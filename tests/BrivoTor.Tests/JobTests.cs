@@ -359,6 +359,25 @@ public sealed class JobTests : IDisposable
         Assert.Equal("/usr/bin", EnvironmentService.BuildPathWithoutEntries($"/usr/bin;{bin(known)};/USR/BIN", [bin(known) + "/"]));
     }
 
+    [Fact]
+    public void Environment_list_badges_the_PATH_entry_that_takes_effect()
+    {
+        // The Home page's environment rows are private to the page, which needs WinUI; they are ordered here as the page orders them.
+        var page = typeof(Pages.HomePage);
+        var rowType = page.GetNestedType("JavaEnvironmentRow", BindingFlags.NonPublic)!;
+        var path = Enum.Parse(page.GetNestedType("JavaEnvironmentKind", BindingFlags.NonPublic)!, "Path");
+        var ready = Enum.Parse(page.GetNestedType("JavaEnvironmentState", BindingFlags.NonPublic)!, "Configured");
+        // As the scan lists them: machine entries before the user's, each in PATH order; the first sorts last by text.
+        var rows = Array.CreateInstance(rowType, 3);
+        foreach (var (index, scope, entry) in new[] { (0, EnvironmentScope.Machine, @"Z:\jdk-21\bin"), (1, EnvironmentScope.Machine, @"A:\jdk-17\bin"), (2, EnvironmentScope.User, @"B:\jdk-11\bin") })
+            rows.SetValue(Activator.CreateInstance(rowType, $"path-{scope}-{index}", path, scope, ready, "Path", entry, entry, null, entry, null, false), index);
+
+        var ordered = (IEnumerable<object>)page.GetMethod("PrioritizeEnvironmentRows", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [rows])!;
+
+        var effective = ordered.Where(row => (bool)rowType.GetProperty("IsEffective")!.GetValue(row)!);
+        Assert.Equal(["path-Machine-0"], effective.Select(row => (string)rowType.GetProperty("RowKey")!.GetValue(row)!));
+    }
+
     private AppUpdateCoordinator Restarted() => new(_updates, new SettingsService());
 
     private static JavaInstallation Kit(string home, string root)

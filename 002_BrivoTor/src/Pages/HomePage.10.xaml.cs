@@ -45,9 +45,15 @@ public sealed partial class HomePage : Page
         }
 
         // ApplyEnvironmentView replaces the bound collection, so it has to run on the UI thread
-        // even though the scan resumed elsewhere.
+        // even though the scan resumed elsewhere. A scan cancelled by a newer refresh meanwhile
+        // applies nothing.
         DispatcherQueue.TryEnqueue(() =>
         {
+            if (ct.IsCancellationRequested)
+            {
+                return;
+            }
+
             ApplyEnvironmentView(rows);
             EnvironmentStatusText.Text = TrF("Environment refresh", "Environment {0} item(s)", rows.Count);
             SetEnvironmentListVisible(true);
@@ -241,9 +247,10 @@ public sealed partial class HomePage : Page
                         .ThenBy(row => row.Value, StringComparer.OrdinalIgnoreCase))
             )
             .ToArray();
-        // The effective row is the first Ready PATH row in this ordering. At most one row is
-        // flagged, and none is flagged if no PATH entry is Ready.
-        var effectiveRow = ordered.FirstOrDefault(row =>
+        // The effective row is the first Ready PATH row in PATH precedence, the order the scan
+        // builds them in (machine entries before the user's, each in PATH order), not in the
+        // display order above. At most one row is flagged, and none if no PATH entry is Ready.
+        var effectiveRow = rows.FirstOrDefault(row =>
             row.Kind == JavaEnvironmentKind.Path
             && row.State == JavaEnvironmentState.Configured);
         return ordered

@@ -18,8 +18,8 @@ namespace BrivoTor.Pages;
 public sealed partial class HomePage : Page
 {
     /// <summary>
-    /// async void because it is started as a fire-and-forget UI action; exceptions here are not
-    /// observed by any caller.
+    /// async void because it is started as a fire-and-forget UI action; no caller observes it, so a
+    /// failed save or refresh is shown on the page here.
     /// </summary>
     private async void ImportRootAsync()
     {
@@ -42,8 +42,15 @@ public sealed partial class HomePage : Page
                 Path.GetFileName(folder.Path),
                 false));
         _config.ActiveRootPath = folder.Path;
-        await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
-        await RefreshAsync(showLoadingState: true);
+        try
+        {
+            await _configService.SaveAsync(AppConfigFiles.JavaManager, _config);
+            await RefreshAsync(showLoadingState: true);
+        }
+        catch (Exception ex)
+        {
+            ShowMessage(ex.Message, InfoBarSeverity.Error);
+        }
     }
 
     private async Task AddToPathAsync(

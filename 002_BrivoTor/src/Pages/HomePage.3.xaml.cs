@@ -290,8 +290,8 @@ public sealed partial class HomePage : Page
 
     /// <summary>
     /// Worked example with two rows: 128 + 2×88 + 1×8 + 40 = 352. The result is clamped to at least
-    /// 320 and at most the smaller of 520 and the window height minus 40. Zero rows are counted as
-    /// one.
+    /// 320 and at most the smaller of 520 and the window height minus 40; a window too short for
+    /// 320 still gets 320. Zero rows are counted as one.
     /// </summary>
     private double GetJavaStatusPopupHeight()
     {
@@ -312,7 +312,7 @@ public sealed partial class HomePage : Page
         const double popupVerticalMargin = 40;
 
         var desiredHeight = 128 + rowCount * rowHeight + Math.Max(0, rowCount - 1) * rowSpacingHeight + chromeHeight;
-        return Math.Clamp(desiredHeight, minimumHeight, Math.Min(maximumHeight, availableHeight - popupVerticalMargin));
+        return Math.Clamp(desiredHeight, minimumHeight, Math.Max(minimumHeight, Math.Min(maximumHeight, availableHeight - popupVerticalMargin)));
     }
 
     /// <summary>

@@ -108,6 +108,8 @@ public sealed partial class HomePage : Page
             _installationSort = undo.PreviousInstallationSort;
             ApiDiagnosticsText.Text = undo.PreviousDiagnosticsText;
             ApiDiagnosticsCard.Visibility = undo.PreviousDiagnosticsVisibility;
+            EmptyStateTitle.Text = undo.PreviousEmptyStateTitle;
+            ApplyFilterAndSort();
             _telemetry.CaptureException(exception, "移出列表保存配置失败");
             ShowMessage(AppText.RemoveFromList, exception.Message, InfoBarSeverity.Error);
         }
@@ -237,15 +239,11 @@ public sealed partial class HomePage : Page
                     CreateDeleteBlockedAnalyticsProperties(installation, blockedReason, copied));
                 if (copied)
                 {
-                    // After a successful copy the dialog switches to its copied texts, and the
-                    // copy button is removed by clearing its text.
+                    // After a successful copy the open dialog switches to its copied texts, and
+                    // the copy button is removed by clearing its text.
                     blockedDialog.Title = AppText.DeleteJavaHomeFilesBlockedCopiedTitle;
                     blockedDialog.CloseButtonText = AppText.DeleteJavaHomeFilesBlockedCopiedCloseButton;
                     blockedDialog.PrimaryButtonText = null;
-                    if (blockedDialog.XamlRoot is not null)
-                    {
-                        _ = blockedDialog.ShowAsync();
-                    }
                 }
                 else
                 {
@@ -303,8 +301,8 @@ public sealed partial class HomePage : Page
         // This restores any reference files already changed by the scan's backup before closing.
         // All buttons are disabled first so nothing else can start meanwhile. The scan is
         // cancelled and the method yields once before restoring. A partial restore, where the
-        // restored count is below the backup's entry count, is reported on the page; cancellation
-        // is swallowed.
+        // restored count is below the backup's entry count, is reported on the page and gives the
+        // buttons back, so closing can be tried again; cancellation is swallowed.
         async void restoreAndCloseDialog()
         {
             dialog.IsPrimaryButtonEnabled = false;
@@ -335,6 +333,9 @@ public sealed partial class HomePage : Page
             catch (InvalidOperationException exception)
             {
                 ShowMessage(exception.Message, InfoBarSeverity.Error);
+                dialog.IsPrimaryButtonEnabled = true;
+                dialog.IsSecondaryButtonEnabled = true;
+                dialog.CloseButtonText = AppText.Cancel;
             }
         }
 
@@ -983,7 +984,7 @@ public sealed partial class HomePage : Page
                 {
                     var openCodeCurrent = canCreateBackup ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
                     var isConfiguredOpenCodeCurrent = openCodeCurrent is not null;
-                    var openCodeCurrentBeforeRead = isConfiguredOpenCodeCurrent ? await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true) : null;
+                    var openCodeCurrentBeforeRead = isConfiguredOpenCodeCurrent ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
                     var preApplyRead = await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
                     var preApplyCurrent = new BrivoTor.Services.JavaEnvironmentCurrentCheck(preApplyRead.IsCurrent && (!isConfiguredOpenCodeCurrent || (openCodeCurrentBeforeRead?.IsCurrent == false && openCodeCurrent?.IsCurrent == false)), preApplyRead.DisplayName ?? openCodeCurrent?.DisplayName ?? openCodeCurrentBeforeRead?.DisplayName);
                     var matchesTarget = preview.PathMatchesTarget && (preview.SourcePathAvailable || preApplyCurrent.IsCurrent);
@@ -1264,10 +1265,8 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        var selectedEntries = controls.List.Children.OfType<CheckBox>()
-            .Where(item => item.IsChecked == true && item.Tag is JavaPathEntryCandidate)
-            .Select(item => ((JavaPathEntryCandidate)item.Tag).Entry)
-            .ToArray();
+        // As in the other PATH dialogs, the entries count only while the cleanup box is checked.
+        var selectedEntries = GetSelectedCleanupEntries(controls);
         // The kept home is applied as the target, and the checked entries are removed.
         await ApplyPathTargetAsync(excludedHome, scope, selectedEntries);
     }

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using BrivoTor.Controls;
 using BrivoTor.Models;
+using BrivoTor.Properties;
 using BrivoTor.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
@@ -54,7 +55,18 @@ public sealed partial class OnboardingPage : Page
         if (folder is null || _roots.Any(root =>
                 string.Equals(root.Path, folder.Path,
                     StringComparison.OrdinalIgnoreCase))) return;
-        var validation = await ValidateFolderAsync(folder.Path);
+        InstallationRootValidationResult validation;
+        try
+        {
+            validation = await ValidateFolderAsync(folder.Path);
+        }
+        catch (Exception ex)
+        {
+            // A check that throws is reported like the recommended folder's, not left to crash.
+            await ShowFolderErrorAsync(new InstallationRootValidationResult(
+                false, false, AppStrings.Validation_InvalidInstallation_Title, ex.Message));
+            return;
+        }
         if (!validation.IsEligible)
         {
             await new ContentDialog { XamlRoot = XamlRoot, Title = validation.Title, Content = validation.Message, CloseButtonText = Strings.OK, DefaultButton = ContentDialogButton.Close }.ShowAsync();
