@@ -1,13 +1,10 @@
 namespace Resources;
-using System.Runtime;
 using System.Text;
-using System.Runtime.InteropServices;
 /// <summary>
 /// Holds the helper's text as one encoded byte array and hands out each entry by index, decoding it
 /// on first request and caching it. Entry N is read only through GetStringN, which fixes that
 /// entry's byte offset and length.
 /// </summary>
-[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 internal class StringTable
 {
     /// <summary>
