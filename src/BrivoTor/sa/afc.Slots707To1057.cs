@@ -1,7 +1,3 @@
-using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-
 namespace sa;
 
 internal partial class afc

@@ -1,7 +1,4 @@
-using System.Runtime.InteropServices;
-
 namespace sa {
-  [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
   internal partial class afc {
     internal static byte[] dyx;
     internal static string[] dyy;
