@@ -63,7 +63,7 @@ public sealed partial class HomePage
         }
     }
 
-    private static void automation(DependencyObject element, string automationId)
+    private static void SetAutomationId(DependencyObject element, string automationId)
         => AutomationProperties.SetAutomationId(element, automationId);
 
     private string? CurrentJavaHome(EnvironmentScope scope)

@@ -227,7 +227,7 @@ public sealed partial class HomePage : Page
                 DefaultButton = ContentDialogButton.Close,
                 XamlRoot = owner
             };
-            automation(blockedDialog, "JavaHomeDeleteFilesBlockedDialog");
+            SetAutomationId(blockedDialog, "JavaHomeDeleteFilesBlockedDialog");
             // Setting Cancel at the end keeps the blocked dialog open after every click on the
             // copy button, whether or not the copy succeeded. The copy attempt is tracked along
             // with its outcome.
@@ -274,7 +274,7 @@ public sealed partial class HomePage : Page
         // Overrides the theme resource for this dialog only, allowing it to grow to 800 px wide.
         dialog.Resources["ContentDialogMaxWidth"] = 800.0;
         dialog.PrimaryButtonStyle = GetDestructivePrimaryButtonStyle();
-        automation(dialog, "JavaHomeDeleteDialog");
+        SetAutomationId(dialog, "JavaHomeDeleteDialog");
         // The inspection action is tracked once per dialog, however many times the content raises
         // it.
         var reportedInspectionActionEvent = false;
@@ -372,7 +372,7 @@ public sealed partial class HomePage : Page
                 DefaultButton = ContentDialogButton.Close,
                 XamlRoot = owner
             };
-            automation(confirmDialog, "JavaHomeDeleteReferencesCloseConfirmDialog");
+            SetAutomationId(confirmDialog, "JavaHomeDeleteReferencesCloseConfirmDialog");
             ContentDialogResult buttonResult;
             try
             {
@@ -606,7 +606,7 @@ public sealed partial class HomePage : Page
             _ = ClipboardText.TrySetText(homePath);
             args.Cancel = true;
         };
-        automation(dialog, "ProtectedJavaRootDialog");
+        SetAutomationId(dialog, "ProtectedJavaRootDialog");
         await dialog.ShowAsync();
     }
 
@@ -666,7 +666,7 @@ public sealed partial class HomePage : Page
             Content = AppText.InspectAfterApply,
             IsChecked = AiIntegrationFeature.IsEnabled(_config)
         };
-        automation(inspectAfterApply, AppAutomationIds.PostApplyAiCheck);
+        SetAutomationId(inspectAfterApply, AppAutomationIds.PostApplyAiCheck);
         var panel = new StackPanel { Spacing = 12 };
         panel.Children.Add(installationPicker.Root);
         panel.Children.Add(new TextBlock { Text = AppText.JavaHomeTargetPrompt });
@@ -704,7 +704,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "JavaHomeTargetDialog");
+        SetAutomationId(dialog, "JavaHomeTargetDialog");
         var result = await dialog.ShowAsync();
         if (result is not ContentDialogResult.Primary || installationPicker.SelectedItem is not JavaInstallation selected)
         {
@@ -730,7 +730,7 @@ public sealed partial class HomePage : Page
             Content = AppText.InspectAfterApply,
             IsChecked = AiIntegrationFeature.IsEnabled(_config)
         };
-        automation(inspectAfterApply, AppAutomationIds.PostApplyAiCheck);
+        SetAutomationId(inspectAfterApply, AppAutomationIds.PostApplyAiCheck);
         // Without the AI feature, no dialog is shown. The first installation found on PATH is
         // applied in the default scope.
         if (!AiIntegrationFeature.IsEnabled(_config))
@@ -772,7 +772,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "JavaHomeFromPathDialog");
+        SetAutomationId(dialog, "JavaHomeFromPathDialog");
         var result = await dialog.ShowAsync();
         if (result is not ContentDialogResult.Primary || picker.SelectedItem is not JavaInstallation selected)
         {
@@ -827,7 +827,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "PathFromJavaHomeDialog");
+        SetAutomationId(dialog, "PathFromJavaHomeDialog");
         var result = await dialog.ShowAsync();
         if (result is not ContentDialogResult.Primary || picker.SelectedItem is not JavaInstallation selectedInstallation)
         {
@@ -922,7 +922,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "JavaHomeReplaceDialog");
+        SetAutomationId(dialog, "JavaHomeReplaceDialog");
         var result = await dialog.ShowAsync();
         if (result != ContentDialogResult.Primary || picker.SelectedItem is not JavaInstallation selectedInstallation)
         {
@@ -958,7 +958,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "JavaHomeMigrateDialog");
+        SetAutomationId(dialog, "JavaHomeMigrateDialog");
         if (await dialog.ShowAsync() != ContentDialogResult.Primary)
         {
             return;
@@ -1069,7 +1069,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "JavaPathMigrateDialog");
+        SetAutomationId(dialog, "JavaPathMigrateDialog");
         if (await dialog.ShowAsync() != ContentDialogResult.Primary)
         {
             return;
@@ -1160,7 +1160,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "JavaHomeClearDialog");
+        SetAutomationId(dialog, "JavaHomeClearDialog");
         if (await dialog.ShowAsync() != ContentDialogResult.Primary)
         {
             return;
@@ -1259,7 +1259,7 @@ public sealed partial class HomePage : Page
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot
         };
-        automation(dialog, "PathCleanupDialog");
+        SetAutomationId(dialog, "PathCleanupDialog");
         if (await dialog.ShowAsync() != ContentDialogResult.Primary)
         {
             return;
