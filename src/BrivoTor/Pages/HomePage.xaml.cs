@@ -395,14 +395,14 @@ public sealed partial class HomePage : Page
 
         // Cancel stops Close and the secondary button from closing the dialog directly. The
         // confirm flow decides, and `restoreAndCloseDialog` hides the dialog itself.
-        void closeDialog(object? sender, ContentDialogButtonClickEventArgs args)
+        void onCloseRequested(object? sender, ContentDialogButtonClickEventArgs args)
         {
             args.Cancel = true;
             _ = confirmCloseAsync();
         }
 
-        dialog.SecondaryButtonClick += closeDialog;
-        dialog.CloseButtonClick += closeDialog;
+        dialog.SecondaryButtonClick += onCloseRequested;
+        dialog.CloseButtonClick += onCloseRequested;
         updateButton();
         // Subscribed only after the dialog is fully wired. It is removed in the finally block
         // below whatever the result.
