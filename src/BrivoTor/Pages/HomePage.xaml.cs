@@ -508,8 +508,7 @@ public sealed partial class HomePage : Page
                         return fileDeletion.Report;
                     }
 
-                    var properties = CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false);
-                    _telemetry.Capture(AppAnalyticsEvents.DeleteJavaHomeFilesCompleted, properties);
+                    _telemetry.Capture(AppAnalyticsEvents.DeleteJavaHomeFilesCompleted, CreateDeleteFilesAnalyticsProperties(installation, licenses.Count, scan.ScanFailed, deleteHome, deleteAppCacheFiles: false));
                     return fileDeletion.Report;
                 });
 
