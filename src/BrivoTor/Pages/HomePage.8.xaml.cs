@@ -87,25 +87,25 @@ public sealed partial class HomePage : Page
         actionsPanel.Children.Add(firstFailureButton);
         actionsPanel.Children.Add(secondFailureButton);
 
-        var displayNameRun = new TextBlock();
+        var displayNameText = new TextBlock();
         // Title parts are OneTime, so renaming an installation later does not refresh an already
         // built card.
-        Bind(displayNameRun, TextBlock.TextProperty, nameof(JavaInstallationCard.DisplayName), BindingMode.OneTime);
+        Bind(displayNameText, TextBlock.TextProperty, nameof(JavaInstallationCard.DisplayName), BindingMode.OneTime);
 
-        var versionRun = new TextBlock();
-        Bind(versionRun, TextBlock.TextProperty, nameof(JavaInstallationCard.InlineVersionText), BindingMode.OneTime);
+        var versionText = new TextBlock();
+        Bind(versionText, TextBlock.TextProperty, nameof(JavaInstallationCard.InlineVersionText), BindingMode.OneTime);
 
-        var titleText = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
-        titleText.Children.Add(displayNameRun);
-        titleText.Children.Add(versionRun);
-        Bind(titleText, ToolTipService.ToolTipProperty, nameof(JavaInstallationCard.HomePath), BindingMode.OneTime);
+        var titlePanel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
+        titlePanel.Children.Add(displayNameText);
+        titlePanel.Children.Add(versionText);
+        Bind(titlePanel, ToolTipService.ToolTipProperty, nameof(JavaInstallationCard.HomePath), BindingMode.OneTime);
 
         var content = new StackPanel { Spacing = 4 };
         content.Children.Add(progressBar);
         content.Children.Add(errorText);
         content.Children.Add(transferPanel);
         content.Children.Add(actionsPanel);
-        content.Children.Add(titleText);
+        content.Children.Add(titlePanel);
 
         return new Border { Child = content };
     }
