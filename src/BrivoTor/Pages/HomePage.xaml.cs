@@ -982,10 +982,10 @@ public sealed partial class HomePage : Page
                 if (preview.ShouldVerifyBeforeWrite)
                 {
                     var openCodeCurrent = canCreateBackup ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
-                    var isConfiguredOpenCodeCurrent = openCodeCurrent is not null;
-                    var openCodeCurrentBeforeRead = isConfiguredOpenCodeCurrent ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
+                    var hasOpenCodeReading = openCodeCurrent is not null;
+                    var openCodeCurrentBeforeRead = hasOpenCodeReading ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
                     var preApplyRead = await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
-                    var preApplyCurrent = new BrivoTor.Services.JavaEnvironmentCurrentCheck(preApplyRead.IsCurrent && (!isConfiguredOpenCodeCurrent || (openCodeCurrentBeforeRead?.IsCurrent == false && openCodeCurrent?.IsCurrent == false)), preApplyRead.DisplayName ?? openCodeCurrent?.DisplayName ?? openCodeCurrentBeforeRead?.DisplayName);
+                    var preApplyCurrent = new BrivoTor.Services.JavaEnvironmentCurrentCheck(preApplyRead.IsCurrent && (!hasOpenCodeReading || (openCodeCurrentBeforeRead?.IsCurrent == false && openCodeCurrent?.IsCurrent == false)), preApplyRead.DisplayName ?? openCodeCurrent?.DisplayName ?? openCodeCurrentBeforeRead?.DisplayName);
                     var matchesTarget = preview.PathMatchesTarget && (preview.SourcePathAvailable || preApplyCurrent.IsCurrent);
                     // A change of exposure in the other scope is treated as confirmed only when
                     // the preview exposes that scope and the value was not already current.
@@ -995,11 +995,11 @@ public sealed partial class HomePage : Page
                 else
                 {
                     var openCodeCurrent = canCreateBackup ? await CheckOpenCodeJavaHomeCurrentAsync(row, javaInspectorPath, cancellationToken).ConfigureAwait(true) : null;
-                    var isCurrent = openCodeCurrent ?? await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
+                    var currentCheck = openCodeCurrent ?? await CheckJavaHomeCurrentAsync(row, cancellationToken).ConfigureAwait(true);
                     // Without pre-write verification, an OpenCode reading takes priority over the
                     // plain current check.
-                    exposureChangeConfirmed = !isCurrent.IsCurrent;
-                    baseline = isCurrent;
+                    exposureChangeConfirmed = !currentCheck.IsCurrent;
+                    baseline = currentCheck;
                 }
 
                 var result = await MigrateJavaHomeAsync(row.VariableName, row.Value, row.Scope, targetScope, baseline, exposureChangeConfirmed, cancellationToken);
