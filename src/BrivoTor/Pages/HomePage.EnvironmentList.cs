@@ -10,7 +10,7 @@ using Microsoft.UI.Xaml.Controls;
 namespace BrivoTor.Pages;
 
 /// <summary>
-/// The members the environment list (HomePage.10) reads: the rows, the backups of the Java
+/// The members the environment list reads: the rows, the backups of the Java
 /// environment values, and the small page helpers around them, built on IEnvironmentService.
 /// </summary>
 public sealed partial class HomePage
