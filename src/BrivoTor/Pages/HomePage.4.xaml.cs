@@ -258,7 +258,7 @@ public sealed partial class HomePage : Page
             && providers[index - 1] == JavaUpdateProvider.Foojay
             && providers[index] == JavaUpdateProvider.Sdkman)
         {
-            return (index * stride) + 6d;
+            return (index * stride) + SdkmanAfterFoojayPadding;
         }
 
         return index * stride;
