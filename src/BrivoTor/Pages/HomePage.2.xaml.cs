@@ -197,14 +197,13 @@ public sealed partial class HomePage : Page
         var installation = FindInstallation(value);
         var valid = IsValidJavaHome(value);
         var title = $"JAVA_HOME / {scope}";
-        var kind = JavaEnvironmentKind.JavaHome;
         // An invalid value is Broken even if it matches a known installation. A valid value with
         // no match is External.
         var state = !valid ? JavaEnvironmentState.Broken : installation is null ? JavaEnvironmentState.External : JavaEnvironmentState.Configured;
         var subtitle = installation is null ? GetExternalJavaDisplayName(value) : $"{installation.DisplayName} · {installation.VersionText}";
         return new JavaEnvironmentRow(
             RowKey: $"JAVA_HOME-{scope}",
-            Kind: kind,
+            Kind: JavaEnvironmentKind.JavaHome,
             Scope: scope,
             State: state,
             Title: title,
