@@ -159,16 +159,16 @@ public sealed partial class HomePage : Page
         var rows = new List<JavaEnvironmentRow>();
         var user = _environmentService.GetVariable("JAVA_HOME", EnvironmentScope.User);
         var machine = _environmentService.GetVariable("JAVA_HOME", EnvironmentScope.Machine);
-        var userJavaHome = !string.IsNullOrWhiteSpace(user);
-        var machineJavaHome = !string.IsNullOrWhiteSpace(machine);
+        var hasUserJavaHome = !string.IsNullOrWhiteSpace(user);
+        var hasMachineJavaHome = !string.IsNullOrWhiteSpace(machine);
         // An effective JAVA_HOME is marked only when both scopes set it, and then the user value
         // is the one flagged. With a single JAVA_HOME, no row carries the effective mark.
-        EnvironmentScope? effectiveScope = userJavaHome && machineJavaHome ? EnvironmentScope.User : null;
-        if (userJavaHome && user is not null)
+        EnvironmentScope? effectiveScope = hasUserJavaHome && hasMachineJavaHome ? EnvironmentScope.User : null;
+        if (hasUserJavaHome && user is not null)
         {
             rows.Add(BuildJavaHomeRow(EnvironmentScope.User, user, effectiveScope == EnvironmentScope.User));
         }
-        if (machineJavaHome && machine is not null)
+        if (hasMachineJavaHome && machine is not null)
         {
             rows.Add(BuildJavaHomeRow(EnvironmentScope.Machine, machine, effectiveScope == EnvironmentScope.Machine));
         }
