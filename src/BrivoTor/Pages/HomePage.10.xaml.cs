@@ -232,11 +232,11 @@ public sealed partial class HomePage : Page
     /// </summary>
     private static IReadOnlyList<JavaEnvironmentRow> PrioritizeEnvironmentRows(IEnumerable<JavaEnvironmentRow> rows)
     {
-        var stateGroups = rows
+        var kindGroups = rows
             .GroupBy(row => row.Kind)
             .OrderBy(group => group.Key)
             .ToArray();
-        var ordered = stateGroups
+        var ordered = kindGroups
             .SelectMany(group => group
                 .GroupBy(row => row.State)
                 .OrderBy(stateGroup => GetEnvironmentStatePriority(stateGroup.Key))
@@ -474,16 +474,16 @@ public sealed partial class HomePage : Page
     /// </summary>
     private async void EnvironmentSelectAllBackupsButton_Click(object? sender, RoutedEventArgs e)
     {
-        var ct = 0;
+        var selectedCount = 0;
         foreach (var item in EnvironmentBackups.Where(item => item.HasChanges))
         {
             item.IsSelected = true;
-            ct++;
+            selectedCount++;
         }
 
         ShowMessage(
             L("Backups", "Select all"),
-            ct == 0 ? L("Backups", "No backup") : TrF("Backups", "Selected {0} items", ct),
+            selectedCount == 0 ? L("Backups", "No backup") : TrF("Backups", "Selected {0} items", selectedCount),
             InfoBarSeverity.Informational);
         await Task.CompletedTask;
     }
@@ -522,14 +522,14 @@ public sealed partial class HomePage : Page
             }
         }
 
-        var results2 = RestoreBackups(selected.Select(item => item.Backup));
+        var restoreResults = RestoreBackups(selected.Select(item => item.Backup));
         ApplyEnvironmentOperationResult(
             L("Backups", "Restore selected"),
-            results2,
-            TrF("Details", "Restore finished: {0} changes, {1} failures", results2.Changes.Count, results2.Errors.Count));
+            restoreResults,
+            TrF("Details", "Restore finished: {0} changes, {1} failures", restoreResults.Changes.Count, restoreResults.Errors.Count));
 
         // Selection is kept when any restore fails, so the user can retry the same set.
-        if (results2.Errors.Count == 0)
+        if (restoreResults.Errors.Count == 0)
         {
             foreach (var item in selected)
                 item.IsSelected = false;
@@ -567,11 +567,11 @@ public sealed partial class HomePage : Page
             }
         }
 
-        var results2 = DeleteBackups(selected.Select(item => item.Backup));
+        var deleteResults = DeleteBackups(selected.Select(item => item.Backup));
         ApplyEnvironmentOperationResult(
             L("Backups", "Delete backup"),
-            results2,
-            TrF("Details", "Delete finished: {0} changes, {1} failures", results2.Changes.Count, results2.Errors.Count));
+            deleteResults,
+            TrF("Details", "Delete finished: {0} changes, {1} failures", deleteResults.Changes.Count, deleteResults.Errors.Count));
 
         // Unlike restore, delete clears the selection whatever the result.
         foreach (var item in selected)
