@@ -337,17 +337,17 @@ public sealed partial class HomePage : Page
             variant.Visibility = currentVendor.Key == JavaDistribution.JetBrainsRuntime ? Visibility.Visible : Visibility.Collapsed;
             try
             {
-                IReadOnlyList<int> releases = await _releaseService.GetLtsMajorsAsync(currentVendor.Key, cancellationToken);
+                IReadOnlyList<int> ltsMajors = await _releaseService.GetLtsMajorsAsync(currentVendor.Key, cancellationToken);
                 // A lookup that finished after a newer one began is dropped here, so stale
                 // majors never replace the current vendor's list.
                 cancellationToken.ThrowIfCancellationRequested();
                 // Setting items at index 0 selects the first major without raising the major
                 // selection handler, so the explicit lookup below is the only one.
-                major.SetItems(releases, 0);
-                major.IsEnabled = releases.Count > 0;
+                major.SetItems(ltsMajors, 0);
+                major.IsEnabled = ltsMajors.Count > 0;
                 // An empty list means the vendor offers no LTS majors; the picker is disabled
                 // and both the status text and the error bar explain why.
-                if (releases.Count == 0)
+                if (ltsMajors.Count == 0)
                 {
                     disableDownloadButton();
                     metadataStatus.Text = LocalizationCatalog.MetadataUnavailable;
