@@ -34,16 +34,16 @@ public sealed partial class HomePage
     private async void SetJavaHome_Click(object sender, RoutedEventArgs e)
     {
         // The buttons carry no Tag, so the current JAVA_HOME is preselected instead.
-        var tag = (sender as FrameworkElement)?.Tag as string ?? CurrentJavaHome(EnvironmentScope.User) ?? string.Empty;
+        var defaultHome = (sender as FrameworkElement)?.Tag as string ?? CurrentJavaHome(EnvironmentScope.User) ?? string.Empty;
 
-        await RunSetJavaHomeDialogAsync(tag, null, EnvironmentVariables.Java11OrLaterHomeHint);
+        await RunSetJavaHomeDialogAsync(defaultHome, null, EnvironmentVariables.Java11OrLaterHomeHint);
     }
 
     private async void SetPath_Click(object sender, RoutedEventArgs e)
     {
-        var tag = (sender as FrameworkElement)?.Tag as string ?? CurrentJavaHome(EnvironmentScope.User) ?? string.Empty;
+        var defaultHome = (sender as FrameworkElement)?.Tag as string ?? CurrentJavaHome(EnvironmentScope.User) ?? string.Empty;
 
-        await RunPathTargetDialogAsync(tag, null, EnvironmentVariables.PathTargetHint);
+        await RunPathTargetDialogAsync(defaultHome, null, EnvironmentVariables.PathTargetHint);
     }
 
     private async Task<bool> ShowTaskDialogAsync(string title, FrameworkElement content)
