@@ -428,10 +428,10 @@ public sealed partial class HomePage : Page
                 // The conflict check runs before enqueueing so an install that clashes with an
                 // existing target in the active root is refused, and cancelling the button
                 // click keeps the dialog open with the reason shown.
-                string? conflictMessage = GetInstallTargetConflictMessage(selectedRelease, _config.ActiveRootPath!, null);
-                if (conflictMessage != null)
+                string? conflictingTarget = GetConflictingInstallTarget(selectedRelease, _config.ActiveRootPath!, null);
+                if (conflictingTarget != null)
                 {
-                    metadataError.Message = LocalizationCatalog.InstallTargetConflict + conflictMessage;
+                    metadataError.Message = LocalizationCatalog.InstallTargetConflict + conflictingTarget;
                     metadataError.IsOpen = true;
                     args.Cancel = true;
                     return;

@@ -74,7 +74,7 @@ public sealed partial class HomePage
         string rootPath,
         JavaInstallation? sourceInstallation)
     {
-        var detail = GetInstallTargetConflictMessage(release, rootPath, sourceInstallation);
+        var detail = GetConflictingInstallTarget(release, rootPath, sourceInstallation);
         if (detail is null)
         {
             return false;

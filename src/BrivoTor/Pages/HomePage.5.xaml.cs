@@ -525,7 +525,7 @@ public sealed partial class HomePage : Page
         PageInfoBar.Visibility = Visibility.Collapsed;
     }
 
-    private string? GetInstallTargetConflictMessage(
+    private string? GetConflictingInstallTarget(
         JavaRelease release,
         string rootPath,
         JavaInstallation? sourceInstallation)
