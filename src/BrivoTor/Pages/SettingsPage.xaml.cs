@@ -86,7 +86,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         JavaUpdatesFoundNotificationsToggle.IsOn = _settingsService.Get(SettingsKeys.NotifyWhenJavaUpdatesFound, false);
         AppUpdateNotificationsToggle.IsOn = _settingsService.Get(SettingsKeys.NotifyWhenAppUpdateAvailable, false);
 
-        // Stored limits are clamped before use, then written back at 88 so later readers see the
+        // Stored limits are clamped before use, then written back so later readers see the
         // same range: downloads 1 to 6, updates 1 to 4. A stored 10 becomes 6 downloads or 4
         // updates.
         var downloadSlots = ClampDownloadSlots(_settingsService.Get(SettingsKeys.ConcurrentDownloadLimit, 3));
