@@ -172,13 +172,13 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     private static int ClampDownloadSlots(int value)
     {
         // Downloads are limited to 1 to 6 at once.
-        return Math.Clamp(value, 1, 6);
+        return Math.Clamp(value, MinDownloadSlots, MaxDownloadSlots);
     }
 
     private static int ClampUpdateSlots(int value)
     {
         // Updates are limited to 1 to 4 at once.
-        return Math.Clamp(value, 1, 4);
+        return Math.Clamp(value, MinUpdateSlots, MaxUpdateSlots);
     }
 
     private async void OpenLogsFolder_Click(object sender, RoutedEventArgs e)
