@@ -87,7 +87,7 @@ public sealed partial class SettingsPage : Page, System.ComponentModel.INotifyPr
         ApplyCurrent();
         ApplyRemovable();
 
-        ((System.ComponentModel.INotifyPropertyChanged)row).PropertyChanged += (_, e) =>
+        row.PropertyChanged += (_, e) =>
         {
             // A null or empty property name signals that every property may have changed, so both
             // current and removable state are reapplied.
