@@ -51,9 +51,8 @@ namespace BrivoTor.Pages
                 Path.GetFileName(path) is { Length: > 0 } folderName ? folderName : path,
                 validation.RequiresElevationForWrites);
             _config.InstallationRoots.Add(root);
-            var config = _config;
             // Only a first location becomes active. An existing active root is kept.
-            config.ActiveRootPath ??= root.Path;
+            _config.ActiveRootPath ??= root.Path;
 
             // The root is added to the config before saving, so the saved file and the rebuilt
             // rows show the same list.
