@@ -18,7 +18,7 @@ namespace BrivoTor.Pages
         private async void AddLocationButton_Click(object sender, RoutedEventArgs e)
         {
             var picker = new FolderPicker();
-            picker.FileTypeFilter.Add(JMP_Strings.kvDot);
+            picker.FileTypeFilter.Add(JMP_Strings.folderPickerFilter);
             // FolderPicker needs the owning window's handle in a desktop WinUI 3 app; without this
             // call, showing the picker fails.
             WinRT.Interop.InitializeWithWindow.Initialize(

@@ -80,6 +80,6 @@ internal static class SettingsTextExtensions
 /// </summary>
 internal static class JMP_Strings
 {
-    public const string kvDot = "*";
+    public const string folderPickerFilter = "*";
     public const string configFile = AppConfigFiles.JavaManager;
 }
