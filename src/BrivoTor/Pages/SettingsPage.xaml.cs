@@ -455,7 +455,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
                 // A stored token is only shown as saved and not yet verified; nothing here checks
                 // it against the service.
                 SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.Unknown);
-                SetGitHubTokenStatus(Localized.SettingsPrivacy.TokenSavedAndUnverified, InfoBarSeverity.Informational);
+                SetGitHubTokenStatus(Localized.SettingsGitHubToken.TokenSavedAndUnverified, InfoBarSeverity.Informational);
             }
             else
             {
@@ -463,7 +463,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
                 GitHubTokenStatusInfoBar.IsOpen = false;
             }
         }
-        catch (Exception exception) when (exception is GitHubTokenStoreException) { GitHubTokenTestButton.IsEnabled = GitHubTokenRemoveButton.IsEnabled = false; GitHubTokenRemoveButton.Visibility = Visibility.Collapsed; SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.Unknown); SetGitHubTokenStatus(Localized.SettingsPrivacy.TokenStoreUnavailable, InfoBarSeverity.Error); }
+        catch (Exception exception) when (exception is GitHubTokenStoreException) { GitHubTokenTestButton.IsEnabled = GitHubTokenRemoveButton.IsEnabled = false; GitHubTokenRemoveButton.Visibility = Visibility.Collapsed; SetGitHubTokenValidationVisual(GitHubTokenValidationVisual.Unknown); SetGitHubTokenStatus(Localized.SettingsGitHubToken.TokenStoreUnavailable, InfoBarSeverity.Error); }
     }
     #endregion
 }

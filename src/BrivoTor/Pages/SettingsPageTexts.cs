@@ -24,7 +24,7 @@ internal static class Localized
         public static string FolderErrorTitle => AppLocalization.Instance.Get("Settings.Locations.FolderErrorTitle");
     }
 
-    internal static class SettingsPrivacy
+    internal static class SettingsGitHubToken
     {
         public static string TokenSavedAndUnverified => AppLocalization.Instance.Get("Settings.GitHubToken.SavedAndUnverified");
         public static string TokenStoreUnavailable => AppLocalization.Instance.Get("Settings.GitHubToken.StoreUnavailable");
