@@ -123,7 +123,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     /// One location uses the singular text. Any other count, including zero, puts the number
     /// directly in front of the plural text, e.g. "3" followed by it.
     /// </summary>
-    public string LocationCountText => _locations.Count == 1 ? Localized.SettingsLocationsLayout.InstallationLocation : $"{_locations.Count}{Localized.SettingsLocationsLayout.InstallationLocations}";
+    public string LocationCountText => _locations.Count == 1 ? Localized.SettingsLocations.InstallationLocation : $"{_locations.Count}{Localized.SettingsLocations.InstallationLocations}";
     #region Loading
 
     private void SettingsPage_Loaded(object sender, RoutedEventArgs e)
@@ -313,14 +313,14 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         const int locationLimit = InstallationRootLimits.MaximumLocations;
         // The limit is checked against the rows currently shown, before any validation or
         // preparation work starts.
-        if (_locations.Count >= locationLimit) { ShowAdvancedStatus(Localized.SettingsLocationsLayout.LocationLimitReachedFormat(locationLimit), InfoBarSeverity.Warning); return; }
+        if (_locations.Count >= locationLimit) { ShowAdvancedStatus(Localized.SettingsLocations.LocationLimitReachedFormat(locationLimit), InfoBarSeverity.Warning); return; }
         var path = folder.Path;
         var validation = await _rootValidator.ValidateAsync(path); if (!validation.IsEligible) { ShowAdvancedStatus(validation.Message, InfoBarSeverity.Error); return; }
         // A folder not listed yet is added first (saved, rows rebuilt, Home told). Home then makes
         // it the active location, the same way a listed location is switched to.
         if (!_locations.Any(row => row.Path.Equals(path, StringComparison.OrdinalIgnoreCase))) await AddValidatedLocationAsync(path, validation);
         await ((App)Microsoft.UI.Xaml.Application.Current).MainWindow.OpenJavaLocationAsync(path);
-        ShowAdvancedStatus(string.Format(Localized.SettingsLocationsLayout.LocationLoadedFormat, Path.GetFileName(path)), InfoBarSeverity.Success);
+        ShowAdvancedStatus(string.Format(Localized.SettingsLocations.LocationLoadedFormat, Path.GetFileName(path)), InfoBarSeverity.Success);
     }
 
     private void LocationList_ContainerContentChanging(ListViewBase sender, ContainerContentChangingEventArgs e)
@@ -354,8 +354,8 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         var dialog = new ContentDialog
         {
-            Title = Localized.SettingsLocationsLayout.FolderOpenFailedTitle,
-            Content = Localized.SettingsLocationsLayout.FolderOpenFailedBody,
+            Title = Localized.SettingsLocations.FolderOpenFailedTitle,
+            Content = Localized.SettingsLocations.FolderOpenFailedBody,
             CloseButtonText = Localized.Common.OK,
             XamlRoot = XamlRoot
         };
@@ -365,7 +365,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
     {
         var dialog = new ContentDialog
         {
-            Title = Localized.SettingsLocationsLayout.FolderErrorTitle,
+            Title = Localized.SettingsLocations.FolderErrorTitle,
             Content = validation.Message,
             CloseButtonText = Localized.Common.OK,
             XamlRoot = XamlRoot

@@ -13,7 +13,7 @@ internal static class Localized
         public static string OK => AppLocalization.Instance.Get("/common/ok");
     }
 
-    internal static class SettingsLocationsLayout
+    internal static class SettingsLocations
     {
         public static string InstallationLocation => AppLocalization.Instance.Get("Settings.Locations.InstallationLocation");
         public static string InstallationLocations => AppLocalization.Instance.Get("Settings.Locations.InstallationLocations");
