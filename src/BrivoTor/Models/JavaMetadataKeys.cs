@@ -5,12 +5,12 @@ namespace BrivoTor.Models;
 /// </summary>
 internal static class JavaMetadataKeys
 {
-    public const string ProductVersion = "JAVA_RUNTIME_VERSION";
+    public const string RuntimeVersion = "JAVA_RUNTIME_VERSION";
     public const string ImplementationVersion = "IMPLEMENTOR_VERSION";
     public const string JavaVersion = "JAVA_VERSION";
 
     /// <summary>
     /// Read when the release file has no runtime version, as older kits do.
     /// </summary>
-    public const string FileVersion = "JAVA_VERSION";
+    public const string FallbackVersion = "JAVA_VERSION";
 }

@@ -43,21 +43,21 @@ internal static partial class JavaProviderVersionParser
         out JavaVersion version)
     {
         version = default;
-        // ProductVersion is preferred, and FileVersion is used only when ProductVersion is
+        // RuntimeVersion is preferred, and FallbackVersion is used only when RuntimeVersion is
         // missing, not when it is present but empty.
-        string productVersion = metadata.GetValueOrDefault(
-            JavaMetadataKeys.ProductVersion,
-            metadata.GetValueOrDefault(JavaMetadataKeys.FileVersion, string.Empty));
+        string runtimeVersion = metadata.GetValueOrDefault(
+            JavaMetadataKeys.RuntimeVersion,
+            metadata.GetValueOrDefault(JavaMetadataKeys.FallbackVersion, string.Empty));
         // The identity joins every metadata value with the install folder, so vendor parsers that
         // look for file name patterns can find them in any field or in the path.
         string identity = string.Join(' ', metadata.Values) + ' ' + home;
 
         if (distribution == JavaDistribution.JetBrainsRuntime)
         {
-            // For JetBrains Runtime the dedicated metadata parsing runs first; the plain product
+            // For JetBrains Runtime the dedicated metadata parsing runs first; the plain runtime
             // version only serves when no JBR form was found.
             return TryParseJbrInstalled(metadata, home, out version)
-                || JavaVersion.TryParse(productVersion, out version);
+                || JavaVersion.TryParse(runtimeVersion, out version);
         }
 
         if (distribution is JavaDistribution.OracleOpenJdk or JavaDistribution.Temurin)
@@ -67,12 +67,12 @@ internal static partial class JavaProviderVersionParser
             return TryParseCanonicalInstalled(metadata, out version);
         }
 
-        if (TryParsePackage(distribution, productVersion, identity, out version))
+        if (TryParsePackage(distribution, runtimeVersion, identity, out version))
         {
             return true;
         }
 
-        return JavaVersion.TryParse(productVersion, out version);
+        return JavaVersion.TryParse(runtimeVersion, out version);
     }
 
     private static bool TryParseJbr(string javaVersion, string fileName, out JavaVersion version)
@@ -89,9 +89,9 @@ internal static partial class JavaProviderVersionParser
         // path, which compares all of them.
         string[] metadataKeys =
         [
-            JavaMetadataKeys.ProductVersion,
+            JavaMetadataKeys.RuntimeVersion,
             JavaMetadataKeys.ImplementationVersion,
-            JavaMetadataKeys.FileVersion,
+            JavaMetadataKeys.FallbackVersion,
         ];
 
         foreach (string key in metadataKeys)
@@ -169,9 +169,9 @@ internal static partial class JavaProviderVersionParser
         string[] metadataKeys =
         [
             JavaMetadataKeys.JavaVersion,
-            JavaMetadataKeys.ProductVersion,
+            JavaMetadataKeys.RuntimeVersion,
             JavaMetadataKeys.ImplementationVersion,
-            JavaMetadataKeys.FileVersion,
+            JavaMetadataKeys.FallbackVersion,
         ];
 
         foreach (string key in metadataKeys)
