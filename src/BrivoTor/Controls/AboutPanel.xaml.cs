@@ -82,9 +82,9 @@ public sealed partial class AboutPanel : UserControl
         // "BrivoTor%2F1.2-win-x64-native". ApiEndpoint is expected to end with "/", because
         // "feedback" is appended directly. A result that is not absolute makes the Uri constructor
         // throw.
-        var apiRoot = new Uri(AppMetadata.ApiEndpoint + "feedback?source=app&version=" +
+        var feedbackUri = new Uri(AppMetadata.ApiEndpoint + "feedback?source=app&version=" +
             Uri.EscapeDataString("BrivoTor/" + AppMetadata.Version + "-win-x64-native"));
-        var feedbackAvailable = await Launcher.QueryUriSupportAsync(apiRoot, LaunchQuerySupportType.Uri)
+        var feedbackAvailable = await Launcher.QueryUriSupportAsync(feedbackUri, LaunchQuerySupportType.Uri)
             == LaunchQuerySupportStatus.Available;
 
         var dialog = new ContentDialog
@@ -119,7 +119,7 @@ public sealed partial class AboutPanel : UserControl
         var result = await dialog.ShowAsync();
         if (result == ContentDialogResult.Primary)
         {
-            await Launcher.LaunchUriAsync(apiRoot);
+            await Launcher.LaunchUriAsync(feedbackUri);
         }
         else if (result == ContentDialogResult.Secondary)
         {
