@@ -75,14 +75,13 @@ public sealed class ThirdPartyAcknowledgementsDialogContent : UserControl
         _packageStack.HorizontalAlignment = HorizontalAlignment.Center;
         AutomationProperties.SetName(_packageStack, LocalizationService.Instance.GetString("ThirdPartyLicensesDialogTitle"));
 
-        var scrollViewer = new ScrollViewer
+        return new ScrollViewer
         {
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
             HorizontalAlignment = HorizontalAlignment.Stretch,
             Content = _packageStack
         };
-        return scrollViewer;
     }
 
     private void SearchBox_TextChanged(AutoSuggestBox sender, AutoSuggestBoxTextChangedEventArgs args)
