@@ -113,7 +113,7 @@ internal static class ElevatedProcessRunner
 }
 
 /// <summary>
-/// The records below match the helper's own (001 ElevatedHelper Program.cs) field for field.
+/// The records below match the helper's own (ElevatedHelper Program.cs) field for field.
 /// </summary>
 internal sealed record ElevatedRequest(string RequestId, string Operation, JsonElement Payload);
 
