@@ -95,7 +95,7 @@ public sealed class InstallationRootValidator : IInstallationRootValidator
                 cancellationToken.ThrowIfCancellationRequested();
                 // CreateNew fails rather than overwrite an existing file, and DeleteOnClose
                 // removes the probe when the stream is disposed.
-                using var _ = new FileStream(
+                using var probeStream = new FileStream(
                     temporaryFilePath,
                     FileMode.CreateNew,
                     FileAccess.ReadWrite,
@@ -103,7 +103,7 @@ public sealed class InstallationRootValidator : IInstallationRootValidator
                     bufferSize: 1,
                     FileOptions.DeleteOnClose);
                 // Writing one byte proves write access and not just the right to create the file.
-                _.WriteByte(0);
+                probeStream.WriteByte(0);
                 return InstallationRootValidationResult.Eligible;
             }
             catch (UnauthorizedAccessException)
