@@ -336,20 +336,20 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
         await using FileStream local = new(destination, FileMode.CreateNew, FileAccess.Write, FileShare.None, 81920, true);
         var buffer = new byte[81920];
         long total = 0;
-        var speed = Stopwatch.StartNew();
+        var stopwatch = Stopwatch.StartNew();
         var progressThrottler = new DownloadProgressThrottler(progress, totalBytes);
         // An initial report at zero bytes; the final forced report guarantees the last total is
         // shown even when throttled.
-        progressThrottler.Report(total, speed.Elapsed, force: false);
+        progressThrottler.Report(total, stopwatch.Elapsed, force: false);
         int read;
         while ((read = await remote.ReadAsync(buffer, cancellationToken).ConfigureAwait(false)) > 0)
         {
             await local.WriteAsync(buffer.AsMemory(0, read), cancellationToken).ConfigureAwait(false);
             total += read;
-            progressThrottler.Report(total, speed.Elapsed, force: false);
+            progressThrottler.Report(total, stopwatch.Elapsed, force: false);
         }
 
-        progressThrottler.Report(total, speed.Elapsed, force: true);
+        progressThrottler.Report(total, stopwatch.Elapsed, force: true);
     }
 
     private static void CleanupPath(string path, bool isDirectory, bool ignoreFailures)
