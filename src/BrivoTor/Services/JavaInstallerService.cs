@@ -421,8 +421,8 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
         string? intrinsicRuntimeVersion = GetIntrinsicRuntimeVersion(lines, release);
         // The build-specific version from the file is kept when it matches the release in every
         // part except build; otherwise the release version is written.
-        string legacyVendorVersion = intrinsicRuntimeVersion ?? release.Version.ToString();
-        SetReleaseValue(lines, "JAVA_RUNTIME_VERSION", legacyVendorVersion, IsMissingOrIncompleteReleaseVersion(lines, "JAVA_RUNTIME_VERSION"));
+        string runtimeVersion = intrinsicRuntimeVersion ?? release.Version.ToString();
+        SetReleaseValue(lines, "JAVA_RUNTIME_VERSION", runtimeVersion, IsMissingOrIncompleteReleaseVersion(lines, "JAVA_RUNTIME_VERSION"));
         SetReleaseValue(lines, "IMPLEMENTOR", release.Vendor, IsMissingReleaseValue(lines, "IMPLEMENTOR"));
         // The architecture is only added when absent, never overwriting the value the kit ships
         // with.
