@@ -619,10 +619,10 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
                 // hours: failures 1..5 wait 15, 30, 60, 120 and 240 minutes, and failure 6 onward
                 // waits 360 minutes, plus up to 5 minutes of jitter.
                 var exponentialSeconds = InitialFailureDelay.TotalSeconds * Math.Pow(2, failures - 1);
-                var waitTicks = TimeSpan.FromTicks((long)Math.Min(
+                var failureDelay = TimeSpan.FromTicks((long)Math.Min(
                     exponentialSeconds * TimeSpan.TicksPerSecond,
                     MaximumFailureDelay.Ticks));
-                SetNextAutomaticCheckAt(now + waitTicks + _getJitter(MaximumJitter));
+                SetNextAutomaticCheckAt(now + failureDelay + _getJitter(MaximumJitter));
                 break;
         }
     }
