@@ -89,7 +89,7 @@ public sealed class ProviderRequestScheduler : IProviderRequestScheduler
 
         for (var attempt = 0; attempt < MaxAttempts; attempt++)
         {
-            var operation = Stopwatch.StartNew();
+            var stopwatch = Stopwatch.StartNew();
             using var span = _telemetry?.StartOperation($"http.{provider}", "http.client", sampled: false);
             // Checked before waiting on the gate and again once inside it. A request that waited
             // may find that another one set a cooldown meanwhile.
@@ -116,7 +116,7 @@ public sealed class ProviderRequestScheduler : IProviderRequestScheduler
                         provider,
                         (int)response.StatusCode,
                         attempt + 1,
-                        operation.ElapsedMilliseconds);
+                        stopwatch.ElapsedMilliseconds);
                 _telemetry?.Capture(
                     "http.completed",
                     new Dictionary<string, object?>
@@ -124,7 +124,7 @@ public sealed class ProviderRequestScheduler : IProviderRequestScheduler
                         ["provider"] = provider,
                         ["status_code"] = (int)response.StatusCode,
                         ["attempt"] = attempt + 1,
-                        ["duration_ms"] = operation.ElapsedMilliseconds
+                        ["duration_ms"] = stopwatch.ElapsedMilliseconds
                     });
             }
             finally
