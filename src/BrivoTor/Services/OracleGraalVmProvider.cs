@@ -154,8 +154,8 @@ public sealed partial class OracleGraalVmProvider : IOracleGraalVmProvider
     {
         // A zero minor version takes the per-major archive path, with the plain version in the file
         // name.
-        var isLongTermSupport = version.Minor == 0;
-        if (isLongTermSupport)
+        var isPerMajorArchive = version.Minor == 0;
+        if (isPerMajorArchive)
         {
             var downloadFileName =
                 $"graalvm-jdk-{FormatArchiveVersion(version)}_windows-{oracleArchitecture}_bin.zip";
