@@ -6,9 +6,9 @@ namespace BrivoTor.Helpers;
 /// <summary>
 /// One row of the home page's update-check status list: the installation being checked.
 /// </summary>
-public sealed class BrivoTorgressItem
+public sealed class ProgressItem
 {
-    public BrivoTorgressItem(JavaInstallation javaInstallation)
+    public ProgressItem(JavaInstallation javaInstallation)
     {
         JavaInstallation = javaInstallation;
     }
