@@ -146,7 +146,7 @@ public sealed partial class HomePage
         }
     }
 
-    private async void ReturnOfflineInstallation_Click(object sender, RoutedEventArgs e)
+    private async void UndoRemovedInstallation_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not FrameworkElement { Tag: RemovedInstallationUndo undo } || _removedInstallationUndo != undo)
         {

@@ -543,7 +543,7 @@ public sealed partial class HomePage : Page
 
     /// <summary>
     /// The undo action carries its snapshot in `Tag`. Its `Click` goes to
-    /// `ReturnOfflineInstallation_Click`, which checks the tag against `_removedInstallationUndo`.
+    /// `UndoRemovedInstallation_Click`, which checks the tag against `_removedInstallationUndo`.
     /// </summary>
     private void ShowRemovedFromListMessage(RemovedInstallationUndo undo)
     {
@@ -554,7 +554,7 @@ public sealed partial class HomePage : Page
             HorizontalAlignment = HorizontalAlignment.Left
         };
         AutomationProperties.SetAutomationId(action, AppAutomationIds.UndoRemoveButton);
-        action.Click += ReturnOfflineInstallation_Click;
+        action.Click += UndoRemovedInstallation_Click;
         PageInfoBar.Title = AppText.RemovedFromList;
         PageInfoBar.Message = string.Empty;
         PageInfoBar.Severity = InfoBarSeverity.Informational;
