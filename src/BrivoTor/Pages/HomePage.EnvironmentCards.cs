@@ -53,19 +53,19 @@ public sealed partial class HomePage
         {
             var (scope, value) = GetEffectiveJavaHome();
             var hasJavaHome = !string.IsNullOrWhiteSpace(value);
-            ActiveRootPathTextBlock.Text = hasJavaHome ? value : KeywordResourcesMissing;
-            ToolTipService.SetToolTip(ActiveRootPathTextBlock, value);
+            JavaHomeValueTextBlock.Text = hasJavaHome ? value : KeywordResourcesMissing;
+            ToolTipService.SetToolTip(JavaHomeValueTextBlock, value);
             JavaHomeUserScopeButton.Visibility = hasJavaHome && scope == EnvironmentScope.User ? Visibility.Visible : Visibility.Collapsed;
             JavaHomeSystemScopeButton.Visibility = hasJavaHome && scope == EnvironmentScope.Machine ? Visibility.Visible : Visibility.Collapsed;
             var processValue = System.Environment.GetEnvironmentVariable("JAVA_HOME");
             JavaHomeProcessScopeButton.Visibility = !string.IsNullOrWhiteSpace(processValue) && !PathsEqual(processValue, value) ? Visibility.Visible : Visibility.Collapsed;
             JavaHomeReloadButton.Visibility = hasJavaHome && !IsValidJavaHome(value!) ? Visibility.Visible : Visibility.Collapsed;
             JavaHomeToggle.IsOn = hasJavaHome || _disabledJavaHome is null;
-            QuotaTextBlock.Visibility = JavaHomeToggle.IsOn ? Visibility.Collapsed : Visibility.Visible;
+            JavaHomeDisabledTextBlock.Visibility = JavaHomeToggle.IsOn ? Visibility.Collapsed : Visibility.Visible;
 
             var entry = GetEffectivePathEntry();
-            ActiveRootPathTextBlock2.Text = entry?.Entry ?? KeywordResourcesMissing;
-            ToolTipService.SetToolTip(ActiveRootPathTextBlock2, entry?.NormalizedPath);
+            PathEntryTextBlock.Text = entry?.Entry ?? KeywordResourcesMissing;
+            ToolTipService.SetToolTip(PathEntryTextBlock, entry?.NormalizedPath);
             PathPrefixTextBlock.Text = entry?.HomePath is { } home
                 ? FindInstallation(home) is { } installation ? $"{installation.DisplayName} · {installation.VersionText}" : GetExternalJavaDisplayName(home)
                 : string.Empty;
@@ -75,7 +75,7 @@ public sealed partial class HomePage
             PathProcessScopeButton.Visibility = entry is not null && !processPath.Contains(entry.Entry, StringComparison.OrdinalIgnoreCase) ? Visibility.Visible : Visibility.Collapsed;
             PathReloadButton.Visibility = entry is { Valid: false } ? Visibility.Visible : Visibility.Collapsed;
             PathToggle.IsOn = entry is not null || _disabledPath is null;
-            QuotaTextBlock2.Visibility = PathToggle.IsOn ? Visibility.Collapsed : Visibility.Visible;
+            PathDisabledTextBlock.Visibility = PathToggle.IsOn ? Visibility.Collapsed : Visibility.Visible;
         }
         finally
         {
