@@ -156,7 +156,7 @@ public sealed partial class HomePage : Page
             .ToArray();
         if (rows.Length == 0)
         {
-            ShowMessage(Text.JavaMasterCouldNotDetectvariablesThatCanBeApplied, InfoBarSeverity.Informational);
+            ShowMessage(Text.JavaMasterCouldNotDetectVariablesThatCanBeApplied, InfoBarSeverity.Informational);
             return;
         }
 

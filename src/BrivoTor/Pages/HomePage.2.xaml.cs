@@ -411,25 +411,25 @@ public sealed partial class HomePage : Page
     static string GetScopeBadgeTooltip(JavaEnvironmentRow row)
     {
         return row.Scope == EnvironmentScope.Machine
-            ? row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.MachineJavaHomeTipt : AppResources.HomePage.MachinePathTipt
-            : row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.UserJavaHomeTipt : AppResources.HomePage.UserPathTipt;
+            ? row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.MachineJavaHomeTip : AppResources.HomePage.MachinePathTip
+            : row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.UserJavaHomeTip : AppResources.HomePage.UserPathTip;
     }
 
     static string GetEffectiveBadgeTooltip(JavaEnvironmentRow row)
     {
         return row.Kind == JavaEnvironmentKind.JavaHome
-            ? AppResources.HomePage.EffectiveJavaHomeTipt
-            : AppResources.HomePage.EffectivePathTipt;
+            ? AppResources.HomePage.EffectiveJavaHomeTip
+            : AppResources.HomePage.EffectivePathTip;
     }
 
     static string GetStateBadgeTooltip(JavaEnvironmentRow row)
     {
         return row.State switch
         {
-            JavaEnvironmentState.Configured => row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.ConfiguredJavaHomeTipt : AppResources.HomePage.ConfiguredPathTipt,
-            JavaEnvironmentState.External => row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.ExternalJavaHomeTipt : AppResources.HomePage.ExternalPathTipt,
-            JavaEnvironmentState.Broken => row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.BrokenJavaHomeTipt : AppResources.HomePage.BrokenPathTipt,
-            _ => AppResources.HomePage.EnvironmentTipt
+            JavaEnvironmentState.Configured => row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.ConfiguredJavaHomeTip : AppResources.HomePage.ConfiguredPathTip,
+            JavaEnvironmentState.External => row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.ExternalJavaHomeTip : AppResources.HomePage.ExternalPathTip,
+            JavaEnvironmentState.Broken => row.Kind == JavaEnvironmentKind.JavaHome ? AppResources.HomePage.BrokenJavaHomeTip : AppResources.HomePage.BrokenPathTip,
+            _ => AppResources.HomePage.EnvironmentTip
         };
     }
 
@@ -442,8 +442,8 @@ public sealed partial class HomePage : Page
         var flyout = new MenuFlyout();
         if (row.Kind == JavaEnvironmentKind.JavaHome)
         {
-            AddMenuItem(flyout, AppResources.HomePage.RepairJavaHosePath, "\uE90F", () => ShowPathRepairDialogAsync(AppResources.HomePage.RepairJavaHosePath, row.Scope, row.JavaHomePath));
-            AddMenuItem(flyout, AppResources.HomePage.CleanUpAllJavaHoseEntries, "\uE74D", () => CleanOldScopeAsync(row.Scope, row.JavaHomePath));
+            AddMenuItem(flyout, AppResources.HomePage.RepairJavaHomePath, "\uE90F", () => ShowPathRepairDialogAsync(AppResources.HomePage.RepairJavaHomePath, row.Scope, row.JavaHomePath));
+            AddMenuItem(flyout, AppResources.HomePage.CleanUpAllJavaHomeEntries, "\uE74D", () => CleanOldScopeAsync(row.Scope, row.JavaHomePath));
             // Moving, copying and opening a folder need a home path. Rows without one offer none
             // of these.
             if (!string.IsNullOrWhiteSpace(row.JavaHomePath))

@@ -176,7 +176,7 @@ public sealed partial class HomePage
         RefreshStatus();
         if (!string.IsNullOrWhiteSpace(value) && !IsValidJavaHome(value))
         {
-            await ShowPathRepairDialogAsync(AppResources.HomePage.RepairJavaHosePath, scope, null);
+            await ShowPathRepairDialogAsync(AppResources.HomePage.RepairJavaHomePath, scope, null);
         }
     }
 

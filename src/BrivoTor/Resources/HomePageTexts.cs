@@ -19,7 +19,7 @@ public static class Text
     public static string JavaHomeApplyTo => AppLocalization.Instance.Get("Home.JavaHomeApplyTo");
     public static string JavaMasterCouldNotDetectMoreInstallationForSynchronizing => AppLocalization.Instance.Get("Home.JavaMasterCouldNotDetectMoreInstallationForSynchronizing");
     public static string JavaMasterCouldNotDetectVariablesThatCanBeSwitched => AppLocalization.Instance.Get("Home.JavaMasterCouldNotDetectVariablesThatCanBeSwitched");
-    public static string JavaMasterCouldNotDetectvariablesThatCanBeApplied => AppLocalization.Instance.Get("Home.JavaMasterCouldNotDetectvariablesThatCanBeApplied");
+    public static string JavaMasterCouldNotDetectVariablesThatCanBeApplied => AppLocalization.Instance.Get("Home.JavaMasterCouldNotDetectVariablesThatCanBeApplied");
     public static string JavaVersion => AppLocalization.Instance.Get("Home.JavaVersion");
     public static string ReferenceInstallation => AppLocalization.Instance.Get("Home.ReferenceInstallation");
     public static string RemoveFromScopePathPrefix => AppLocalization.Instance.Get("Home.RemoveFromScopePathPrefix");
@@ -53,33 +53,33 @@ public static class AppResources
     public static class HomePage
     {
         public static string BrokenJavaEntryReference => AppLocalization.Instance.Get("Home.BrokenJavaEntryReference");
-        public static string BrokenJavaHomeTipt => AppLocalization.Instance.Get("Home.BrokenJavaHomeTipt");
-        public static string BrokenPathTipt => AppLocalization.Instance.Get("Home.BrokenPathTipt");
-        public static string CleanUpAllJavaHoseEntries => AppLocalization.Instance.Get("Home.CleanUpAllJavaHoseEntries");
-        public static string ConfiguredJavaHomeTipt => AppLocalization.Instance.Get("Home.ConfiguredJavaHomeTipt");
-        public static string ConfiguredPathTipt => AppLocalization.Instance.Get("Home.ConfiguredPathTipt");
+        public static string BrokenJavaHomeTip => AppLocalization.Instance.Get("Home.BrokenJavaHomeTip");
+        public static string BrokenPathTip => AppLocalization.Instance.Get("Home.BrokenPathTip");
+        public static string CleanUpAllJavaHomeEntries => AppLocalization.Instance.Get("Home.CleanUpAllJavaHomeEntries");
+        public static string ConfiguredJavaHomeTip => AppLocalization.Instance.Get("Home.ConfiguredJavaHomeTip");
+        public static string ConfiguredPathTip => AppLocalization.Instance.Get("Home.ConfiguredPathTip");
         public static string CopyJavaHomePath => AppLocalization.Instance.Get("Home.CopyJavaHomePath");
         public static string CopyReference => AppLocalization.Instance.Get("Home.CopyReference");
         public static string CopyThisPath => AppLocalization.Instance.Get("Home.CopyThisPath");
-        public static string EffectiveJavaHomeTipt => AppLocalization.Instance.Get("Home.EffectiveJavaHomeTipt");
-        public static string EffectivePathTipt => AppLocalization.Instance.Get("Home.EffectivePathTipt");
+        public static string EffectiveJavaHomeTip => AppLocalization.Instance.Get("Home.EffectiveJavaHomeTip");
+        public static string EffectivePathTip => AppLocalization.Instance.Get("Home.EffectivePathTip");
         public static string EnvironmentCopy => AppLocalization.Instance.Get("Home.EnvironmentCopy");
-        public static string EnvironmentTipt => AppLocalization.Instance.Get("Home.EnvironmentTipt");
-        public static string ExternalJavaHomeTipt => AppLocalization.Instance.Get("Home.ExternalJavaHomeTipt");
-        public static string ExternalPathTipt => AppLocalization.Instance.Get("Home.ExternalPathTipt");
+        public static string EnvironmentTip => AppLocalization.Instance.Get("Home.EnvironmentTip");
+        public static string ExternalJavaHomeTip => AppLocalization.Instance.Get("Home.ExternalJavaHomeTip");
+        public static string ExternalPathTip => AppLocalization.Instance.Get("Home.ExternalPathTip");
         public static string FixThisJavaEntry => AppLocalization.Instance.Get("Home.FixThisJavaEntry");
         public static string JavaHomeAndBinNotConfigured => AppLocalization.Instance.Get("Home.JavaHomeAndBinNotConfigured");
-        public static string MachineJavaHomeTipt => AppLocalization.Instance.Get("Home.MachineJavaHomeTipt");
-        public static string MachinePathTipt => AppLocalization.Instance.Get("Home.MachinePathTipt");
+        public static string MachineJavaHomeTip => AppLocalization.Instance.Get("Home.MachineJavaHomeTip");
+        public static string MachinePathTip => AppLocalization.Instance.Get("Home.MachinePathTip");
         public static string NoJavaNotConfigured => AppLocalization.Instance.Get("Home.NoJavaNotConfigured");
         public static string OpenFile => AppLocalization.Instance.Get("Home.OpenFile");
         public static string RemoveThisJavaEntry => AppLocalization.Instance.Get("Home.RemoveThisJavaEntry");
-        public static string RepairJavaHosePath => AppLocalization.Instance.Get("Home.RepairJavaHosePath");
+        public static string RepairJavaHomePath => AppLocalization.Instance.Get("Home.RepairJavaHomePath");
         public static string SwitchTo => AppLocalization.Instance.Get("Home.SwitchTo");
         public static string SystemPath => AppLocalization.Instance.Get("Home.SystemPath");
-        public static string UserJavaHomeTipt => AppLocalization.Instance.Get("Home.UserJavaHomeTipt");
+        public static string UserJavaHomeTip => AppLocalization.Instance.Get("Home.UserJavaHomeTip");
         public static string UserPath => AppLocalization.Instance.Get("Home.UserPath");
-        public static string UserPathTipt => AppLocalization.Instance.Get("Home.UserPathTipt");
+        public static string UserPathTip => AppLocalization.Instance.Get("Home.UserPathTip");
     }
 
     public static class Common
