@@ -100,7 +100,7 @@ public sealed class ElevatedHelperTests : IDisposable
             // Staged where JavaInstallerService stages an elevated install.
             var source = MakeRuntime(Path.Combine(AppDataPaths.RootDirectory, ".jdk", "jdk_extracted", "t", "extract", "jdk-21"));
             var install = new ElevatedFileOperation(ElevatedFileOperation.ReplaceOperation, Root, null, source, Slug, null, null, false);
-            var request = Program.ReadRequest(ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.InternalModeArgument, install, out var id, out var sha256), sha256);
+            var request = Program.ReadRequest(ElevatedProcessRunner.WriteRequest(ElevatedProcessRunner.FileOperationCommand, install, out var id, out var sha256), sha256);
             Assert.Equal((id, "FileOperation"), (request.RequestId, request.Operation));
             var fileOperation = request.Payload.Deserialize<Program.FileOperation>()!;
             Assert.Equivalent(install, fileOperation, strict: true);

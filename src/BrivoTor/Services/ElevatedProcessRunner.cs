@@ -15,7 +15,7 @@ internal static class ElevatedProcessRunner
     /// <summary>
     /// Operation names the helper dispatches on.
     /// </summary>
-    internal const string InternalModeArgument = "FileOperation";
+    internal const string FileOperationCommand = "FileOperation";
     internal const string EnvironmentOperationCommand = "EnvironmentOperation";
     internal const string HelperFileName = "BrivoTor.ElevatedHelper.exe";
     private const int ErrorCancelled = 1223;

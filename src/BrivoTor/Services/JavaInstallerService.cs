@@ -51,7 +51,7 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
         if (!CanWrite(rootPath) || machineReferences.Length > 0)
         {
             await ElevatedProcessRunner.RunAsync(
-                ElevatedProcessRunner.InternalModeArgument,
+                ElevatedProcessRunner.FileOperationCommand,
                 new ElevatedFileOperation(
                     ElevatedFileOperation.DeleteOperation,
                     rootPath,
@@ -116,7 +116,7 @@ public sealed class JavaInstallerService(HttpClient httpClient) : IJavaInstaller
                 cancellationToken.ThrowIfCancellationRequested();
                 progress?.Report(new InstallationProgress(InstallationStage.WaitingForAdministrator, bytesTransferred: 0, totalBytes: null, isIndeterminate: false));
                 await ElevatedProcessRunner.RunAsync(
-                    ElevatedProcessRunner.InternalModeArgument,
+                    ElevatedProcessRunner.FileOperationCommand,
                     new ElevatedFileOperation(
                         ElevatedFileOperation.ReplaceOperation,
                         rootPath,
