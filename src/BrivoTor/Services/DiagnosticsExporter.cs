@@ -28,13 +28,13 @@ public sealed class DiagnosticsExporter : IDiagnosticsExporter
     public async Task<string> ExportAsync(CancellationToken cancellationToken = default)
     {
         var identity = await _identityStore.GetOrCreateAsync(cancellationToken);
-        var directory = Path.Combine(AppDataPaths.RootDirectory, L10n.DiagnosticsExportDirectoryName);
+        var directory = Path.Combine(AppDataPaths.RootDirectory, DiagnosticsBundleNames.DiagnosticsExportDirectoryName);
         Directory.CreateDirectory(directory);
         // The name carries the UTC time to the second, so two exports within the same second
         // target the same path and File.Create overwrites the earlier one.
         var archivePath = Path.Combine(
             directory,
-            $"{L10n.DiagnosticsExportFilePrefix}{DateTimeOffset.UtcNow:yyyyMMddHHmmss}{L10n.DiagnosticsExportFileExtension}");
+            $"{DiagnosticsBundleNames.DiagnosticsExportFilePrefix}{DateTimeOffset.UtcNow:yyyyMMddHHmmss}{DiagnosticsBundleNames.DiagnosticsExportFileExtension}");
 
         await using FileStream fileStream = File.Create(archivePath);
         using var archive = new ZipArchive(fileStream, ZipArchiveMode.Create);
@@ -55,7 +55,7 @@ public sealed class DiagnosticsExporter : IDiagnosticsExporter
             // read-only sharing refuses, so the file is opened to share with that writer.
             await using var source = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
             await using var entryStream = archive.CreateEntry(
-                $"{L10n.DiagnosticsExportLogEntryPrefix}{Path.GetFileName(path)}",
+                $"{DiagnosticsBundleNames.DiagnosticsExportLogEntryPrefix}{Path.GetFileName(path)}",
                 CompressionLevel.Optimal).Open();
             await source.CopyToAsync(entryStream);
         }
@@ -63,7 +63,7 @@ public sealed class DiagnosticsExporter : IDiagnosticsExporter
         // The manifest sits under the same entry prefix as the logs, so the bundle unpacks into
         // one folder.
         var manifestEntry = archive.CreateEntry(
-            $"{L10n.DiagnosticsExportLogEntryPrefix}{L10n.DiagnosticsExportMetadataEntryName}",
+            $"{DiagnosticsBundleNames.DiagnosticsExportLogEntryPrefix}{DiagnosticsBundleNames.DiagnosticsExportMetadataEntryName}",
             CompressionLevel.Optimal);
         await using Stream manifestStream = manifestEntry.Open();
         await JsonSerializer.SerializeAsync(

@@ -64,7 +64,7 @@ internal static class BrivoTorDiagnostics
 /// <summary>
 /// File and entry names of the diagnostics bundle.
 /// </summary>
-internal static class L10n
+internal static class DiagnosticsBundleNames
 {
     public const string DiagnosticsExportDirectoryName = "Diagnostics";
     public const string DiagnosticsExportFilePrefix = "BrivoTor-diagnostics-";
