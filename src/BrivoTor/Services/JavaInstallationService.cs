@@ -265,12 +265,12 @@ public sealed class JavaInstallationService : IJavaInstallationService
         {
             var name when name.StartsWith(JavaManagerDefaults.JdkJcefPrefix, StringComparison.Ordinal) || name.StartsWith(JavaManagerDefaults.JcefPrefix, StringComparison.Ordinal) => JavaManagerDefaults.JbrVariantJdkJcef,
             var name when name.StartsWith(JavaManagerDefaults.JdkMinimalVmPrefix, StringComparison.Ordinal)
-                || name.StartsWith(JavaManagerDefaults.JreMinimalToken, StringComparison.Ordinal)
-                || name.StartsWith(JavaManagerDefaults.JavacMinimalVmToken, StringComparison.Ordinal)
-                || (name.StartsWith(JavaManagerDefaults.JavacToken, StringComparison.Ordinal) && hasMinimalVmSignal) =>
+                || name.StartsWith(JavaManagerDefaults.JdkMinimalToken, StringComparison.Ordinal)
+                || name.StartsWith(JavaManagerDefaults.JdkMinimalVmToken, StringComparison.Ordinal)
+                || (name.StartsWith(JavaManagerDefaults.JdkPrefix, StringComparison.Ordinal) && hasMinimalVmSignal) =>
                     JavaManagerDefaults.JbrVariantJdkMinimalVm,
             var name when name.StartsWith(JavaManagerDefaults.MinimalToken, StringComparison.Ordinal) || name.StartsWith(JavaManagerDefaults.JreMinimalPrefix, StringComparison.Ordinal) => JavaManagerDefaults.JbrVariantJreMinimalVm,
-            var name when name.StartsWith(JavaManagerDefaults.JavacToken, StringComparison.Ordinal) => JavaManagerDefaults.JbrVariantJdk,
+            var name when name.StartsWith(JavaManagerDefaults.JdkPrefix, StringComparison.Ordinal) => JavaManagerDefaults.JbrVariantJdk,
             _ when hasJcefSignal => JavaManagerDefaults.JbrVariantJdkJcef,
             _ when hasMinimalVmSignal => imageSignal.Contains(JavaManagerDefaults.JdkImageToken, StringComparison.Ordinal) ? JavaManagerDefaults.JbrVariantJdkMinimalVm : JavaManagerDefaults.JbrVariantJreMinimalVm,
             _ => JavaManagerDefaults.JbrVariantUnknown

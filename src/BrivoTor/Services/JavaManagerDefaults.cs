@@ -49,10 +49,10 @@ internal static class JavaManagerDefaults
     public const string JcefToken = "jcef";
     public const string MinimalVmToken = "minimalvm";
     public const string JdkImageToken = "jdk";
-    public const string JavacToken = "jbrsdk";
-    public const string JavacMinimalVmToken = "jbrsdk_minimalvm";
+    public const string JdkPrefix = "jbrsdk";
+    public const string JdkMinimalVmToken = "jbrsdk_minimalvm";
     public const string JdkMinimalVmPrefix = "jbrsdk_minimal";
-    public const string JreMinimalToken = "jbrsdk-minimal";
+    public const string JdkMinimalToken = "jbrsdk-minimal";
     public const string MinimalToken = "jbr_minimal";
     public const string JreMinimalPrefix = "jbr-minimal";
     public const string JdkJcefPrefix = "jbrsdk_jcef";
