@@ -637,7 +637,7 @@ public sealed partial class HomePage : Page
             successMessage,
             results.Errors.Count > 0 ? InfoBarSeverity.Warning : InfoBarSeverity.Success);
         // Without a refresh status, the full refresh path is used. With one, only the environment
-        // rows are rescanned, under a new token from RefreshBindings.
+        // rows are rescanned, under a new token from RenewEnvironmentScanToken.
         if (refreshStatus is null)
         {
             RequestRefresh();
@@ -645,7 +645,7 @@ public sealed partial class HomePage : Page
         else
         {
             EnvironmentStatus.Visibility = Visibility.Visible;
-            _ = ScanEnvironmentRowsAsync(RefreshBindings());
+            _ = ScanEnvironmentRowsAsync(RenewEnvironmentScanToken());
         }
 
         return ContentDialogResult.None;

@@ -197,7 +197,7 @@ public sealed partial class HomePage
         EnvironmentBackupsList.ItemsSource = EnvironmentBackups;
     }
 
-    private CancellationToken RefreshBindings()
+    private CancellationToken RenewEnvironmentScanToken()
     {
         _environmentScanCancellation?.Cancel();
         _environmentScanCancellation = new CancellationTokenSource();
@@ -208,7 +208,7 @@ public sealed partial class HomePage
     {
         RefreshStatus();
         ApplyEnvironmentResults(new EnvironmentOperationResults([], []));
-        _ = ScanEnvironmentRowsAsync(RefreshBindings());
+        _ = ScanEnvironmentRowsAsync(RenewEnvironmentScanToken());
     }
 
     /// <summary>
