@@ -513,7 +513,7 @@ public sealed partial class HomePage : Page
                 if (await EnsureAdminForSharedChangesAsync(Title, scope))
                 {
                     EnvironmentOperationResults results = null!;
-                    var action = BackupItems(selected.Select(item => item.Backup), RestoreBackups);
+                    var action = CreateBackupAction(selected.Select(item => item.Backup), RestoreBackups);
                     if (action is not null)
                         await ExecuteEnvironmentOperationAsync(() => action(out results),
                             r => TrF("Details", "Restore finished: {0} changes, {1} failures", r.Changes.Count, r.Errors.Count));
@@ -558,7 +558,7 @@ public sealed partial class HomePage : Page
                 if (await EnsureAdminForSharedChangesAsync(Title, scope))
                 {
                     EnvironmentOperationResults results = null!;
-                    var action = BackupItems(selected.Select(item => item.Backup), DeleteBackups);
+                    var action = CreateBackupAction(selected.Select(item => item.Backup), DeleteBackups);
                     if (action is not null)
                         await ExecuteEnvironmentOperationAsync(() => action(out results),
                             r => TrF("Details", "Delete finished: {0} changes, {1} failures", r.Changes.Count, r.Errors.Count));

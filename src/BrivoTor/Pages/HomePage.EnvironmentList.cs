@@ -288,7 +288,7 @@ public sealed partial class HomePage
     /// <summary>
     /// Returns an action over the given backups, or null when there are none.
     /// </summary>
-    private static EnvironmentBackupAction? BackupItems(
+    private static EnvironmentBackupAction? CreateBackupAction(
         IEnumerable<EnvironmentBackup> backups,
         Func<IEnumerable<EnvironmentBackup>, EnvironmentOperationResults> operation)
     {
