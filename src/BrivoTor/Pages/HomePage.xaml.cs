@@ -77,7 +77,7 @@ public sealed partial class HomePage : Page
         _allInstallations = remainingInstallations;
         _removedInstallationUndo = undo;
         // Removing from the list is more than a view change. The home is recorded in the config as
-        // manually removed, both automatic flags are turned off and the sort switches to Name.
+        // manually removed, both automatic flags are turned off and the sort switches to Vendor.
         // Undo and the save-failure path must reverse every one of these.
         _config.IgnoredInstallations.Add(installation.HomePath);
         _config.AutoSync = false;
