@@ -100,8 +100,8 @@ public sealed partial class HomePage : Page
             {
                 var reference = matches[index];
                 var installation = FindInstallation(reference.Value);
-                // A reference counts as Ready only when its path matches a detected installation.
-                // Otherwise its display value is replaced, but SortPath and JavaHomePath keep the
+                // A reference counts as Configured only when its path matches a detected installation.
+                // Otherwise its display value is replaced, but DetailPath and JavaHomePath keep the
                 // raw path so that repair actions can still target it.
                 var state = installation is null
                     ? JavaEnvironmentState.Broken
@@ -159,11 +159,11 @@ public sealed partial class HomePage : Page
         {
             var javaHome = candidate.JavaHome;
             // The state is checked in this order. With no java.exe in the entry, the row is
-            // Missing. If the file exists but its JAVA_HOME does not resolve to a known
-            // installation, the row is OutdatedTarget. Only when both checks pass is it Ready.
+            // Broken. If the file exists but its JAVA_HOME does not resolve to a known
+            // installation, the row is Mismatch. Only when both checks pass is it Configured.
             var executableExists = File.Exists(Path.Combine(candidate.NormalizedPath, "java.exe"));
             // A blank JavaHome skips the lookup, so an entry that has java.exe but no derivable
-            // home ends up as OutdatedTarget.
+            // home ends up as Mismatch.
             var target = string.IsNullOrWhiteSpace(javaHome) ? null : FindInstallation(javaHome);
 
             var state = !executableExists
@@ -194,7 +194,7 @@ public sealed partial class HomePage : Page
 
     /// <summary>
     /// There is always exactly one cleanup row, and it is always in the User scope. An unavailable
-    /// reason takes precedence over the backup state and is shown as OutdatedTarget, not Empty.
+    /// reason takes precedence over the backup state and is shown as Mismatch, not Empty.
     /// </summary>
     private JavaEnvironmentRow BuildTempCleanupRow(EnvironmentTempCleanupState state)
     {
@@ -247,9 +247,9 @@ public sealed partial class HomePage : Page
                         .ThenBy(row => row.Value, StringComparer.OrdinalIgnoreCase))
             )
             .ToArray();
-        // The effective row is the first Ready PATH row in PATH precedence, the order the scan
+        // The effective row is the first Configured PATH row in PATH precedence, the order the scan
         // builds them in (machine entries before the user's, each in PATH order), not in the
-        // display order above. At most one row is flagged, and none if no PATH entry is Ready.
+        // display order above. At most one row is flagged, and none if no PATH entry is Configured.
         var effectiveRow = rows.FirstOrDefault(row =>
             row.Kind == JavaEnvironmentKind.Path
             && row.State == JavaEnvironmentState.Configured);
@@ -499,7 +499,7 @@ public sealed partial class HomePage : Page
             return;
         }
 
-        // The admin prompt path is taken only when every selected backup is in the System scope
+        // The admin prompt path is taken only when every selected backup is in the Machine scope
         // and the process is not elevated. Mixed or User-only selections run directly in this
         // process.
         var mixed = selected.Select(item => item.Backup.Scope).Distinct().Count() > 1;
