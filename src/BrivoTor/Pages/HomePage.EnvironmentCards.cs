@@ -59,7 +59,7 @@ public sealed partial class HomePage
             JavaHomeSystemScopeButton.Visibility = hasJavaHome && scope == EnvironmentScope.Machine ? Visibility.Visible : Visibility.Collapsed;
             var processValue = System.Environment.GetEnvironmentVariable("JAVA_HOME");
             JavaHomeProcessScopeButton.Visibility = !string.IsNullOrWhiteSpace(processValue) && !PathsEqual(processValue, value) ? Visibility.Visible : Visibility.Collapsed;
-            JavaHomeReloadButton.Visibility = hasJavaHome && !IsValidJavaHome(value!) ? Visibility.Visible : Visibility.Collapsed;
+            JavaHomeRepairButton.Visibility = hasJavaHome && !IsValidJavaHome(value!) ? Visibility.Visible : Visibility.Collapsed;
             JavaHomeToggle.IsOn = hasJavaHome || _disabledJavaHome is null;
             JavaHomeDisabledTextBlock.Visibility = JavaHomeToggle.IsOn ? Visibility.Collapsed : Visibility.Visible;
 
@@ -73,7 +73,7 @@ public sealed partial class HomePage
             PathSystemScopeButton.Visibility = entry?.Scope == EnvironmentScope.Machine ? Visibility.Visible : Visibility.Collapsed;
             var processPath = System.Environment.GetEnvironmentVariable("Path") ?? string.Empty;
             PathProcessScopeButton.Visibility = entry is not null && !processPath.Contains(entry.Entry, StringComparison.OrdinalIgnoreCase) ? Visibility.Visible : Visibility.Collapsed;
-            PathReloadButton.Visibility = entry is { Valid: false } ? Visibility.Visible : Visibility.Collapsed;
+            PathRepairButton.Visibility = entry is { Valid: false } ? Visibility.Visible : Visibility.Collapsed;
             PathToggle.IsOn = entry is not null || _disabledPath is null;
             PathDisabledTextBlock.Visibility = PathToggle.IsOn ? Visibility.Collapsed : Visibility.Visible;
         }
@@ -170,7 +170,7 @@ public sealed partial class HomePage
     /// <summary>
     /// Reads the values again; a JAVA_HOME that points nowhere opens the repair dialog.
     /// </summary>
-    private async void JavaHomeReloadButton_Click(object sender, RoutedEventArgs e)
+    private async void JavaHomeRepairButton_Click(object sender, RoutedEventArgs e)
     {
         var (scope, value) = GetEffectiveJavaHome();
         RefreshStatus();
@@ -180,7 +180,7 @@ public sealed partial class HomePage
         }
     }
 
-    private async void PathReloadButton_Click(object sender, RoutedEventArgs e)
+    private async void PathRepairButton_Click(object sender, RoutedEventArgs e)
     {
         var entry = GetEffectivePathEntry();
         RefreshStatus();
