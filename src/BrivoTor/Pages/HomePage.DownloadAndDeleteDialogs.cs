@@ -472,7 +472,7 @@ public sealed partial class HomePage : Page
     }
 
 
-    private async void RemoveButton_Click(object sender, RoutedEventArgs e)
+    private async void DeleteInstallation_Click(object sender, RoutedEventArgs e)
     {
         if (!TryGetInstallation(sender, out JavaInstallation installation))
         {
