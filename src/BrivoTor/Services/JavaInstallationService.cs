@@ -258,7 +258,7 @@ public sealed class JavaInstallationService : IJavaInstallationService
         // The directory name prefix decides first; the combined metadata signals are used only
         // when no prefix matches.
         var directoryName = Path.GetFileName(home).ToLowerInvariant();
-        var imageSignal = string.Join(' ', new[] { directoryName, metadata.GetValueOrDefault(JavaManagerDefaults.ImageTypeMetadataKey, string.Empty), metadata.GetValueOrDefault(JavaManagerDefaults.BuildMetadataKey, string.Empty), metadata.GetValueOrDefault(JavaManagerDefaults.VersionMetadataKey, string.Empty), metadata.GetValueOrDefault(JavaManagerDefaults.ImplementationMetadataKey, string.Empty) }).ToLowerInvariant();
+        var imageSignal = string.Join(' ', new[] { directoryName, metadata.GetValueOrDefault(JavaManagerDefaults.ImageTypeMetadataKey, string.Empty), metadata.GetValueOrDefault(JavaManagerDefaults.RuntimeVersionMetadataKey, string.Empty), metadata.GetValueOrDefault(JavaManagerDefaults.VersionMetadataKey, string.Empty), metadata.GetValueOrDefault(JavaManagerDefaults.ImplementationMetadataKey, string.Empty) }).ToLowerInvariant();
         var hasJcefSignal = imageSignal.Contains(JavaManagerDefaults.JcefToken, StringComparison.Ordinal);
         var hasMinimalVmSignal = imageSignal.Contains(JavaManagerDefaults.MinimalVmToken, StringComparison.Ordinal) || directoryName.StartsWith(JavaManagerDefaults.MinimalToken, StringComparison.Ordinal) || directoryName.StartsWith(JavaManagerDefaults.JreMinimalPrefix, StringComparison.Ordinal);
         return directoryName switch

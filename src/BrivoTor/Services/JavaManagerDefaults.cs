@@ -16,7 +16,7 @@ internal static class JavaManagerDefaults
     public const string ImplementationMetadataKey = "IMPLEMENTOR_VERSION";
     public const string ArchitectureMetadataKey = "OS_ARCH";
     public const string ImageTypeMetadataKey = "IMAGE_TYPE";
-    public const string BuildMetadataKey = "JAVA_RUNTIME_VERSION";
+    public const string RuntimeVersionMetadataKey = "JAVA_RUNTIME_VERSION";
     public const string VersionMetadataKey = "JAVA_VERSION";
     public const string ArchitectureFallback = "unknown";
 
