@@ -199,10 +199,10 @@ public sealed class AppUpdateCoordinator : IAppUpdateCoordinator
         string? failureClass = null)
         => new()
         {
-            [TelemetryEvent.PropStatus] = state.Status.ToString().ToLowerInvariant(),
-            [TelemetryEvent.PropUpdateAvailable] = state.AvailableVersion,
-            [TelemetryEvent.PropUserInitiated] = userInitiated,
-            [TelemetryEvent.PropFailureClass] = failureClass
+            [TelemetryPropertyNames.PropStatus] = state.Status.ToString().ToLowerInvariant(),
+            [TelemetryPropertyNames.PropUpdateAvailable] = state.AvailableVersion,
+            [TelemetryPropertyNames.PropUserInitiated] = userInitiated,
+            [TelemetryPropertyNames.PropFailureClass] = failureClass
         };
 
     /// <summary>

@@ -13,7 +13,7 @@ internal static class TelemetryEventNames
     public const string UpdateStateChanged = "updates.state_changed";
 }
 
-internal static class TelemetryEvent
+internal static class TelemetryPropertyNames
 {
     public const string PropStatus = "status";
     public const string PropUpdateAvailable = "update_available";
