@@ -4,7 +4,7 @@ namespace BrivoTor.Pages;
 
 /// <summary>
 /// Front over <see cref="AppLocalization"/> for the named texts the pages read as
-/// <c>Strings.Name</c>. (The hidden-string table in Resources/Strings.cs is another class.)
+/// <c>Strings.Name</c>.
 /// </summary>
 public static class Strings
 {
