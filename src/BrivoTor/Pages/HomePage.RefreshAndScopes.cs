@@ -144,7 +144,7 @@ public sealed partial class HomePage : Page
         }
     }
 
-    private async Task FlashLocationAsync(string homePath)
+    private async Task FlashInstallationAsync(string homePath)
     {
         // When no visible card lies under the path, the active root moves to its parent folder so
         // the card appears in the filtered list. For C:\Java\jdk-21 the root becomes C:\Java.

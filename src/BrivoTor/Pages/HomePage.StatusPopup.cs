@@ -39,7 +39,7 @@ public sealed partial class HomePage : Page
             await OpenHomeFolderAsync(homePath);
     }
 
-    private Task RevealInstallationAsync(string homePath) => FlashLocationAsync(homePath);
+    private Task RevealInstallationAsync(string homePath) => FlashInstallationAsync(homePath);
 
     /// <summary>
     /// Toggles the highlight on even steps, so a card blinks three times over six 180 ms steps
