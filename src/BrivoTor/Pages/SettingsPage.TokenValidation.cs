@@ -238,7 +238,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
     }
 
-    private async Task ShowIneligiblePathDialog(InstallationRootValidationResult validation)
+    private async Task ShowIneligiblePathDialogAsync(InstallationRootValidationResult validation)
     {
         var dialog = new ContentDialog
         {

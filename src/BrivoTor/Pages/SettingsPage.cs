@@ -35,7 +35,7 @@ namespace BrivoTor.Pages
             var validation = await GetAddPathValidation(folder.Path);
             if (!validation.IsEligible)
             {
-                await ShowIneligiblePathDialog(validation);
+                await ShowIneligiblePathDialogAsync(validation);
                 return;
             }
 
